@@ -1,0 +1,21 @@
+using TelleRo.Helpers;
+using System;
+
+namespace TelleRo.Droid.Data
+{
+    public class SQLiteConfiguration : TelleRo.Helpers.SQLiteConfiguration
+    {
+        public override string FilePath
+        {
+            get
+            {
+                // On Android, MyDocuments resolves to the app's private files folder, so the
+                // database is removed with the app.
+                var docFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+                var path = System.IO.Path.Combine(docFolder, "Garbevel2.db3");
+
+                return path;
+            }
+        }
+    }
+}

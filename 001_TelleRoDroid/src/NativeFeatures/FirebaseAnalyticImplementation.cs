@@ -1,0 +1,55 @@
+using System;
+using Firebase.Analytics;
+using TelleRo.Models;
+using TelleRo.NativeFeatures;
+using Plugin.CurrentActivity;
+
+namespace TelleRo.Droid.NativeFeatures
+{
+    public class FirebaseAnalyticImplementation : IFirebaseAnalytic
+    {
+        readonly FirebaseAnalytics _FireBaseAnalytic;
+        public bool Enable { get; set; }
+
+        public FirebaseAnalyticImplementation()
+        {
+            Enable = true;
+
+            // Must be built while MainActivity is the current activity, or the cast throws.
+            var activity = (MainActivity)CrossCurrentActivity.Current.Activity;
+            _FireBaseAnalytic = activity.FirebaseAnalytic;
+        }
+
+        public void TrackPage(string eventValue1, string eventValue2 = null)
+        {
+            if (Enable)
+            {
+                var firebaseValue = new Android.OS.Bundle();
+                firebaseValue.PutString("PAGE_NAME", eventValue1);
+
+                // The source is optional and upper-cased, e.g. "home" is logged as "HOME".
+                if (!string.IsNullOrWhiteSpace(eventValue2))
+                {
+                    firebaseValue.PutString("PAGE_SOURCE", eventValue2.ToUpper());
+                }
+
+                _FireBaseAnalytic.LogEvent("PAGE_VIEW", firebaseValue);
+            }
+        }
+
+        public void TrackEvent(EventName eventName, EventKey eventKey, string eventValue)
+        {
+            if (Enable)
+            {
+                var firebaseValue = new Android.OS.Bundle();
+                // EventKey.None logs the event with an empty parameter bundle.
+                if (eventKey != EventKey.None)
+                {
+                    firebaseValue.PutString(eventKey.ToString(), eventValue);
+                }
+                
+                _FireBaseAnalytic.LogEvent(eventName.ToString(), firebaseValue);
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using Android.Content;
+using Android.Media;
+using Android.OS;
+using Java.IO;
+using TelleRo.NativeFeatures;
+using GARBEVEL.Library.Droid.Social.SharingCenter;
+using Plugin.CurrentActivity;
+using System;
+using Acr.UserDialogs;
+using Android.App;
+using Android.Graphics;
+using Uri = Android.Net.Uri;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using System.IO;
+using System.Threading.Tasks;
+using System.Net.Http;
+
+namespace TelleRo.Droid.NativeFeatures
+{
+    public class ShareService : Activity, IShare
+    {
+        Java.IO.File _File;
+        readonly Context _Context;
+
+        public ShareService()
+        {
+            _Context = CrossCurrentActivity.Current.AppContext;
+        }
+
+        public async Task Share(string message, ImageSource image, string imageName)
+        {
+            // The loading dialog is hidden only on success; an exception leaves it shown.
+            UserDialogs.Instance.ShowLoading("Please Wait...");
+            
+            Intent intent = new Intent(Intent.ActionSend);
+            intent.PutExtra(Intent.ExtraText, message);
+            intent.SetType("image/jpg");
+
+            Bitmap bitmap;
+            if (image is UriImageSource imageSource)
+            {
+                using var client = new HttpClient(new ModernHttpClient.NativeMessageHandler());
+                using var response = await client.GetAsync(imageSource.Uri);
+                response.EnsureSuccessStatusCode();
+
+                using var stream = await response.Content.ReadAsStreamAsync();
+                bitmap = BitmapFactory.DecodeStream(stream);
+            }
+            else
+            {
+                ImageLoaderSourceHandler imageLoader = new ImageLoaderSourceHandler();
+                bitmap = await imageLoader.LoadImageAsync(image, _Context);
+            }
+
+            // The name is appended to the Downloads folder, e.g. "verse" gives Download/verse.jpg.
+            var BaseDir = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads + Java.IO.File.Separator + imageName + ".jpg");
+
+            using (var fs = new FileStream(BaseDir.AbsolutePath, FileMode.Create))
+            {
+                // Encoded as PNG although the name and MIME type say jpg.
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, fs);
+                fs.Dispose();
+                fs.Close();
+            }
+
+
+            _File = new Java.IO.File(BaseDir.AbsolutePath);
+            // Gallery scan so the saved image is visible to other apps.
+            ShareContext.ApplicationContext.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, Uri.FromFile(_File)));
+
+            UserDialogs.Instance.HideLoading();
+
+            // A file URI is attached as the shared stream for the chooser.
+            intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.FromFile((BaseDir)));
+            // Starting from the application context, not an activity.
+            _Context.StartActivity(Intent.CreateChooser(intent, "Share Image"));
+        }
+    }
+}

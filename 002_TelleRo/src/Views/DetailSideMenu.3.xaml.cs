@@ -1,0 +1,8 @@
+using SlideOverKit;
+
+namespace TelleRo.Views
+{
+    public partial class DetailSideMenu : SlideMenuView
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using Android.App;
+using Xamarin.Forms;
+using global::Firebase.Iid;
+
+namespace GARBEVEL.Library.Droid.Services.Firebase
+{
+	/// <summary>
+	/// Instance identifier service.
+	/// </summary>
+	[Service(Exported = true, Name = "org.garbevel.firebase.InstanceIdService")]
+	public class InstanceIdService : FirebaseInstanceIdService
+	{
+		/// <summary>
+		/// Raises the token refresh event.
+		/// </summary>
+		public override void OnTokenRefresh()
+		{
+			// The message name must match FirebaseMessenger.RefreshedToken or the update is never
+			// received.
+			MessagingCenter.Send(this, "REFRESHED_TOKEN", FirebaseInstanceId.Instance.Token);
+		}
+	}
+}
