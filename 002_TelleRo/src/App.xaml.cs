@@ -281,7 +281,7 @@ namespace TelleRo
         /// Applied to avoid the Navigation Bar appears on the top of modal page
         /// This method is triggered each time a page is resumed
         /// </summary>
-        public static void SetSafeArea(Page page, Thickness useDefaultPadding = default)
+        public static void SetSafeArea(Xamarin.Forms.Page page, Thickness useDefaultPadding = default)
         {
             var safeArea = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(page.On<Xamarin.Forms.PlatformConfiguration.iOS>());
 

@@ -6,14 +6,14 @@ namespace TelleRo.Controls
 {
     public class ExtListView : ListView
     {
-		public static readonly BindableProperty SelectionEnabledProperty = BindableProperty.Create("SelectionEnabled", typeof(bool), typeof(AutoCompleteView), true);
+		public static readonly BindableProperty SelectionEnabledProperty = BindableProperty.Create("SelectionEnabled", typeof(bool), typeof(ExtListView), true);
         public bool SelectionEnabled
         {
             get { return (bool)GetValue(SelectionEnabledProperty); }
             set { SetValue(SelectionEnabledProperty, value); }
         }
         
-		public static readonly BindableProperty IsScrollbarVisibleProperty = BindableProperty.Create("IsScrollbarVisible", typeof(bool), typeof(AutoCompleteView), true);
+		public static readonly BindableProperty IsScrollbarVisibleProperty = BindableProperty.Create("IsScrollbarVisible", typeof(bool), typeof(ExtListView), true);
         public bool IsScrollbarVisible
         {
             get { return (bool)GetValue(IsScrollbarVisibleProperty); }
@@ -23,12 +23,9 @@ namespace TelleRo.Controls
         public ExtListView(ListViewCachingStrategy cachingStrategy) :
             base(cachingStrategy)
         {
+            ItemAppearing += OnItemAppearing;
         }
 
-        /// <summary>
-        /// Only this constructor hooks ItemAppearing; one built with an explicit caching strategy
-        /// never raises LoadMoreCommand.
-        /// </summary>
         public ExtListView() :
             base(ListViewCachingStrategy.RecycleElement)
         {

@@ -6,7 +6,6 @@ namespace TelleRo.Helpers
 	using OAuth;
 	using Models;
 	using TelleRo.Tables;
-	using GARBEVEL.Library.Data.Helper;
 
 	public static class ParseHelper
 	{

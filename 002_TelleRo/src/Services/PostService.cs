@@ -24,7 +24,7 @@ namespace TelleRo.Services
     {
         #region Methods
 
-        public async Task<(List<NewsTable>, int)> GetAllPosts(string category, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetAllPosts(string category, int page, int perPage = 10)
         {
             // The one-millisecond delay makes the method truly asynchronous even though the cache
             // lookup itself is synchronous.
@@ -39,7 +39,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), count);
         }
 
-        public async Task<(List<NewsTable>, int)> GetRemoteAllPosts(string category, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetRemoteAllPosts(string category, int page, int perPage = 10)
         {
             var allNewsTable = NewsTable.Manager.Search(x => x.CategoryId == category).Distinct(new PostEqualityParity()).ToList();
             var total = 0;
@@ -79,7 +79,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), total);
         }
 
-        public async Task<(List<NewsTable>, int)> GetAllPostsByAuthor(int authorId, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetAllPostsByAuthor(int authorId, int page, int perPage = 10)
         {
             await Task.Delay(1).ConfigureAwait(true);
             var allNewsTable = NewsTable.Manager.Search(x => x.AuthorId == authorId).Distinct(new PostEqualityParity()).ToList();
@@ -87,7 +87,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), count);
         }
 
-        public async Task<(List<NewsTable>, int)> GetAllPostsByAuthor(int authorId, int postIdToExclude, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetAllPostsByAuthor(int authorId, int postIdToExclude, int page, int perPage = 10)
         {
             await Task.Delay(1).ConfigureAwait(true);
             var allNewsTable = NewsTable.Manager.Search(x => x.AuthorId == authorId).Where(x => x.NewsId != postIdToExclude).Distinct(new PostEqualityParity()).ToList();
@@ -95,7 +95,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), count);
         }
 
-        public async Task<(List<NewsTable>, int)> GetAllPostsByAuthor(int authorId, string categoryId, int postIdToExclude, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetAllPostsByAuthor(int authorId, string categoryId, int postIdToExclude, int page, int perPage = 10)
         {
             await Task.Delay(1).ConfigureAwait(true);
             var allNewsTable = NewsTable.Manager.Search(x => x.AuthorId == authorId && x.CategoryId == categoryId).Where(x => x.NewsId != postIdToExclude).Distinct(new PostEqualityParity()).ToList();
@@ -103,7 +103,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), count);
         }
 
-        public async Task<(List<NewsTable>, int)> GetRemoteAllPostsByAuthor(int authorId, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetRemoteAllPostsByAuthor(int authorId, int page, int perPage = 10)
         {
             var allNewsTable = NewsTable.Manager.Search(x => x.AuthorId == authorId).Distinct(new PostEqualityParity()).ToList();
             var total = 0;
@@ -139,7 +139,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), total);
         }
 
-        public async Task<(List<NewsTable>, int)> GetRemoteAllPostsByAuthor(int authorId, int postIdToExclude, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetRemoteAllPostsByAuthor(int authorId, int postIdToExclude, int page, int perPage = 10)
         {
             var allNewsTable = NewsTable.Manager.Search(x => x.AuthorId == authorId).Where(x => x.NewsId != postIdToExclude).Distinct(new PostEqualityParity()).ToList();
             var total = 0;
@@ -174,7 +174,7 @@ namespace TelleRo.Services
             return (allNewsTable.OrderByDescending(x => x.PublishedDate).Skip((page - 1) * perPage).Take(perPage).ToList(), total);
         }
 
-        public async Task<(List<NewsTable>, int)> GetRemoteAllPostsByAuthor(int authorId, string categoryId, int postIdToExclude, int page, int perPage = 10)
+        public async Task<(List<NewsTable> posts, int count)> GetRemoteAllPostsByAuthor(int authorId, string categoryId, int postIdToExclude, int page, int perPage = 10)
         {
             var allNewsTable = NewsTable.Manager.Search(x => x.AuthorId == authorId && x.CategoryId == categoryId).Where(x => x.NewsId != postIdToExclude).Distinct(new PostEqualityParity()).ToList();
             var total = 0;

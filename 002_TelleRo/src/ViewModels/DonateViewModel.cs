@@ -5,7 +5,6 @@ using System.Windows.Input;
 using TelleRo.Models;
 using TelleRo.NativeFeatures;
 using TelleRo.Services;
-using TelleRo.Views.Static;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

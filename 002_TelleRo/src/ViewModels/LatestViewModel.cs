@@ -678,7 +678,7 @@ namespace TelleRo.ViewModels
                             ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
                             tempCollection.Add(newsTable);
                             ObservableRangeCollection<NewsTable> data = tempCollection;
-                            _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data));
+                            _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data, 0, 1));
                         }
                         else if (categoryId == int.Parse("1638"))
                         {
@@ -686,7 +686,7 @@ namespace TelleRo.ViewModels
                             ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
                             tempCollection.Add(newsTable);
                             ObservableRangeCollection<NewsTable> data = tempCollection;
-                            _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(data));
+                            _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(data, 0, 1));
                         }
                         else
                         {
@@ -743,7 +743,7 @@ namespace TelleRo.ViewModels
                         ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
                         tempCollection.Add(newsTable);
                         ObservableRangeCollection<NewsTable> data = tempCollection;
-                        _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data));
+                        _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data, 0, 1));
                     }
                     else if (categoryId == int.Parse("1638"))
                     {
@@ -751,7 +751,7 @@ namespace TelleRo.ViewModels
                         ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
                         tempCollection.Add(newsTable);
                         ObservableRangeCollection<NewsTable> data = tempCollection;
-                        _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(data));
+                        _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(data, 0, 1));
                     }
                     else
                     {

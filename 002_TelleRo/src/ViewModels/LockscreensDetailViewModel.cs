@@ -19,7 +19,7 @@ namespace TelleRo.ViewModels
 {
 	public class LockscreensDetailViewModel : BaseViewModel
 	{
-		public LockscreensDetailViewModel(Page page, ObservableRangeCollection<NewsTable> items, int totalPosts, int postId = 0)
+		public LockscreensDetailViewModel(Xamarin.Forms.Page page, ObservableRangeCollection<NewsTable> items, int totalPosts, int postId = 0)
 		{
 			// A postId of 0 means page through the list passed in. Any other value fetches that
 			// single post and ignores items and totalPosts.
@@ -184,7 +184,7 @@ namespace TelleRo.ViewModels
 			}
 		}
 
-		private readonly Page _Page;
+		private readonly Xamarin.Forms.Page _Page;
 		private bool _IsLoadingRemote;
 		private int _TotalPosts;
 		private readonly PostService _PostService = new PostService();

@@ -15,7 +15,7 @@ namespace TelleRo.ViewModels
 {
     public class NewsDetailViewModel : BaseViewModel
     {
-        private readonly Page _Page;
+        private readonly Xamarin.Forms.Page _Page;
 
         private string _Uri;
         private bool _IsTheWorks = false;
@@ -94,7 +94,7 @@ namespace TelleRo.ViewModels
         /// This constructor leaves _News and _IsTheWorks unset. SetCommentView must run before
         /// GetPost(NewsTable) or ButtonCommand, because both read _News.
         /// </summary>
-        public NewsDetailViewModel(Page page)
+        public NewsDetailViewModel(Xamarin.Forms.Page page)
         {
             IsHeaderVisible = false;
             IsButtonVisible = false;
@@ -105,7 +105,7 @@ namespace TelleRo.ViewModels
             _Page = page;
         }
 
-        public NewsDetailViewModel(Page page, NewsTable news, bool isTheWorks)
+        public NewsDetailViewModel(Xamarin.Forms.Page page, NewsTable news, bool isTheWorks)
         {
             IsHeaderVisible = false;
             IsButtonVisible = false;
@@ -162,7 +162,7 @@ namespace TelleRo.ViewModels
             try
             {
                 // get comments
-                this.CommentResponse = await _CommentService.ListComments(_News.NewsId);
+                this.CommentResponse = await _CommentService.ListComments(_News.NewsId, 1);
                 CommentNumber = CommentResponse.Item2;
 
                 LikeNumber = int.Parse(news.LikeCount);

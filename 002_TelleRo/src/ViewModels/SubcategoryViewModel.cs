@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using GARBEVEL.Library.Security;
 using TelleRo.Tables;
 using Xamarin.Forms;
 

@@ -18,7 +18,7 @@ namespace TelleRo.ViewModels
     /// </summary>
     public class TheWorksAuthorViewModel : BaseViewModel
     {
-        private Page _Page;
+        private Xamarin.Forms.Page _Page;
         private readonly PostService _PostService = new PostService();
         private readonly CommentService _CommentService = new CommentService();
         private NewsTable _News;
@@ -30,7 +30,7 @@ namespace TelleRo.ViewModels
 
         public (List<Comment> comments, int totalCount) CommentResponse { get; private set; }
 
-        public TheWorksAuthorViewModel(Page page, NewsTable news, ObservableRangeCollection<NewsTable> newsByAuthor)
+        public TheWorksAuthorViewModel(Xamarin.Forms.Page page, NewsTable news, ObservableRangeCollection<NewsTable> newsByAuthor)
         {
             _Page = page;
             _News = news;
@@ -67,7 +67,7 @@ namespace TelleRo.ViewModels
                     Author = author;
                     AuthorName = Author.Name.ToUpper();
                     HeaderImageUrl = _News.ImageUrl;
-                    CommentResponse = await _CommentService.ListComments(_News.NewsId);
+                    CommentResponse = await _CommentService.ListComments(_News.NewsId, 1);
                     CommentNumber = CommentResponse.totalCount;
                     // LikeCount is a string and must parse as an integer, otherwise the load fails
                     // into the alert.

@@ -21,7 +21,7 @@ namespace TelleRo.ViewModels
     /// </summary>
     public class TheWorksDetailViewModel: BaseViewModel
     {
-        private Page _Page;
+        private Xamarin.Forms.Page _Page;
         private int _AuthorId;
         private readonly PostService _PostService = new PostService();
         private int _CurrentPage = 1;
@@ -37,7 +37,7 @@ namespace TelleRo.ViewModels
         private ICommand _OnNext;
         private ICommand _OnPrev;
 
-        public TheWorksDetailViewModel(Page page, NewsTable news)
+        public TheWorksDetailViewModel(Xamarin.Forms.Page page, NewsTable news)
         {
             IsBusy = true;
             IsVisible = false;

@@ -104,10 +104,10 @@ namespace TelleRo.ViewModels
                     selectedItem.IsSelected = false;
                     // The id string is parsed to a list, the unfollowed ids are removed from it,
                     // and the rest is written back.
-                    var currentFollowedList = _FollowedCategory.ToString().ParseFollowCategory();
+                    var currentFollowedList = ParseHelper.ParseFollowCategory(_FollowedCategory.ToString());
                     var selectedList = selectedItem.Categories != null
                         ? selectedItem.Categories.Select(x => int.Parse(x.CategoryId)).ToList()
-                        : selectedItem.CategoryId.ParseFollowCategory();
+                        : ParseHelper.ParseFollowCategory(selectedItem.CategoryId);
                     if (currentFollowedList.Any() && selectedList.Any())
                     {
                         foreach (var item in selectedList)
@@ -153,7 +153,7 @@ namespace TelleRo.ViewModels
                         {
                             // The followed ids are kept app-wide only after the server returns a
                             // result.
-                            App.Current.CategoryIdFollowed = _FollowedCategory.ToString().ParseFollowCategory();
+                            App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(_FollowedCategory.ToString());
                             await _Navigation.PushModalAsync(new UserPreferencesSecondPage());
                         }
                         else

@@ -3,7 +3,6 @@ using TelleRo.Models;
 using TelleRo.Views;
 using TelleRo.Controls;
 using TelleRo.ViewModels;
-using TelleRo.CustomCell;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 

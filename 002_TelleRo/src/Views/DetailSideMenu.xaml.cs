@@ -252,19 +252,19 @@ namespace TelleRo.Views
             // Profile settings are saved without awaiting when leaving the profile view, so
             // navigation does not wait for the save.
             if (profileViewModelBack != null)
-                Task.Run(async () => { await profileViewModelBack.AllSettingSave(); });
+                Task.Run(async () => { await profileViewModelBack.Save(); });
 
             // Enter Profile View - Reload Profile
             var profileView = view as ProfileView;
             // The profile data is only fetched while logged in. When logged out the view keeps
             // whatever BindingContext it already had.
             if (profileView is View && App.Current.IsLogin)
-                Task.Run(async () => { profileView.BindingContext = await ProfileViewModel.GetUserDetail(); });
+                Task.Run(async () => { await profileView.ReloadUser(); });
             else
             {
                 var profileDetailView = view as ProfileDetailView;
                 if (profileDetailView is View && App.Current.IsLogin)
-                    Task.Run(async () => { profileDetailView.BindingContext = await ProfileViewModel.GetUserDetail(); });
+                    Task.Run(async () => { await profileDetailView.ReloadUser(); });
                 else
                 {
                     // Enter Latest View - Rfresh latest view
@@ -272,7 +272,7 @@ namespace TelleRo.Views
                     {
                         // Latest refetches posts on every visit and always shows an empty title,
                         // whatever title was passed in.
-                        latestViewModel.GetPosts();
+                        latestViewModel.GetPosts(10);
                         title = "";
                     }
                     else

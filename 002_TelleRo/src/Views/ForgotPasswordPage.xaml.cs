@@ -14,7 +14,7 @@ namespace TelleRo.Views
 		{
 			InitializeComponent();
 
-			NavigationPage.SetHasNavigationBar(this, false);
+			Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
 			this.BackgroundColor = Color.FromHex("#232323");
 

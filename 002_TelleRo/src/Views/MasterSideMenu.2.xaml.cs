@@ -4,9 +4,6 @@ using TelleRo.Views;
 using Xamarin.Forms.Xaml;
 using TelleRo.ViewModels;
 using Rg.Plugins.Popup.Services;
-using TelleRo.Services.Navigation;
-using TelleRo.ViewModels.Base;
-using TelleRo.ViewModels.Popups;
 
 namespace TelleRo.Views
 {

@@ -114,7 +114,7 @@ namespace TelleRo.Views
             // LatestView with an empty title.
             if (sender is ExtLabel menu)
             {
-                (View view, string title) = (menu == devotionals) ? ((_DevotionalView ?? (_DevotionalView = new NewsView("76")), "Devotionals")) :
+                (View view, string title) = (menu == devotionals) ? (((View)(_DevotionalView ?? (_DevotionalView = new NewsView("76"))), "Devotionals")) :
                                             (menu == openInTheNews) ? ((_InTheNews ?? (_InTheNews = new NewsView("2333")), "In The News")) :
                                             (menu == openEntertainment) ? ((_Entertainment ?? (_Entertainment = new NewsView("2332")), "Entertainment")) :
 
@@ -218,7 +218,7 @@ namespace TelleRo.Views
             {
                 Task.Run(async () =>
                 {
-                    await profileViewModelBack.SaveUser();
+                    await profileViewModelBack.Save();
                 });
             }
 

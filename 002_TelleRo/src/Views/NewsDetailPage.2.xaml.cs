@@ -520,7 +520,7 @@ namespace TelleRo.Views
 			{
 				var result = await _PostService.GetAllPostsByAuthor(_AuthorId, "1171", _News.NewsId, _CurrentPage, perPage);
 
-				var list = result.News;
+				var list = result.posts;
 
 				if (list != null && list.Any())
 				{
@@ -562,7 +562,7 @@ namespace TelleRo.Views
 				var result = await _PostService.GetRemoteAllPostsByAuthor(_AuthorId, "1171", 
 																		  _News.NewsId, _CurrentPage, perPage);
 
-				var list = result.News;
+				var list = result.posts;
 
 				if (list != null && list.Any())
 				{

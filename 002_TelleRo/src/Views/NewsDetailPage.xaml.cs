@@ -332,7 +332,7 @@ namespace TelleRo.Views
 				{
 					// The global followed-category list is rebuilt from the returned user before
 					// listeners are notified, so their handlers read the updated state.
-					App.Current.CategoryIdFollowed = user.UserId.ParseFollowCategory();
+					App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(user.UserId);
 
 					_IsFollowed = true;
 

@@ -5,7 +5,6 @@ namespace TelleRo.Views
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using TelleRo.Resources;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewsView : ContentView

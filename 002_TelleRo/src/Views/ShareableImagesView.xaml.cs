@@ -1,4 +1,3 @@
-using TelleRo.AppManager;
 using TelleRo.Models;
 using TelleRo.ViewModels;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TelleRo.Services;
 using Library;
-using TelleRo.DAL;
 
 namespace TelleRo.Views
 {

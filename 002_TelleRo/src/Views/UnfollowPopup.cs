@@ -337,7 +337,7 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
                 {
                     // The followed list is rebuilt from the returned user rather than by removing
                     // ids locally, so it matches what the service reports.
-                    App.Current.CategoryIdFollowed = user.UserId.ParseFollowCategory();
+                    App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(user.UserId);
                     _IsFollowed = false;
                     // Both messages carry false so listeners know the category is no longer
                     // followed. They are sent before the pop so subscribers run while this page

@@ -1,9 +1,7 @@
-using TelleRo.Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TelleRo.Controls;
 using Rg.Plugins.Popup.Pages;
-using TelleRo.Library.OutreachWrappers;
 using Plugin.Connectivity;
 namespace TelleRo.Views
 {
