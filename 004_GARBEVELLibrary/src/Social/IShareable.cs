@@ -16,4 +16,13 @@ namespace GARBEVEL.Library.Social
     {
         Uri Link { get; set; }
     }
+
+    public interface IShareableImage : IShareable
+    {
+        Uri ImageUri { get; set; }
+    }
+
+    public interface IShareableText : IShareable
+    {
+    }
 }
