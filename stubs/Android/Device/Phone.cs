@@ -296,11 +296,9 @@ namespace AndroidDevice
                     Realize(root, appearingRows);
                 foreach (var root in roots.OfType<VisualElement>())
                     LayOut(root, ScreenWidth, ScreenHeight);
+                // A row's Appearing reaches its list's ItemAppearing too.
                 foreach (var (list, cell) in appearingRows)
-                {
                     cell.SendAppearing();
-                    ((IListViewController)list).SendCellAppearing(cell);
-                }
                 var pages = Chain(top).Concat(layers.SelectMany(layer => Chain(layer.Root as Page))).ToList();
                 if (pages.SequenceEqual(_shown))
                     return;
