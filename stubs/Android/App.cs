@@ -26,7 +26,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1,
     }
 
@@ -123,8 +122,6 @@ namespace Android.App
 
         public Android.Views.Window Window { get; } = new Android.Views.Window();
 
-        public bool IsFinishing { get; internal set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState) => Application.Dispatch(c => c.OnActivityCreated(this, savedInstanceState));
 
         protected virtual void OnStart() => Application.Dispatch(c => c.OnActivityStarted(this));
@@ -165,9 +162,9 @@ namespace Android.App
 
     public class Notification : Java.Lang.Object
     {
-        public string Title { get; private set; }
-        public string Text { get; private set; }
-        public PendingIntent ContentIntent { get; private set; }
+        internal string Title { get; private set; }
+        internal string Text { get; private set; }
+        internal PendingIntent ContentIntent { get; private set; }
 
         public class Builder
         {
@@ -365,10 +362,7 @@ namespace Android.Content.PM
 {
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 }
 
@@ -393,7 +387,7 @@ namespace Android.Content.Res
             DefaultColor = color;
         }
 
-        public Android.Graphics.Color DefaultColor { get; }
+        internal Android.Graphics.Color DefaultColor { get; }
 
         public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
     }

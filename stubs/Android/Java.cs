@@ -32,11 +32,6 @@ namespace Java.Lang
 
         public void Dispose()
         {
-            Dispose(true);
-        }
-
-        protected virtual void Dispose(bool disposing)
-        {
         }
     }
 
@@ -200,7 +195,5 @@ namespace Org.Json
         {
             return _json.TryGetPropertyValue(name, out var value) && value is JsonObject o ? new JSONObject(o) : null;
         }
-
-        public override string ToString() => _json.ToJsonString();
     }
 }

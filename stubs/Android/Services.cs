@@ -59,7 +59,7 @@ namespace Android.Gms.Analytics
 {
     public class GoogleAnalytics : Java.Lang.Object
     {
-        public int DispatchPeriod { get; private set; }
+        internal int DispatchPeriod { get; private set; }
 
         public static GoogleAnalytics GetInstance(Context context) => new GoogleAnalytics();
 
@@ -79,7 +79,7 @@ namespace Android.Gms.Analytics
             _trackingId = trackingId;
         }
 
-        public bool ExceptionReporting { get; private set; }
+        internal bool ExceptionReporting { get; private set; }
 
         public void EnableExceptionReporting(bool enable) => ExceptionReporting = enable;
 
@@ -185,7 +185,7 @@ namespace Firebase
             Options = options;
         }
 
-        public FirebaseOptions Options { get; }
+        internal FirebaseOptions Options { get; }
 
         public static IList<FirebaseApp> GetApps(Context context) => Apps.ToList();
 
@@ -242,8 +242,6 @@ namespace Firebase.Messaging
         readonly HashSet<string> _topics = new HashSet<string>();
 
         public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
-
-        public IReadOnlyCollection<string> Topics => _topics;
 
         public void SubscribeToTopic(string topic) => _topics.Add(topic);
 

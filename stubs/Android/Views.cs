@@ -34,9 +34,9 @@ namespace Android.Views
         public int MeasuredWidth { get; internal set; }
         public int MeasuredHeight { get; internal set; }
         public string ContentDescription { get; set; }
-        public GravityFlags ForegroundGravity { get; private set; }
-        public (int Left, int Top, int Right, int Bottom) Padding { get; private set; }
-        public bool WillNotDraw { get; private set; }
+        internal GravityFlags ForegroundGravity { get; private set; }
+        internal (int Left, int Top, int Right, int Bottom) Padding { get; private set; }
+        internal bool WillNotDraw { get; private set; }
 
         public virtual void Draw(Canvas canvas)
         {
@@ -80,7 +80,7 @@ namespace Android.Views
     {
         public View DecorView { get; } = new View(null) { MeasuredWidth = Phone.WidthPixels, MeasuredHeight = Phone.HeightPixels };
 
-        public WindowManagerFlags Flags { get; private set; }
+        internal WindowManagerFlags Flags { get; private set; }
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
     }
@@ -186,9 +186,9 @@ namespace Android.Widget
         public GravityFlags Gravity { get; set; }
         public ImeAction ImeOptions { get; set; }
         public Android.Text.InputTypes InputType { get; set; }
-        public Color HighlightColor { get; private set; }
-        public int MaxLines { get; private set; } = int.MaxValue;
-        public bool HorizontallyScrolling { get; private set; }
+        internal Color HighlightColor { get; private set; }
+        internal int MaxLines { get; private set; } = int.MaxValue;
+        internal bool HorizontallyScrolling { get; private set; }
 
         public void SetHighlightColor(Color color) => HighlightColor = color;
 
@@ -260,7 +260,7 @@ namespace Android.Widget
 
         public Color CacheColorHint { get; set; }
 
-        public int Selector { get; private set; }
+        internal int Selector { get; private set; }
 
         public void SetSelector(int resID) => Selector = resID;
     }

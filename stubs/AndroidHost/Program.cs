@@ -12,12 +12,13 @@ using AndroidDevice;
 
 var device = (string)null;
 var extras = new Dictionary<string, string>();
-for (int i = 0; i + 1 < args.Length; i += 2)
+for (int i = 0; i < args.Length; i += 2)
 {
-    if (args[i] == "--device")
-        device = args[i + 1];
-    else if (args[i] == "--extra" && args[i + 1].IndexOf('=') is int eq && eq > 0)
-        extras[args[i + 1].Substring(0, eq)] = args[i + 1].Substring(eq + 1);
+    var value = i + 1 < args.Length ? args[i + 1] : null;
+    if (args[i] == "--device" && value != null)
+        device = value;
+    else if (args[i] == "--extra" && value?.IndexOf('=') is int eq && eq > 0)
+        extras[value.Substring(0, eq)] = value.Substring(eq + 1);
     else
     {
         Console.Error.WriteLine($"usage: AndroidHost [--device DIR] [--extra KEY=VALUE ...] (not understood: {args[i]})");

@@ -186,7 +186,6 @@ namespace AndroidDevice
 
         internal void Finish(Activity activity)
         {
-            activity.IsFinishing = true;
             Loop.Post(() =>
             {
                 if (!_activities.Contains(activity))
