@@ -143,7 +143,8 @@ namespace AndroidDevice
                 Loop.Post(() => Open(intent));
                 return;
             }
-            Opened.Add(Describe(intent) ?? throw new InvalidOperationException($"No Activity found to handle Intent {{ act={intent.Action} }}"));
+            var shown = Describe(intent) ?? throw new InvalidOperationException($"No Activity found to handle Intent {{ act={intent.Action} }}");
+            Loop.Post(() => Opened.Add(shown));
         }
 
         static string Describe(Intent intent)

@@ -182,7 +182,7 @@ namespace AndroidDevice
                     return;
                 case WebView web:
                     var native = _phone.NativeViewOf(web) as AWebView;
-                    var page = native != null ? native.PageText : Clean(Regex.Replace((web.Source as HtmlWebViewSource)?.Html ?? (web.Source as UrlWebViewSource)?.Url ?? "", "<[^>]*>", " "));
+                    var page = native != null ? native.PageText : Android.Webkit.HtmlText.Text((web.Source as HtmlWebViewSource)?.Html ?? (web.Source as UrlWebViewSource)?.Url ?? "");
                     var links = native?.Links.Select(link => new Item { Kind = "link", Text = Clean(link.Text), Name = link.Href, Element = web }).ToList();
                     if (page != "")
                         items.Add(new Item { Kind = "web", Text = page, Element = web, Parts = links });
