@@ -1,6 +1,8 @@
 using TelleRo.Helpers;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.Data.SQLiteConfiguration))]
+
 namespace TelleRo.Droid.Data
 {
     public class SQLiteConfiguration : TelleRo.Helpers.SQLiteConfiguration

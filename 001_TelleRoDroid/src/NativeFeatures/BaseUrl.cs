@@ -1,5 +1,7 @@
 using TelleRo.NativeFeatures;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.NativeFeatures.BaseUrl))]
+
 namespace TelleRo.Droid.NativeFeatures
 {
     public class BaseUrl : IBaseUrl

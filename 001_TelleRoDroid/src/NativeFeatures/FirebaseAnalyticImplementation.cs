@@ -4,6 +4,8 @@ using TelleRo.Models;
 using TelleRo.NativeFeatures;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.NativeFeatures.FirebaseAnalyticImplementation))]
+
 namespace TelleRo.Droid.NativeFeatures
 {
     public class FirebaseAnalyticImplementation : IFirebaseAnalytic
@@ -42,8 +44,8 @@ namespace TelleRo.Droid.NativeFeatures
             if (Enable)
             {
                 var firebaseValue = new Android.OS.Bundle();
-                // EventKey.None logs the event with an empty parameter bundle.
-                if (eventKey != EventKey.None)
+                // EventKey.none logs the event with an empty parameter bundle.
+                if (eventKey != EventKey.none)
                 {
                     firebaseValue.PutString(eventKey.ToString(), eventValue);
                 }

@@ -3,6 +3,8 @@ using TelleRo.NativeFeatures;
 using System.Threading;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.NativeFeatures.PickerDialogService))]
+
 namespace TelleRo.Droid.NativeFeatures
 {
     public class PickerDialogService : IPickerDialogService

@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Widget;
-using GARBEVEL.Library.Droid.Social.SharingCenter;
+using static GARBEVEL.Library.Droid.Social.SharingCenter;
 using TelleRo.Droid;
 using TelleRo.Helpers;
 using TelleRo.NativeFeatures;
@@ -15,6 +15,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Environment = Android.OS.Environment;
 using Stream = System.IO.Stream;
+
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.NativeFeatures.Picture))]
 
 namespace TelleRo.Droid.NativeFeatures
 {

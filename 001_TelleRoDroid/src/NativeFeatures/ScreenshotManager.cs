@@ -8,6 +8,8 @@ using Android.Views;
 using TelleRo.NativeFeatures;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.NativeFeatures.ScreenshotManager))]
+
 namespace TelleRo.Droid.NativeFeatures
 {
     public class ScreenshotManager : IScreenshotManager

@@ -3,7 +3,7 @@ using Android.Media;
 using Android.OS;
 using Java.IO;
 using TelleRo.NativeFeatures;
-using GARBEVEL.Library.Droid.Social.SharingCenter;
+using static GARBEVEL.Library.Droid.Social.SharingCenter;
 using Plugin.CurrentActivity;
 using System;
 using Acr.UserDialogs;
@@ -15,6 +15,8 @@ using Xamarin.Forms.Platform.Android;
 using System.IO;
 using System.Threading.Tasks;
 using System.Net.Http;
+
+[assembly: Xamarin.Forms.Dependency(typeof(TelleRo.Droid.NativeFeatures.ShareService))]
 
 namespace TelleRo.Droid.NativeFeatures
 {

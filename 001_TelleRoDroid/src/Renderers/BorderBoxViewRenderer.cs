@@ -47,7 +47,7 @@ namespace TelleRo.Droid.Renderers
                     var canvasRect = canvas.ClipBounds;
                     // Inset by one pixel so the stroke stays inside the clip bounds instead of
                     // being half cut off at the edges.
-                    var borderRect = new Rect(1, 1, canvasRect.Right - 1, canvasRect.Bottom - 1);
+                    var borderRect = new Android.Graphics.Rect(1, 1, canvasRect.Right - 1, canvasRect.Bottom - 1);
 
                     // Fill is drawn first so the border stroke lands on top of it.
                     canvas.DrawRect(canvasRect, paintFill);

@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using TelleRo.Controls;
 
+[assembly: ExportRenderer(typeof(BorderlessEditor), typeof(TelleRo.Droid.Renderers.BorderlessEditorRenderer))]
 namespace TelleRo.Droid.Renderers
 {
     public class BorderlessEditorRenderer : EditorRenderer

@@ -9,6 +9,8 @@ using GARBEVEL.Library.Services;
 using Xamarin.Facebook;
 using Xamarin.Facebook.Login;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GARBEVEL.Library.Droid.Services.FacebookLoginService))]
+
 namespace GARBEVEL.Library.Droid.Services
 {
     /// <summary>

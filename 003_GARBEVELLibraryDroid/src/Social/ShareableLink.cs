@@ -2,6 +2,8 @@ using System;
 using Android.Content;
 using GARBEVEL.Library.Social;
 
+[assembly: Xamarin.Forms.Dependency(typeof(GARBEVEL.Library.Droid.Social.ShareableLink))]
+
 namespace GARBEVEL.Library.Droid.Social
 {
     /// <summary>

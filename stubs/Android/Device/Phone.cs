@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Xamarin.Forms;
@@ -232,6 +233,52 @@ namespace AndroidDevice
         {
             _formsActivity = activity;
             FormsApplication = application;
+            // As on Android, the modal stack belongs to the main page shown: a new main page starts with none.
+            application.NavigationProxy.Inner = new ModalNavigation();
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    application.NavigationProxy.Inner = new ModalNavigation();
+            };
+        }
+
+        /// <summary>The platform's navigation of the application: modal pages over the main page.</summary>
+        sealed class ModalNavigation : INavigation
+        {
+            readonly List<Page> _modals = new List<Page>();
+
+            public IReadOnlyList<Page> ModalStack => _modals.ToList();
+
+            public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+            public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+
+            public Task PushModalAsync(Page page, bool animated)
+            {
+                _modals.Add(page);
+                return Task.CompletedTask;
+            }
+
+            public Task<Page> PopModalAsync() => PopModalAsync(true);
+
+            public Task<Page> PopModalAsync(bool animated)
+            {
+                var page = _modals.LastOrDefault();
+                if (page != null)
+                    _modals.RemoveAt(_modals.Count - 1);
+                return Task.FromResult(page);
+            }
+
+            static Exception Unsupported() => new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+
+            public void InsertPageBefore(Page page, Page before) => throw Unsupported();
+            public Task<Page> PopAsync() => throw Unsupported();
+            public Task<Page> PopAsync(bool animated) => throw Unsupported();
+            public Task PopToRootAsync() => throw Unsupported();
+            public Task PopToRootAsync(bool animated) => throw Unsupported();
+            public Task PushAsync(Page page) => throw Unsupported();
+            public Task PushAsync(Page page, bool animated) => throw Unsupported();
+            public void RemovePage(Page page) => throw Unsupported();
         }
 
         /// <summary>The back button in a Forms activity: the top page first, then the top modal is popped.</summary>

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace TelleRo.Tests
+{
+    /// <summary>
+    /// The site stand-in, started on a free loopback port for one test.
+    /// </summary>
+    public sealed class Site : IDisposable
+    {
+        readonly Process _process;
+
+        public string Url { get; }
+
+        public HttpClient Http { get; }
+
+        Site(Process process, string url)
+        {
+            _process = process;
+            Url = url;
+            Http = new HttpClient { BaseAddress = new Uri(url) };
+        }
+
+        public static Site Start()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var url = $"http://127.0.0.1:{port}";
+            var process = Repo.Start("stubs/Site", "Site", $"--urls {url}", new Dictionary<string, string>());
+            var site = new Site(process, url);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (true)
+            {
+                try
+                {
+                    using var probe = new TcpClient();
+                    probe.Connect(IPAddress.Loopback, port);
+                    return site;
+                }
+                catch (SocketException) when (DateTime.UtcNow < deadline && !process.HasExited)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Http.Dispose();
+            Repo.Stop(_process);
+        }
+    }
+
+    /// <summary>
+    /// The app started through the host against a site, driven by the host's commands.
+    /// </summary>
+    public sealed class Device : IDisposable
+    {
+        readonly Process _process;
+        readonly StringBuilder _log = new StringBuilder();
+
+        public string Folder { get; }
+
+        public string Screen { get; private set; }
+
+        Device(Process process, string folder)
+        {
+            _process = process;
+            Folder = folder;
+        }
+
+        /// <summary>Starts the app on a device folder (a fresh one unless given) and reads its first screen.</summary>
+        public static Device Start(Site site, string folder = null, IDictionary<string, string> settings = null, params string[] extras)
+        {
+            folder ??= Path.Combine(Path.GetTempPath(), "tellero-device-" + Guid.NewGuid().ToString("N"));
+            var env = new Dictionary<string, string>(settings ?? new Dictionary<string, string>()) { ["TELLERO_SITE"] = site.Url };
+            var args = $"--device \"{folder}\"" + string.Concat(extras.Select(x => $" --extra {x}"));
+            var device = new Device(Repo.Start("stubs/AndroidHost", "AndroidHost", args, env), folder);
+            device.Screen = device.ReadScreen();
+            return device;
+        }
+
+        /// <summary>Sends one command and answers the screen printed after it.</summary>
+        public string Do(string command)
+        {
+            _process.StandardInput.WriteLine(command);
+            _process.StandardInput.Flush();
+            return Screen = ReadScreen();
+        }
+
+        /// <summary>Waits until the text shows and answers the screen; fails when it does not.</summary>
+        public string WaitFor(string text)
+        {
+            var screen = Do("wait " + text);
+            if (!screen.Contains(text))
+            {
+                throw new Exception($"\"{text}\" did not show:\n{screen}");
+            }
+            return screen;
+        }
+
+        string ReadScreen()
+        {
+            var block = new StringBuilder();
+            var reading = Task.Run(() =>
+            {
+                string line;
+                while ((line = _process.StandardOutput.ReadLine()) != null)
+                {
+                    _log.AppendLine(line);
+                    block.AppendLine(line);
+                    if (line == "--- end ---")
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            });
+            if (!reading.Wait(TimeSpan.FromSeconds(90)) || !reading.Result)
+            {
+                throw new Exception("The host printed no screen:\n" + _log);
+            }
+            return block.ToString();
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                _process.StandardInput.WriteLine("quit");
+                _process.WaitForExit(5000);
+            }
+            catch (IOException)
+            {
+            }
+            Repo.Stop(_process);
+        }
+    }
+
+    static class Repo
+    {
+        static readonly string Root = FindRoot();
+
+        static readonly string Configuration =
+            typeof(Repo).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>()?.Configuration ?? "Debug";
+
+        static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "TelleRo.sln")))
+            {
+                dir = dir.Parent;
+            }
+            return dir.FullName;
+        }
+
+        public static Process Start(string project, string assembly, string args, IDictionary<string, string> env)
+        {
+            var dll = Path.Combine(Root, project, "bin", Configuration, "net10.0", assembly + ".dll");
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" {args}")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                WorkingDirectory = Path.GetDirectoryName(dll),
+            };
+            foreach (var pair in env)
+            {
+                info.Environment[pair.Key] = pair.Value;
+            }
+            var process = Process.Start(info);
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        public static void Stop(Process process)
+        {
+            if (!process.HasExited)
+            {
+                process.Kill(true);
+                process.WaitForExit(5000);
+            }
+            process.Dispose();
+        }
+    }
+}
