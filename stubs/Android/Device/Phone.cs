@@ -155,7 +155,7 @@ namespace AndroidDevice
                 case Intent.ActionView:
                     return intent.Data?.ToString();
                 case Intent.ActionChooser:
-                    return Describe(intent.Extras?.Get(Intent.ExtraIntent) as Intent);
+                    return $"chooser {intent.Extras?.Get(Intent.ExtraTitle)}: " + Describe(intent.Extras?.Get(Intent.ExtraIntent) as Intent);
                 case Intent.ActionSend:
                     var parts = new[] { Intent.ExtraSubject, Intent.ExtraText, Intent.ExtraStream }
                         .Select(key => intent.Extras?.Get(key)?.ToString())

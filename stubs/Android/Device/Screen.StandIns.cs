@@ -48,8 +48,8 @@ namespace AndroidDevice
         {
             if (verb == "swipe" && (argument == "left" || argument == "right"))
             {
-                var carousel = Reachable().Select(item => item.Element).SelectMany(Ancestors).OfType<CarouselViewControl>()
-                    .FirstOrDefault(c => c.IsSwipeEnabled);
+                var roots = Layers().Select(layer => layer.Root).Reverse().Append(_phone.LeafPage).Where(root => root != null);
+                var carousel = roots.SelectMany(Descendants).OfType<CarouselViewControl>().FirstOrDefault(c => c.IsSwipeEnabled);
                 var count = (carousel?.ItemsSource as ICollection)?.Count ?? carousel?.ItemsSource?.Cast<object>().Count() ?? 0;
                 var position = carousel == null ? -1 : carousel.Position + (argument == "left" ? 1 : -1);
                 if (position >= 0 && position < count)
@@ -66,12 +66,6 @@ namespace AndroidDevice
                     .ToDictionary(pair => pair.Substring(0, pair.IndexOf('=')), pair => (object)pair.Substring(pair.IndexOf('=') + 1)));
                 error = null;
             }
-        }
-
-        static IEnumerable<Element> Ancestors(Element element)
-        {
-            for (var e = element; e != null; e = e.Parent)
-                yield return e;
         }
 
         /// <summary>An Acr.UserDialogs dialog on the screen; the back button taps its last button (Cancel, or the only one).</summary>

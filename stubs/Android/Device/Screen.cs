@@ -165,7 +165,11 @@ namespace AndroidDevice
                     Add(items, "label", label, label.FormattedText?.ToString() ?? label.Text);
                     return;
                 case Button button:
-                    Add(items, "button", button, button.Text);
+                    // A button that shows only a picture is seen, and tapped, as that picture.
+                    if (string.IsNullOrEmpty(button.Text) && button.ImageSource != null)
+                        Add(items, "image", button, FileName(button.ImageSource));
+                    else
+                        Add(items, "button", button, button.Text);
                     return;
                 case ImageButton imageButton:
                     Add(items, "image", imageButton, FileName(imageButton.Source));
