@@ -34,6 +34,7 @@ namespace TelleRo.Views {
             // Runs after InitializeComponent because it sets followIcon, which exists only once
             // the XAML is loaded.
             this.CheckStateFollow();
+            this.CheckLikedPost();
             this._SlideMenu = new DetailSideMenu(this);
             SlideMenu = _SlideMenu;
             NavBar.ShowMenu = () => {
@@ -58,8 +59,8 @@ namespace TelleRo.Views {
             };
             this._NewsDetailViewModel = new global::TelleRo.ViewModels.NewsDetailViewModel(this, news, true);
             this._TheWorksAuthorViewModel = new global::TelleRo.ViewModels.TheWorksAuthorViewModel(this, news, newsByAuthor);
-            // The page binds to the works/author view model, while the like counter and comment
-            // data come from the separate news-detail view model.
+            // The page binds to the works/author view model, while the comment data come from the
+            // separate news-detail view model.
             this.BindingContext = _TheWorksAuthorViewModel;
             // Starts loading the author data; the constructor does not wait for it to finish.
             this._TheWorksAuthorViewModel.GetAuthorData(authorId.ToString());
@@ -117,7 +118,7 @@ namespace TelleRo.Views {
                         if (response != null) {
                             _IsLiked = false;
                             global::TelleRo.App.Current.LikedPostId.Remove(response);
-                            _NewsDetailViewModel.LikeNumber--;
+                            _TheWorksAuthorViewModel.LikeNumber--;
                         }
                     } catch (Exception) {
                         if (_Loading != null) {
@@ -140,7 +141,7 @@ namespace TelleRo.Views {
                             global::TelleRo.App.Current.LikedPostId.Add(response);
                             // The vote id is kept so that a later tap can delete this like.
                             VoteId = response.VoteId;
-                            _NewsDetailViewModel.LikeNumber++;
+                            _TheWorksAuthorViewModel.LikeNumber++;
                         }
                     } catch (Exception) {
                         if (_Loading != null) {
