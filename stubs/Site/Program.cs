@@ -240,6 +240,8 @@ static Dictionary<string, string> OAuthParams(HttpRequest request) =>
 
 static IResult Paged<T>(HttpContext http, List<T> all, int page, int perPage, Func<T, object> json)
 {
+    // As WordPress: a page past the last one is refused.
+    if (page > 1 && (page - 1) * perPage >= all.Count) return Error(400, "rest_post_invalid_page_number", "The page number requested is larger than the number of pages available.");
     http.Response.Headers["X-WP-Total"] = all.Count.ToString();
     http.Response.Headers["X-WP-TotalPages"] = ((all.Count + perPage - 1) / perPage).ToString();
     return Results.Json(all.Skip((page - 1) * perPage).Take(perPage).Select(json));

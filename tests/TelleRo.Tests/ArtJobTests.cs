@@ -65,6 +65,12 @@ namespace TelleRo.Tests
 
             var jpeg = File.ReadAllBytes(Path.Combine(pictures, "Lockscreen Isaiah 4031.jpg"));
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, jpeg.Take(3));
+
+            device.Do("tap Ok");
+            var screen = device.Screen;
+            for (int i = 0; i < 12 && !screen.Contains("dialog:"); i++)
+                screen = device.Do("tap arrow_right_orange.png");
+            Assert.Contains("dialog: Oops | No more lockscreens available | [Ok]", screen);
         }
 
         [Fact]

@@ -227,8 +227,8 @@ namespace TelleRo.ViewModels
 			{
 				SetProperty(ref _CurrentPosition, value);
 
-				// Prev is hidden at index 0 and Next at the last index. With a single item both
-				// are hidden.
+				// Prev is hidden at index 0. Next stays shown at the last index, where it loads the
+				// next page; only a single item hides both.
 				if (_CurrentPosition == 0)
 				{
 					IsPrevVisible = false;
@@ -244,14 +244,7 @@ namespace TelleRo.ViewModels
 				else
 				{
 					IsPrevVisible = true;
-					if (_CurrentPosition == _Items.Count - 1)
-					{
-						IsNextVisible = false;
-					}
-					else
-					{
-						IsNextVisible = true;
-					}
+					IsNextVisible = true;
 				}
 
 				if (Items.Any())
