@@ -354,12 +354,18 @@ namespace AndroidDevice
             if (field == null)
                 return $"no field {name} on the screen";
             var element = (InputView)field.Element;
+            if (!element.IsEnabled)
+                return $"{name} is disabled";
             Focus(element);
-            // Keys go through the native text control where the element has one, as a keyboard's do.
-            if (_phone.NativeViewOf(element) is EditText editText)
-                editText.Text = text;
-            else
-                ((IElementController)element).SetValueFromRenderer(InputView.TextProperty, text);
+            // Keys go through the native text control where the element has one, as a keyboard's do, and come after
+            // the work the focus change posted (a user types once the field has taken the touch).
+            _phone.Loop.Post(() =>
+            {
+                if (_phone.NativeViewOf(element) is EditText editText)
+                    editText.Text = text;
+                else
+                    ((IElementController)element).SetValueFromRenderer(InputView.TextProperty, text);
+            });
             return null;
         }
 
