@@ -276,7 +276,7 @@ namespace TelleRo.Views
 
 							// Keeps the app-wide liked list in step with the server, so
 							// CheckLikedPost shows the right state when the page is reopened.
-							App.Current.LikedPostId.Remove(result);
+							App.Current.LikedPostId.RemoveAll(x => x.VoteId == result.VoteId);
 							_NewsDetailViewModel.LikeNumber--;
 						}
 					}
