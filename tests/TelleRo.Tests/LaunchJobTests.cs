@@ -31,11 +31,13 @@ namespace TelleRo.Tests
             device.Do("tap CONTINUE AS GUEST");
             device.Do("tap CONTINUE AS GUEST");
 
-            var screen = device.WaitFor("page: MainPage");
-
             var latest = JArray.Parse(await site.Http.GetStringAsync(
-                "/wp-json/wp/v2/posts?categories=2332,2333,2343,2300,2301,2344,2339,1301,18,2123,1171,1638,1085&per_page=10"));
-            foreach (var title in latest.Select(post => (string)post["title"]["rendered"]))
+                "/wp-json/wp/v2/posts?categories=2332,2333,2343,2300,2301,2344,2339,1301,18,2123,1171,1638,1085&per_page=10"))
+                .Select(post => (string)post["title"]["rendered"]).ToList();
+            var screen = device.WaitFor(latest.Last());
+
+            Assert.Contains("page: MainPage", screen);
+            foreach (var title in latest)
             {
                 Assert.Contains(title, screen);
             }

@@ -117,7 +117,7 @@ namespace TelleRo.Views {
                         // unchanged.
                         if (response != null) {
                             _IsLiked = false;
-                            global::TelleRo.App.Current.LikedPostId.Remove(response);
+                            global::TelleRo.App.Current.LikedPostId.RemoveAll(x => x.VoteId == response.VoteId);
                             _TheWorksAuthorViewModel.LikeNumber--;
                         }
                     } catch (Exception) {
