@@ -215,6 +215,12 @@ app.MapGet("/{slug}/", (string slug, string json) =>
     });
 });
 
+// ---- the lost-password page of the log-in screen (the app shows it in a web view) ----
+app.MapGet("/wp-login.php", (string action) => action != "lostpassword" ? Results.NotFound() : Results.Content(
+    "<html><body><h1>Lost Password</h1><p>Please enter your username or email address. You will receive an email message with instructions on how to reset your password.</p>" +
+    "<form method=\"post\" action=\"/wp-login.php?action=lostpassword\"><label>Username or Email Address <input name=\"user_login\"></label> <input type=\"submit\" value=\"Get New Password\"></form></body></html>",
+    "text/html"));
+
 app.Run();
 
 // ---- helpers ----
