@@ -268,6 +268,8 @@ namespace AndroidDevice
             var item = Find(Reachable().Where(i => i.Kind != "web"), text, i => i.Key);
             if (item == null)
                 return $"nothing called {text} on the screen";
+            if (Cover(item.Element) is View cover)
+                return TapElement(cover, text);
             switch (item.Kind)
             {
                 case "link":
@@ -280,6 +282,35 @@ namespace AndroidDevice
                 default:
                     return TapElement(item.Element, text);
             }
+        }
+
+        /// <summary>A view drawn over the element's centre that takes the touch: a later sibling of it, or of a layout around it,
+        /// with a tap gesture there. Null when the touch reaches the element.</summary>
+        View Cover(Element element)
+        {
+            if (!(element is View view))
+                return null;
+            var point = view.Bounds.Center;
+            for (; view.Parent is Layout parent; view = parent)
+            {
+                var siblings = _phone.Children(parent).OfType<View>().ToList();
+                foreach (var sibling in siblings.Skip(siblings.IndexOf(view) + 1).Reverse())
+                    if (Taker(sibling, point) is View taker)
+                        return taker;
+                point = point.Offset(parent.Bounds.X, parent.Bounds.Y);
+            }
+            return null;
+        }
+
+        View Taker(View view, Point point)
+        {
+            if (!view.IsVisible || view.InputTransparent || !view.Bounds.Contains(point))
+                return null;
+            var inside = point.Offset(-view.Bounds.X, -view.Bounds.Y);
+            foreach (var child in _phone.Children(view).OfType<View>().Reverse())
+                if (Taker(child, inside) is View taker)
+                    return taker;
+            return view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() ? view : null;
         }
 
         /// <summary>A touch goes to the element or the nearest view around it that takes it: a button, a tap gesture, a list row.</summary>
