@@ -173,7 +173,6 @@ namespace TelleRo.ViewModels
         public ICommand Skip =>
             _Skip ??= new Command(async () =>
             {
-                Next.Execute(null);
                 App.FirebaseAnalytic.TrackEvent(EventName.REGISTER, EventKey.USER_ACTION, "SKIP_FOLLOWING_CATEGORIES_CLICK");
                 await _Navigation.PushModalAsync(new UserPreferencesSecondPage());
             });
