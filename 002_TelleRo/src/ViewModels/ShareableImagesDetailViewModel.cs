@@ -75,11 +75,11 @@ namespace TelleRo.ViewModels
 
                     this.Items.Add(item);
                 }
+                // Set after Items is filled because the setter indexes Items at this position; an
+                // empty list or an out-of-range position throws here.
+                CurrentPosition = position;
             }
             _TotalPosts = totalPosts;
-            // Set after Items is filled because the setter indexes Items at this position; an
-            // empty list or an out-of-range position throws here.
-            CurrentPosition = position;
             _Page = page;
             this.IsEnabled = true;
         }
