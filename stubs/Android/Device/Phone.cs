@@ -454,9 +454,20 @@ namespace AndroidDevice
         IEnumerable<Cell> ShownRows(ListView list)
         {
             var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            int shown = Math.Min(rows.Count, _rows.GetOrCreateValue(list).Window);
+            var state = _rows.GetOrCreateValue(list);
+            int shown = Math.Min(rows.Count, state.Window);
             for (int i = 0; i < shown; i++)
-                yield return rows[i];
+            {
+                // A recycling list makes a new cell at each ask: the row on the screen keeps its cell while it shows the same item.
+                if (list.CachingStrategy != ListViewCachingStrategy.RecycleElement)
+                    yield return rows[i];
+                else
+                {
+                    if (!state.Cells.TryGetValue(i, out var cell) || cell.BindingContext != rows.ListProxy[i])
+                        state.Cells[i] = cell = rows[i];
+                    yield return cell;
+                }
+            }
         }
 
         /// <summary>Scrolling a list to its end brings all its rows onto the screen.</summary>
@@ -470,6 +481,7 @@ namespace AndroidDevice
         {
             public int Window = ScreenRows;
             public readonly HashSet<Cell> Appeared = new HashSet<Cell>();
+            public readonly Dictionary<int, Cell> Cells = new Dictionary<int, Cell>();
         }
     }
 
