@@ -3,9 +3,10 @@
 // built side by side from FlowColumnTemplate; tapping an item runs FlowItemTappedCommand with it. An
 // empty source shows one row from FlowEmptyTemplate, FlowIsLoadingInfinite adds a last row from
 // FlowLoadingTemplate, and the last row appearing runs FlowLoadingCommand while fewer than
-// FlowTotalRecords items are shown.
+// FlowTotalRecords items are shown. Rows that stay the same when the source changes keep their cells.
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
@@ -33,8 +34,13 @@ namespace DLToolkit.Forms.Controls
         static readonly object LoadingRow = new object();
 
         INotifyCollectionChanged _Observed;
+        readonly ObservableCollection<object> _Rows = new ObservableCollection<object>();
 
-        public FlowListView()
+        public FlowListView() : this(ListViewCachingStrategy.RetainElement)
+        {
+        }
+
+        public FlowListView(ListViewCachingStrategy cachingStrategy) : base(cachingStrategy)
         {
             SelectionMode = ListViewSelectionMode.None;
             ItemTemplate = new RowTemplateSelector(this);
@@ -99,8 +105,20 @@ namespace DLToolkit.Forms.Controls
                 rows.Add(EmptyRow);
             if (FlowIsLoadingInfinite && FlowLoadingTemplate != null)
                 rows.Add(LoadingRow);
-            ItemsSource = rows;
+            // Rows that stay the same keep their cells (a cell on the screen appears once); the others are replaced.
+            for (var i = 0; i < rows.Count; i++)
+                if (i >= _Rows.Count)
+                    _Rows.Add(rows[i]);
+                else if (!SameRow(_Rows[i], rows[i]))
+                    _Rows[i] = rows[i];
+            while (_Rows.Count > rows.Count)
+                _Rows.RemoveAt(_Rows.Count - 1);
+            if (ItemsSource != _Rows)
+                ItemsSource = _Rows;
         }
+
+        static bool SameRow(object a, object b) =>
+            a == b || (a is List<object> x && b is List<object> y && x.SequenceEqual(y));
 
         void OnItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
