@@ -285,6 +285,14 @@ namespace AndroidDevice
         /// <summary>A touch goes to the element or the nearest view around it that takes it: a button, a tap gesture, a list row.</summary>
         string TapElement(Element element, string text)
         {
+            // A touch on a span of a label's formatted text goes to that span's tap gesture.
+            var span = (element as Label)?.FormattedText?.Spans.FirstOrDefault(s => !string.IsNullOrWhiteSpace(s.Text)
+                && s.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && text.IndexOf(Clean(s.Text), StringComparison.OrdinalIgnoreCase) >= 0);
+            if (span != null)
+            {
+                span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)element);
+                return null;
+            }
             for (var e = element; e != null && !(e is Page); e = e.Parent)
             {
                 if (e is VisualElement visual && !visual.IsEnabled)
