@@ -375,13 +375,12 @@ namespace TelleRo.Views
 			_NewsDetailViewModel.IsBusy = true;
 			BindingContext = _NewsDetailViewModel;
 
-			// The locally stored post is used when present. Otherwise it is fetched by _PostId,
-			// which is 0 unless the page was opened with a post id.
+			// The locally stored post is used when present. Otherwise it is fetched by its id.
 			var result = NewsTable.Manager.Find(x => x.NewsId == _News.NewsId);
 
 			if (result == null)
 			{
-				result = await _NewsDetailViewModel.GetNewPost(_PostId);
+				result = await _NewsDetailViewModel.GetNewPost(_News.NewsId);
 			}
 
 			_News = result;
