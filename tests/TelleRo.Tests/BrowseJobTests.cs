@@ -64,14 +64,14 @@ namespace TelleRo.Tests
                 Assert.Contains(title, screen);
 
             device.Do("tap " + Title(firstPage.First(post => Has(post, 1085))));
-            Assert.Contains("page: ShareableImagesDetailPage", device.WaitFor("Shareable Images"));
+            Assert.Contains("label: Shareable Images", device.WaitFor("page: ShareableImagesDetailPage"));
             device.Do("back");
             device.Do("tap " + Title(firstPage.First(post => Has(post, 1638))));
             Assert.Contains("DOWNLOAD", device.WaitFor("page: LockscreensDetailPage"));
             device.Do("back");
             var article = Title(firstPage.Skip(1).First(post => !Has(post, 1085) && !Has(post, 1638) && !Has(post, 1171)));
             device.Do("tap " + article);
-            Assert.Contains("label: " + article, device.WaitFor("page: NewsDetailPage"));
+            Assert.Contains("page: NewsDetailPage", device.WaitFor("label: " + article));
         }
 
         [Fact]
@@ -125,7 +125,7 @@ namespace TelleRo.Tests
 
             var first = Title((await Posts(site, "categories=2116")).Last());
             device.Do("tap " + first);
-            Assert.Contains("label: " + first, device.WaitFor("page: NewsDetailPage"));
+            Assert.Contains("page: NewsDetailPage", device.WaitFor("label: " + first));
         }
 
         [Fact]
@@ -218,14 +218,11 @@ namespace TelleRo.Tests
             Assert.DoesNotContain(Title(post), screen);
 
             device.Do("tap " + Title(others[1]));
-            Assert.Contains("label: " + Title(others[1]), device.WaitFor("page: NewsDetailPage"));
+            Assert.Contains("page: NewsDetailPage", device.WaitFor("label: " + Title(others[1])));
         }
 
-        static readonly Dictionary<string, string> FacebookGrace = new Dictionary<string, string>
-        {
-            ["FACEBOOK_TOKEN"] = "fb-grace-token",
-            ["FACEBOOK_EMAIL"] = "grace@mail.example",
-        };
+        // The device's Facebook account is linked to Grace, who follows 76, 2333 and 1171.
+        static readonly Dictionary<string, string> FacebookGrace = new Dictionary<string, string> { ["FACEBOOK_TOKEN"] = "fb-grace-token" };
 
         static Device Guest(Site site, IDictionary<string, string> settings = null)
         {
