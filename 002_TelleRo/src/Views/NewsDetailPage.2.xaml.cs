@@ -51,7 +51,7 @@ namespace TelleRo.Views
 
 		public NewsDetailPage(NewsTable news, bool isTheWorks = false, int postId = 0, int categoryId = 0)
 		{
-			_Loading = UserDialogs.Instance.Loading("Loading...");
+			_Loading = UserDialogs.Instance.Loading("Loading...", null, null, false);
 			_CurrentPage = 1;
 			_UserService = new UserService();
 			_PostService = new PostService();

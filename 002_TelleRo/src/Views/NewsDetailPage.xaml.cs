@@ -39,7 +39,7 @@ namespace TelleRo.Views
 			_UserService = new UserService();
 			// The loading dialog is created here but only shown on OK; Follow recreates it if a
 			// previous close disposed it.
-			_Loading = UserDialogs.Instance.Loading("Loading...");
+			_Loading = UserDialogs.Instance.Loading("Loading...", null, null, false);
 			_News = news;
 			_CategoryId = categoryId;
 
@@ -136,7 +136,7 @@ namespace TelleRo.Views
 		public FollowPopup(List<int> categoryIds, NewsTable news)
 		{
 			_UserService = new UserService();
-			_Loading = UserDialogs.Instance.Loading("Loading...");
+			_Loading = UserDialogs.Instance.Loading("Loading...", null, null, false);
 			_News = news;
 			_CategoryIds = categoryIds;
 

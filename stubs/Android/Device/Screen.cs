@@ -108,6 +108,11 @@ namespace AndroidDevice
             var argument = space < 0 ? "" : line.Substring(space + 1).Trim();
             try
             {
+                // A loading indicator covers the screen: only a dialog over it, or the back button, takes a touch.
+                string loading = null;
+                GetStandInLoading(ref loading);
+                if (loading != null && verb != "back" && verb != "notify" && Dialogs().Count == 0)
+                    return $"the screen is covered by {loading}";
                 switch (verb)
                 {
                     case "tap": return Tap(argument);
