@@ -269,7 +269,8 @@ namespace AndroidDevice
                 dialog.Tap(button);
                 return null;
             }
-            var item = Find(Reachable().Where(i => i.Kind != "web"), text, i => i.Key);
+            var reachable = Reachable().Where(i => i.Kind != "web").ToList();
+            var item = Find(reachable, text, i => i.Key) ?? FindField(reachable.Where(i => i.Kind == "entry" || i.Kind == "editor").ToList(), text);
             if (item == null)
                 return $"nothing called {text} on the screen";
             switch (item.Kind)
@@ -279,11 +280,28 @@ namespace AndroidDevice
                     return null;
                 case "entry":
                 case "editor":
+                    if (Over((View)item.Element) is View over)
+                        return TapElement(over, text);
                     Focus((VisualElement)item.Element);
                     return null;
                 default:
                     return TapElement(item.Element, text);
             }
+        }
+
+        /// <summary>A view drawn over the middle of the element that takes taps: a later sibling of it or of a layout around it.</summary>
+        static View Over(View element)
+        {
+            var point = element.Bounds.Center;
+            for (VisualElement child = element; child.Parent is Layout layout; child = layout)
+            {
+                var siblings = ((ILayoutController)layout).Children.ToList();
+                foreach (var view in siblings.Skip(siblings.IndexOf(child) + 1).OfType<View>())
+                    if (view.IsVisible && view.Bounds.Contains(point) && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                        return view;
+                point = point.Offset(layout.Bounds.X, layout.Bounds.Y);
+            }
+            return null;
         }
 
         /// <summary>A touch goes to the element or the nearest view around it that takes it: a button, a tap gesture, a list row.</summary>
@@ -339,6 +357,10 @@ namespace AndroidDevice
             return space < 0 ? (argument, "") : (argument.Substring(0, space), argument.Substring(space + 1));
         }
 
+        /// <summary>A field by its name; one with neither placeholder nor name is known by the text it shows.</summary>
+        static Item FindField(List<Item> fields, string name) =>
+            Find(fields, name, f => f.Name) ?? Find(fields.Where(f => f.Name == ""), name, f => f.Text);
+
         List<Item> Fields() => Reachable().Where(i => i.Kind == "entry" || i.Kind == "editor").ToList();
 
         string Type(string argument)
@@ -354,7 +376,7 @@ namespace AndroidDevice
             }
             var fields = Fields();
             var (name, text) = SplitField(argument, fields.Select(f => f.Name));
-            var field = Find(fields, name, f => f.Name);
+            var field = FindField(fields, name);
             if (field == null)
                 return $"no field {name} on the screen";
             var element = (InputView)field.Element;
@@ -369,7 +391,7 @@ namespace AndroidDevice
 
         string Enter(string name)
         {
-            var field = Find(Fields(), name, f => f.Name);
+            var field = FindField(Fields(), name);
             if (field == null)
                 return $"no field {name} on the screen";
             if (_phone.NativeViewOf(field.Element) is EditText editText)
