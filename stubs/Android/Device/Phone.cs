@@ -454,9 +454,23 @@ namespace AndroidDevice
         IEnumerable<Cell> ShownRows(ListView list)
         {
             var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            int shown = Math.Min(rows.Count, _rows.GetOrCreateValue(list).Window);
+            var state = _rows.GetOrCreateValue(list);
+            int shown = Math.Min(rows.Count, state.Window);
             for (int i = 0; i < shown; i++)
-                yield return rows[i];
+            {
+                if (list.CachingStrategy != ListViewCachingStrategy.RecycleElement)
+                {
+                    yield return rows[i];
+                    continue;
+                }
+                // A recycling list makes a new cell each time one is asked for; as Android's adapter keeps
+                // a row's view, the device keeps the row's cell while it shows the same item.
+                if (state.Cells.Count <= i)
+                    state.Cells.Add(null);
+                if (state.Cells[i]?.BindingContext != rows.ListProxy[i])
+                    state.Cells[i] = rows[i];
+                yield return state.Cells[i];
+            }
         }
 
         /// <summary>Scrolling a list to its end brings all its rows onto the screen.</summary>
@@ -470,6 +484,7 @@ namespace AndroidDevice
         {
             public int Window = ScreenRows;
             public readonly HashSet<Cell> Appeared = new HashSet<Cell>();
+            public readonly List<Cell> Cells = new List<Cell>();
         }
     }
 
