@@ -104,7 +104,7 @@ namespace TelleRo.Tests
         public string WaitFor(string text)
         {
             var screen = Do("wait " + text);
-            if (!screen.Contains(text))
+            if (!screen.Contains(text) || screen.StartsWith("error: "))
             {
                 throw new Exception($"\"{text}\" did not show:\n{screen}");
             }
