@@ -274,7 +274,8 @@ namespace AndroidDevice
                 dialog.Tap(button);
                 return null;
             }
-            var item = Find(Reachable().Where(i => i.Kind != "web"), text, i => i.Key);
+            var reachable = Reachable().Where(i => i.Kind != "web").ToList();
+            var item = Find(reachable, text, i => i.Key) ?? FindField(reachable.Where(i => i.Kind == "entry" || i.Kind == "editor").ToList(), text);
             if (item == null)
                 return $"nothing called {text} on the screen";
             if (Cover(item.Element) is View cover)
@@ -383,6 +384,10 @@ namespace AndroidDevice
             return space < 0 ? (argument, "") : (argument.Substring(0, space), argument.Substring(space + 1));
         }
 
+        /// <summary>A field by its name; one with neither placeholder nor name is known by the text it shows.</summary>
+        static Item FindField(List<Item> fields, string name) =>
+            Find(fields, name, f => f.Name) ?? Find(fields.Where(f => f.Name == ""), name, f => f.Text);
+
         List<Item> Fields() => Reachable().Where(i => i.Kind == "entry" || i.Kind == "editor").ToList();
 
         string Type(string argument)
@@ -398,7 +403,7 @@ namespace AndroidDevice
             }
             var fields = Fields();
             var (name, text) = SplitField(argument, fields.Select(f => f.Name));
-            var field = Find(fields, name, f => f.Name);
+            var field = FindField(fields, name);
             if (field == null)
                 return $"no field {name} on the screen";
             var element = (InputView)field.Element;
@@ -419,7 +424,7 @@ namespace AndroidDevice
 
         string Enter(string name)
         {
-            var field = Find(Fields(), name, f => f.Name);
+            var field = FindField(Fields(), name);
             if (field == null)
                 return $"no field {name} on the screen";
             if (_phone.NativeViewOf(field.Element) is EditText editText)
