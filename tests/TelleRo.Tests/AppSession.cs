@@ -92,6 +92,30 @@ namespace TelleRo.Tests
             return device;
         }
 
+        /// <summary>Starts the app and continues as a guest, to home with its Latest feed.</summary>
+        public static Device StartAsGuest(Site site, IDictionary<string, string> settings = null)
+        {
+            var device = Start(site, settings: settings);
+            device.WaitFor("CONTINUE AS GUEST");
+            device.Do("tap CONTINUE AS GUEST");
+            device.Do("tap CONTINUE AS GUEST");
+            device.WaitFor("button: READ");
+            return device;
+        }
+
+        /// <summary>Starts the app and signs in with the seed's first user, to home with its Latest feed.</summary>
+        public static Device StartSignedIn(Site site)
+        {
+            var device = Start(site);
+            device.WaitFor("LOG IN OR REGISTER");
+            device.Do("tap LOG IN OR REGISTER");
+            device.Do("type EMAIL grace@example.com");
+            device.Do("type PASSWORD grace123");
+            device.Do("tap LOG IN");
+            device.WaitFor("button: READ");
+            return device;
+        }
+
         /// <summary>Sends one command and answers the screen printed after it.</summary>
         public string Do(string command)
         {

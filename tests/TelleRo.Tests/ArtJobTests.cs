@@ -48,7 +48,7 @@ namespace TelleRo.Tests
         public void ALockscreenDownloadsAsAJpegToPicturesAndAFailedSaveSaysSo()
         {
             using var site = Site.Start();
-            using var device = GuestHome(site);
+            using var device = Device.StartAsGuest(site);
             var list = OpenArt(device, "Lockscreens");
             Assert.True(list.Split("blank-720x1280.png").Length > 10);
             device.Do("tap blank-720x1280.png");
@@ -77,7 +77,7 @@ namespace TelleRo.Tests
         public void AShareableImageIsSavedToDownloadAndSharedThroughTheChooser()
         {
             using var site = Site.Start();
-            using var device = GuestHome(site);
+            using var device = Device.StartAsGuest(site);
             OpenArt(device, "Shareable Images");
             Assert.Contains("label: John 1:16, to share with a friend.", device.Do("tap blank-1080x1080.png"));
             Assert.Contains("label: Deuteronomy 31:8.", device.Do("tap arrow_right_orange.png"));
@@ -88,16 +88,6 @@ namespace TelleRo.Tests
             Assert.Contains($"opened: chooser Share Image: share image/jpg: file://{file}", screen);
             Assert.DoesNotContain("loading:", screen);
             Assert.True(new FileInfo(file).Length > 0);
-        }
-
-        static Device GuestHome(Site site)
-        {
-            var device = Device.Start(site);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("page: MainPage");
-            return device;
         }
 
         static string OpenArt(Device device, string row)

@@ -14,7 +14,7 @@ namespace TelleRo.Tests
         public async Task LikingAnArticleStoresTheVoteAndUnlikingRemovesIt()
         {
             using var site = Site.Start();
-            using var device = SignedIn(site);
+            using var device = Device.StartSignedIn(site);
             device.Do("tap From the Streets to the Choir");
             Assert.Contains("image: dislike_icon.png\nlabel: 0\n", device.WaitFor("button: SHARE"));
 
@@ -35,7 +35,7 @@ namespace TelleRo.Tests
         public async Task FollowingACategoryFromAnArticleAddsItToTheFollowListAndUnfollowingRemovesIt()
         {
             using var site = Site.Start();
-            using var device = SignedIn(site);
+            using var device = Device.StartSignedIn(site);
             device.Do("tap From the Streets to the Choir");
             device.WaitFor("button: SHARE");
 
@@ -58,7 +58,7 @@ namespace TelleRo.Tests
         public async Task CommentsListWithTheirRepliesAndACommentOrReplyIsPosted()
         {
             using var site = Site.Start();
-            using var device = SignedIn(site);
+            using var device = Device.StartSignedIn(site);
             device.Do("tap READ");
             device.WaitFor("button: SHARE");
             device.Do("tap comment_icon");
@@ -115,26 +115,10 @@ namespace TelleRo.Tests
             Assert.Contains("error: You need to login first to add comment is disabled", screen);
         }
 
-        static Device SignedIn(Site site)
-        {
-            var device = Device.Start(site);
-            device.WaitFor("LOG IN OR REGISTER");
-            device.Do("tap LOG IN OR REGISTER");
-            device.Do("type EMAIL grace@example.com");
-            device.Do("type PASSWORD grace123");
-            device.Do("tap LOG IN");
-            device.WaitFor("button: READ");
-            return device;
-        }
-
         /// <summary>A guest on the newest article.</summary>
         static Device Guest(Site site)
         {
-            var device = Device.Start(site);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("button: READ");
+            var device = Device.StartAsGuest(site);
             device.Do("tap READ");
             device.WaitFor("button: SHARE");
             return device;

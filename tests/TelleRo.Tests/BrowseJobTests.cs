@@ -21,7 +21,7 @@ namespace TelleRo.Tests
         public void MenuRowsChangeTheHomeViewAndBackLeavesTheProfileDetailForTheProfile()
         {
             using var site = Site.Start();
-            using var device = SignedInAsGrace(site);
+            using var device = Device.StartSignedIn(site);
 
             device.Do("tap READ");
             device.WaitFor("page: NewsDetailPage");
@@ -50,7 +50,7 @@ namespace TelleRo.Tests
         public async Task LatestLoadsTheNextPageOnScrollAndOpensEachKindOfPost()
         {
             using var site = Site.Start();
-            using var device = Guest(site);
+            using var device = Device.StartAsGuest(site);
             var firstPage = await Posts(site, $"categories={LatestCategories}&per_page=10");
             var thirdPage = Titles(await Posts(site, $"categories={LatestCategories}&per_page=10&page=3"));
 
@@ -78,7 +78,7 @@ namespace TelleRo.Tests
         public async Task FollowingAsksAGuestToLogInAndListsTheFollowedCategoriesOfASignedInUser()
         {
             using var site = Site.Start();
-            using var device = Guest(site, FacebookGrace);
+            using var device = Device.StartAsGuest(site, FacebookGrace);
 
             var screen = device.Do("tap Following");
             Assert.Contains("You are not following any categories.", screen);
@@ -101,7 +101,7 @@ namespace TelleRo.Tests
         public async Task EachCategoryOfTheMenuListsItsPostsUnderItsTitle()
         {
             using var site = Site.Start();
-            using var device = Guest(site);
+            using var device = Device.StartAsGuest(site);
             device.Do("tap hamburger.png");
             device.Do("tap TRENDING");
             device.Do("tap FEATURES");
@@ -132,7 +132,7 @@ namespace TelleRo.Tests
         public async Task ATopicListsAllItsSubTopicsAndAChosenSubTopicOnlyItsOwn()
         {
             using var site = Site.Start();
-            using var device = Guest(site);
+            using var device = Device.StartAsGuest(site);
             device.Do("tap hamburger.png");
             device.Do("tap TOPICS");
             device.Do("tap Faith");
@@ -155,7 +155,7 @@ namespace TelleRo.Tests
         public async Task SearchListsMatchesOrSaysNoneAndOpensAResultThatWasNeverCached()
         {
             using var site = Site.Start();
-            using var device = Guest(site);
+            using var device = Device.StartAsGuest(site);
             device.Do("tap hamburger.png");
             Assert.Contains("Please enter a search term", device.Do("enter SEARCH"));
             device.Do("tap OK");
@@ -183,7 +183,7 @@ namespace TelleRo.Tests
         public async Task AnArticleShowsItsTextAndTheCommentAndLikeCountsOfTheSite()
         {
             using var site = Site.Start();
-            using var device = Guest(site);
+            using var device = Device.StartAsGuest(site);
             var post = (await Posts(site, $"categories={LatestCategories}&per_page=1")).Single();
             var comments = await site.Http.GetAsync($"/wp-json/wp/v2/comments?post={post["id"]}&page=1");
 
@@ -200,7 +200,7 @@ namespace TelleRo.Tests
         public async Task TheAuthorsNameOpensTheProfileWithTheirOtherArticles()
         {
             using var site = Site.Start();
-            using var device = Guest(site);
+            using var device = Device.StartAsGuest(site);
             var post = (await Posts(site, $"categories={LatestCategories}&per_page=1")).Single();
             var others = await Posts(site, $"author={post["author"]}&page=1&per_page=5&exclude={post["id"]}");
             var author = JObject.Parse(await site.Http.GetStringAsync($"/wp-json/wp/v2/users/{post["author"]}"));
@@ -223,25 +223,6 @@ namespace TelleRo.Tests
 
         // The device's Facebook account is linked to Grace, who follows 76, 2333 and 1171.
         static readonly Dictionary<string, string> FacebookGrace = new Dictionary<string, string> { ["FACEBOOK_TOKEN"] = "fb-grace-token" };
-
-        static Device Guest(Site site, IDictionary<string, string> settings = null)
-        {
-            var device = Device.Start(site, settings: settings);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("page: MainPage");
-            return device;
-        }
-
-        static Device SignedInAsGrace(Site site)
-        {
-            var device = Device.Start(site, settings: FacebookGrace);
-            device.WaitFor("LOG IN OR REGISTER");
-            device.Do("tap button_login_with_facebook.png");
-            device.WaitFor("page: MainPage");
-            return device;
-        }
 
         static async Task<List<JToken>> Posts(Site site, string query) =>
             JArray.Parse(await site.Http.GetStringAsync("/wp-json/wp/v2/posts?" + query)).ToList();

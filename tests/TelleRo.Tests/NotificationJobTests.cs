@@ -12,7 +12,7 @@ namespace TelleRo.Tests
         public void ANotificationOpensItsPostInThePageOfItsCategory()
         {
             using var site = Site.Start();
-            using var device = SignedIn(site);
+            using var device = Device.StartSignedIn(site);
 
             var works = Open(device, "post_id=173 category_ids=1171", "label: Seeds");
             Assert.Contains("page: NewsDetailPage", works);
@@ -56,7 +56,7 @@ namespace TelleRo.Tests
         {
             using var site = Site.Start();
             string folder;
-            using (var first = SignedIn(site))
+            using (var first = Device.StartSignedIn(site))
             {
                 folder = first.Folder;
             }
@@ -73,18 +73,6 @@ namespace TelleRo.Tests
         {
             device.Do("notify " + data);
             return device.WaitFor(text);
-        }
-
-        static Device SignedIn(Site site)
-        {
-            var device = Device.Start(site);
-            device.WaitFor("LOG IN OR REGISTER");
-            device.Do("tap LOG IN OR REGISTER");
-            device.Do("type EMAIL grace@example.com");
-            device.Do("type PASSWORD grace123");
-            device.Do("tap LOG IN");
-            device.WaitFor("button: READ");
-            return device;
         }
     }
 }

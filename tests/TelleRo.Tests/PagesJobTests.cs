@@ -13,7 +13,7 @@ namespace TelleRo.Tests
         public void AboutShowsTheOverviewItsIconsOpenTheirPagesAndContactUsMailsTheUsersNameAndCountry()
         {
             using var site = Site.Start();
-            using var device = SignedIn(site);
+            using var device = Device.StartSignedIn(site);
             device.Do("tap hamburger.png");
             device.Do("tap ABOUT");
             Assert.Contains("web: We are a magazine for young adults who want to live out their faith every day.",
@@ -31,7 +31,7 @@ namespace TelleRo.Tests
         public void ContributeShowsItsPageAndBothGuidelinesAndSubmitMailsTheProfilesNameAgeAndCountry()
         {
             using var site = Site.Start();
-            using var device = SignedIn(site);
+            using var device = Device.StartSignedIn(site);
             device.Do("tap hamburger.png");
             device.Do("tap CONTRIBUTE");
             device.WaitFor("web: Write, draw or photograph for us.");
@@ -73,18 +73,6 @@ namespace TelleRo.Tests
             device.Do("tap ABOUT");
             device.WaitFor("button: CONTACT US");
             Assert.Contains("body=Name: \nCountry: \nMessage:", device.Do("tap CONTACT US"));
-        }
-
-        static Device SignedIn(Site site)
-        {
-            var device = Device.Start(site);
-            device.WaitFor("LOG IN OR REGISTER");
-            device.Do("tap LOG IN OR REGISTER");
-            device.Do("type EMAIL grace@example.com");
-            device.Do("type PASSWORD grace123");
-            device.Do("tap LOG IN");
-            device.WaitFor("button: READ");
-            return device;
         }
     }
 }

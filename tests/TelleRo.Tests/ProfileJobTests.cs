@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -17,7 +16,7 @@ namespace TelleRo.Tests
         public async Task TheProfileShowsTheSiteFollowsAndSavesAChangeOnEditProfileAndOnLeavingThroughTheMenu()
         {
             using var site = Site.Start();
-            using var device = SignedInAsGrace(site);
+            using var device = Device.StartSignedIn(site);
 
             var profile = OpenProfile(device);
             Assert.Contains("label: Grace Tan\nbutton: EDIT PROFILE\nrow: DEVOTIONALS | UNFOLLOW |", profile);
@@ -55,7 +54,7 @@ namespace TelleRo.Tests
         public async Task EditProfileSavesNameCountryGenderBirthdayAndALibraryPhotoToTheSite()
         {
             using var site = Site.Start();
-            using var device = SignedInAsGrace(site);
+            using var device = Device.StartSignedIn(site);
             var png = PutPicture(device);
             OpenEditProfile(device);
 
@@ -85,7 +84,7 @@ namespace TelleRo.Tests
         public async Task AnEmptyNameIsRefusedAndACameraPhotoAndItsRemovalAreSaved()
         {
             using var site = Site.Start();
-            using var device = SignedInAsGrace(site);
+            using var device = Device.StartSignedIn(site);
             var png = PutPicture(device);
             OpenEditProfile(device);
 
@@ -109,19 +108,6 @@ namespace TelleRo.Tests
             device.Do("tap SAVE");
             Assert.Equal("", (string)(await User(site))["custom_pic"]);
             Assert.Contains("  image: blank-96x96.png\n  label: Hello, Grace Tan\n", device.Do("tap hamburger.png"));
-        }
-
-        static Device SignedInAsGrace(Site site)
-        {
-            var device = Device.Start(site, settings: new Dictionary<string, string>
-            {
-                ["FACEBOOK_TOKEN"] = "fb-grace-token",
-                ["FACEBOOK_EMAIL"] = "grace@mail.example",
-            });
-            device.WaitFor("LOG IN OR REGISTER");
-            device.Do("tap button_login_with_facebook.png");
-            device.WaitFor("page: MainPage");
-            return device;
         }
 
         static string OpenProfile(Device device)
