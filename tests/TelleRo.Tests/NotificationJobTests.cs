@@ -42,11 +42,7 @@ namespace TelleRo.Tests
         public void AGuestsNotificationOpensNothing()
         {
             using var site = Site.Start();
-            using var device = Device.Start(site);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("button: READ");
+            using var device = Device.StartAsGuest(site);
 
             Assert.Contains("page: MainPage", device.Do("notify post_id=173 category_ids=1171"));
         }

@@ -53,11 +53,7 @@ namespace TelleRo.Tests
         public void DonateOpensTheBrowserFromAnArticleAndFromHomeAndAGuestsMailsCarryNoProfile()
         {
             using var site = Site.Start();
-            using var device = Device.Start(site);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("button: READ");
+            using var device = Device.StartAsGuest(site);
             device.Do("tap READ");
             device.WaitFor("button: SHARE");
             device.Do("tap hamburger.png");

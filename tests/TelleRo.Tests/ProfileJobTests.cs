@@ -40,11 +40,7 @@ namespace TelleRo.Tests
         public void AGuestIsAskedToLogInForTheProfile()
         {
             using var site = Site.Start();
-            using var device = Device.Start(site);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("page: MainPage");
+            using var device = Device.StartAsGuest(site);
             device.Do("tap hamburger.png");
 
             Assert.Contains("dialog:  | You need to login first to see or edit profile. | [OK]", device.Do("tap Hello, Guest"));

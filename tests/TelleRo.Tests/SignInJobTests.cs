@@ -69,11 +69,7 @@ namespace TelleRo.Tests
         public void AGuestSeesTheGuestMenuAndItsLoginLeadsToTheSignInOptions()
         {
             using var site = Site.Start();
-            using var device = Device.Start(site);
-            device.WaitFor("CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.Do("tap CONTINUE AS GUEST");
-            device.WaitFor("page: MainPage");
+            using var device = Device.StartAsGuest(site);
 
             var menu = device.Do("tap hamburger.png");
 
