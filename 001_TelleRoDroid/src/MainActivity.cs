@@ -38,7 +38,9 @@ namespace TelleRo.Droid
             FacebookLoginService.Init(_CallbackManager);
 
             int.TryParse(Intent.GetStringExtra("post_id"), out var postId);
-            var categoryIds = Intent.GetStringExtra("category_ids")?.Split(',')
+            // Blank category ids are none, as App treats them.
+            var categoryIdsExtra = Intent.GetStringExtra("category_ids");
+            var categoryIds = string.IsNullOrWhiteSpace(categoryIdsExtra) ? null : categoryIdsExtra.Split(',')
                 .Where(x => int.TryParse(x, out _)).Select(int.Parse).ToList();
 
             LoadApplication(new App(postId, categoryIds));

@@ -40,6 +40,14 @@ namespace TelleRo.Tests
             Assert.Equal(2, await Likes(site, 171));
             Assert.Contains("image: dislike_icon.png\nlabel: 1\n", device.Do("tap like_icon.png"));
             Assert.Equal(1, await Likes(site, 171));
+
+            // A comment posted from the artist page counts there on the way back.
+            device.Do("tap comment_icon.png");
+            device.Do("type Add a comment... Lovely work");
+            device.Do("enter Add a comment");
+            device.WaitFor("Comment is successfully submitted and waiting for moderation");
+            device.Do("tap OK");
+            Assert.Contains("image: comment_icon.png\nlabel: 2\n", device.Do("back"));
             Assert.Contains("opened: share text/plain: Check out this article \"Psalms in Ink\" | https://blog.example/psalms-in-ink/",
                 device.Do("tap SHARE THIS POST"));
         }
@@ -66,11 +74,12 @@ namespace TelleRo.Tests
             var jpeg = File.ReadAllBytes(Path.Combine(pictures, "Lockscreen Isaiah 4031.jpg"));
             Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, jpeg.Take(3));
 
+            // At the last lockscreen Next is hidden and DOWNLOAD saves it.
             device.Do("tap Ok");
-            var screen = device.Screen;
-            for (int i = 0; i < 12 && !screen.Contains("dialog:"); i++)
-                screen = device.Do("tap arrow_right_orange.png");
-            Assert.Contains("dialog: Oops | No more lockscreens available | [Ok]", screen);
+            for (int i = 0; i < 12 && device.Screen.Contains("arrow_right_orange.png"); i++)
+                device.Do("tap arrow_right_orange.png");
+            Assert.Contains("dialog: Download Image | Success. | [Ok]", device.Do("tap DOWNLOAD"));
+            Assert.True(File.Exists(Path.Combine(pictures, "Lockscreen 1 John 419.jpg")));
         }
 
         [Fact]

@@ -30,6 +30,10 @@ namespace TelleRo.Tests
             var screen = device.Do("tap In The News");
             Assert.Contains("page: MainPage", screen);
             Assert.Contains("label: In The News", screen);
+            // Its article, opened with no category, shows In The News as followed.
+            device.Do("tap READ");
+            device.WaitFor("image: unfollow_icon.png");
+            device.Do("back");
 
             device.Do("tap hamburger.png");
             device.Do("tap Hello");
@@ -143,12 +147,16 @@ namespace TelleRo.Tests
                 Assert.Contains(title, screen);
 
             Assert.Contains("row: BIBLE READING", device.Do("tap ALL"));
-            device.Do("tap BIBLE READING");
-            var own = await Posts(site, "categories=2302");
+            device.Do("tap BATTLING SIN");
+            var own = await Posts(site, "categories=2303");
             screen = device.WaitFor(Title(own.Last()));
-            Assert.Contains("label: BIBLE READING", screen);
+            Assert.Contains("label: BATTLING SIN", screen);
             foreach (var title in Titles(all))
                 Assert.Equal(Titles(own).Contains(title), screen.Contains(title));
+
+            // The article keeps the sub-topic it was opened from, not its first one (BIBLE READING).
+            device.Do("tap " + Title(own.Last()));
+            Assert.Contains("label: BATTLING SIN", device.WaitFor("label: " + Title(own.Last())));
         }
 
         [Fact]

@@ -56,12 +56,17 @@ namespace TelleRo.Tests
             {
                 folder = first.Folder;
             }
-            using var device = Device.Start(site, folder, null, "post_id=112", "category_ids=2333");
+            using (var device = Device.Start(site, folder, null, "post_id=112", "category_ids=2333"))
+            {
+                var post = device.WaitFor("label: Hope After the Flood");
+                Assert.Contains("page: NewsDetailPage", post);
+                Assert.Contains("label: Writings", post);
+                Assert.Contains("page: MainPage", device.Do("back"));
+            }
 
-            var post = device.WaitFor("label: Hope After the Flood");
-            Assert.Contains("page: NewsDetailPage", post);
-            Assert.Contains("label: Writings", post);
-            Assert.Contains("page: MainPage", device.Do("back"));
+            // Blank category ids are none: the post still opens.
+            using var blank = Device.Start(site, folder, null, "post_id=113", "category_ids=");
+            Assert.Contains("page: NewsDetailPage", blank.WaitFor("label: A Second Look at Summer Films"));
         }
 
         /// <summary>Opens a notification and answers the screen once its post shows.</summary>

@@ -227,8 +227,8 @@ namespace TelleRo.ViewModels
 			{
 				SetProperty(ref _CurrentPosition, value);
 
-				// Prev is hidden at index 0. Next stays shown at the last index, where it loads the
-				// next page; only a single item hides both.
+				// Prev is hidden at index 0 and Next at the last index. With a single item both
+				// are hidden.
 				if (_CurrentPosition == 0)
 				{
 					IsPrevVisible = false;
@@ -244,7 +244,14 @@ namespace TelleRo.ViewModels
 				else
 				{
 					IsPrevVisible = true;
-					IsNextVisible = true;
+					if (_CurrentPosition == _Items.Count - 1)
+					{
+						IsNextVisible = false;
+					}
+					else
+					{
+						IsNextVisible = true;
+					}
 				}
 
 				if (Items.Any())

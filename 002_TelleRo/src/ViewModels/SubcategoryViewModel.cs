@@ -321,7 +321,7 @@ namespace TelleRo.ViewModels
                                                              // A multi-category selection passes 0 as the
                                                              // category; otherwise the parsed CategoryId is
                                                              // passed.
-                                                             App.HomePage.Navigation.PushAsync(new NewsDetailPage(news.News, false,
+                                                             App.HomePage.Navigation.PushAsync(new NewsDetailPage(news.News, false, 0,
                                                                  _SelectedSubcategory.CategoryId.Contains(',') ? 0 : Int32.Parse(_SelectedSubcategory.CategoryId)));
                                                          }
                                                      }));

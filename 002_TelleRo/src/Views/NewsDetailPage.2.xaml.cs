@@ -403,12 +403,15 @@ namespace TelleRo.Views
 			if (_CategoryId == 0)
 			{
 				_CategoryId = ParseHelper.CategoryToCategoryId(_News.RawCategories);
+				CheckStateFollow();
 			}
 
 			NavBar.ShowBackButton();
-			// _CategoryId must be a key of CategoriesCanFollow. If it is not, this indexer throws.
-			_NewsDetailViewModel.CategoryName = Constants.CategoriesCanFollow[_CategoryId];
 			_NewsDetailViewModel.SetCommentView(_News, _IsTheWorks);
+			// Set after SetCommentView, which names the post's first category, so the badge shows the
+			// category the page was opened for. _CategoryId must be a key of CategoriesCanFollow. If
+			// it is not, this indexer throws.
+			_NewsDetailViewModel.CategoryName = Constants.CategoriesCanFollow[_CategoryId];
 
 			if (_IsTheWorks)
 			{

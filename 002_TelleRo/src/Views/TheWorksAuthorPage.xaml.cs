@@ -253,6 +253,7 @@ namespace TelleRo.Views {
             // IsBusy drives the activity indicator while the post is fetched.
             _NewsDetailViewModel.IsBusy = true;
             await _NewsDetailViewModel.GetPost(_News);
+            _TheWorksAuthorViewModel.CommentNumber = _NewsDetailViewModel.CommentNumber;
             _NewsDetailViewModel.IsBusy = false;
             // The screenshot is taken only once, on the first appearance after the post has
             // loaded, so the blurred backdrop shows the rendered page; later appearances reuse it.
