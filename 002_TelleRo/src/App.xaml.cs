@@ -395,10 +395,9 @@ namespace TelleRo
                             // list such as "12,40"; both become a sequence of ints.
                             if (categoryIds.Contains(","))
                             {
-                                // CategoryId stays a lazy Select here, so each id is parsed only
-                                // when ParseCategoryPage walks the sequence, not inside this try
-                                // block.
-                                CategoryId = categoryIds.Split(',').Select(x => int.Parse(x));
+                                // Parsed here with ToList, so a blank or non-numeric id throws
+                                // inside this try block.
+                                CategoryId = categoryIds.Split(',').Select(x => int.Parse(x)).ToList();
                             }
                             else
                             {

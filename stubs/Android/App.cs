@@ -1,6 +1,6 @@
 // Stands in for Android's application framework (Mono.Android): Android.App, Android.Content,
 // Android.OS, Android.Net, Android.Preferences, Android.Media and Android.Util as far as the app calls
-// them. Activities, intents and the app's lifecycle are carried out by the device (Device/Phone.cs).
+// them, and AndroidX Core's FileProvider. Activities, intents and the app's lifecycle are carried out by the device (Device/Phone.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -246,7 +246,13 @@ namespace Android.Content
         /// <summary>Broadcasts (the media scanner's) reach no receiver on this device; they go to the log.</summary>
         public virtual void SendBroadcast(Intent intent) => Phone.Log("Broadcast", intent.Action + " " + intent.Data);
 
-        public virtual void StartActivity(Intent intent) => Phone.Current.StartActivity(intent);
+        public virtual void StartActivity(Intent intent)
+        {
+            // As on Android: outside an activity the intent must ask for a new task.
+            if (!(this is Android.App.Activity) && (intent.Flags & ActivityFlags.NewTask) == 0)
+                throw new Android.Util.AndroidRuntimeException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
+            Phone.Current.StartActivity(intent);
+        }
 
         public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
     }
@@ -256,6 +262,7 @@ namespace Android.Content
     {
         GrantReadUriPermission = 1,
         ClearTop = 67108864,
+        NewTask = 268435456,
     }
 
     public class Intent : Java.Lang.Object, IParcelable
@@ -397,6 +404,13 @@ namespace Android.OS
 {
     public interface IParcelable
     {
+    }
+
+    public class FileUriExposedException : Exception
+    {
+        public FileUriExposedException(string message) : base(message)
+        {
+        }
     }
 
     public class Bundle : Java.Lang.Object
@@ -543,10 +557,37 @@ namespace Android.Media
 
 namespace Android.Util
 {
+    public class AndroidRuntimeException : Exception
+    {
+        public AndroidRuntimeException(string message) : base(message)
+        {
+        }
+    }
+
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; }
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    /// <summary>
+    /// A content URI for a file under the external storage, the one root (named "external") that the app's
+    /// Resources/xml/file_paths.xml declares; a file outside it is refused, as FileProvider does.
+    /// </summary>
+    public class FileProvider : Java.Lang.Object
+    {
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+        {
+            var root = Path.GetFullPath(Android.OS.Environment.ExternalStorageDirectory.Path);
+            var path = Path.GetFullPath(file.AbsolutePath);
+            if (!path.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                throw new ArgumentException("Failed to find configured root that contains " + path);
+            var segments = Path.GetRelativePath(root, path).Split(Path.DirectorySeparatorChar).Select(Uri.EscapeDataString);
+            return Android.Net.Uri.Parse($"content://{authority}/external/{string.Join("/", segments)}");
+        }
     }
 }

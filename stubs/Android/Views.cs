@@ -250,6 +250,8 @@ namespace Android.Widget
         }
 
         public Drawable Drawable { get; private set; }
+
+        public void SetImageBitmap(Bitmap bm) => Drawable = new BitmapDrawable(bm);
     }
 
     public class AbsListView : ViewGroup

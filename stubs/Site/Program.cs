@@ -42,15 +42,17 @@ app.MapGet("/oauth1/request", () =>
     return Query($"oauth_token={token}&oauth_token_secret={secret}&oauth_callback_confirmed=true");
 });
 
-app.MapGet("/braralor/authorize", (HttpRequest request, string username, string password) =>
+app.MapGet("/braralor/authorize", (HttpRequest request, string username) =>
 {
+    var password = OAuthParams(request).GetValueOrDefault("x_auth_password");
     if (PendingToken(request) == null) return Error(401, "oauth1_invalid_token", "Invalid request token.");
     var user = db.Users.FirstOrDefault(u => string.Equals(u.Email, username, StringComparison.OrdinalIgnoreCase) && u.Password == password);
     return user == null ? Error(401, "invalid_login", "Email or password is incorrect.") : Grant(request, user, 200);
 });
 
-app.MapGet("/braralor/register", (HttpRequest request, string username, string password, string email) =>
+app.MapGet("/braralor/register", (HttpRequest request, string username, string email) =>
 {
+    var password = OAuthParams(request).GetValueOrDefault("x_auth_password");
     if (PendingToken(request) == null) return Error(401, "oauth1_invalid_token", "Invalid request token.");
     if (string.IsNullOrWhiteSpace(email) || string.IsNullOrEmpty(password)) return Error(400, "invalid_registration", "E-mail and password are required.");
     if (UserByEmail(email) != null) return Error(409, "existing_user_email", "Email address has been registered.");

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using OAuth;
 using TelleRo.Helpers;
+using TelleRo.Models;
 using Xunit;
 
 namespace TelleRo.Tests
@@ -30,12 +31,21 @@ namespace TelleRo.Tests
         [Theory]
         [InlineData("ann@example.com", true)]
         [InlineData("ann.lee-b@example.co.uk", true)]
+        [InlineData("ann+news@example.info", true)]
         [InlineData("ann@example", false)]
         [InlineData("ann example.com", false)]
         [InlineData("ann@exa mple.com", false)]
         public void EmailCheck(string email, bool valid)
         {
             Assert.Equal(valid, email.IsValidEmail());
+        }
+
+        [Fact]
+        public void ACountryCodeNamesItsCountryAndAnUnknownOneNone()
+        {
+            var countries = new List<Country> { new Country { CountryCode = "SG", CountryName = "Singapore" } };
+            Assert.Equal("Singapore", "sg".ToCountryName(countries));
+            Assert.Equal("", "ZZ".ToCountryName(countries));
         }
 
         [Fact]
@@ -56,6 +66,10 @@ namespace TelleRo.Tests
             Assert.Equal("flag", answer.Last().Value);
             Assert.Throws<InvalidOperationException>(() => answer["missing"]);
             Assert.Empty(HttpUtility.ParseQueryString(""));
+
+            var query = new HttpValueCollection { { "a&b=c", "1 2" } }.ToString();
+            Assert.Equal("a%26b%3Dc=1%202", query);
+            Assert.Equal("1 2", HttpUtility.ParseQueryString(query)["a&b=c"]);
         }
 
         [Fact]

@@ -19,14 +19,26 @@ namespace TelleRo.Tests
     public sealed class Site : IDisposable
     {
         readonly Process _process;
+        readonly StringBuilder _log;
 
         public string Url { get; }
 
         public HttpClient Http { get; }
 
-        Site(Process process, string url)
+        /// <summary>What the site has logged, such as each request it was sent.</summary>
+        public string Log
+        {
+            get
+            {
+                lock (_log)
+                    return _log.ToString();
+            }
+        }
+
+        Site(Process process, string url, StringBuilder log)
         {
             _process = process;
+            _log = log;
             Url = url;
             Http = new HttpClient { BaseAddress = new Uri(url) };
         }
@@ -38,8 +50,9 @@ namespace TelleRo.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var url = $"http://127.0.0.1:{port}";
-            var process = Repo.Start("stubs/Site", "Site", $"--urls {url}", new Dictionary<string, string>());
-            var site = new Site(process, url);
+            var log = new StringBuilder();
+            var process = Repo.Start("stubs/Site", "Site", $"--urls {url}", new Dictionary<string, string>(), log, readOutput: true);
+            var site = new Site(process, url, log);
             var deadline = DateTime.UtcNow.AddSeconds(60);
             while (true)
             {
@@ -70,15 +83,27 @@ namespace TelleRo.Tests
     {
         readonly Process _process;
         readonly StringBuilder _log = new StringBuilder();
+        readonly StringBuilder _errors;
 
         public string Folder { get; }
 
+        /// <summary>The device's log (the app's crashes among it).</summary>
+        public string Log
+        {
+            get
+            {
+                lock (_errors)
+                    return _errors.ToString();
+            }
+        }
+
         public string Screen { get; private set; }
 
-        Device(Process process, string folder)
+        Device(Process process, string folder, StringBuilder errors)
         {
             _process = process;
             Folder = folder;
+            _errors = errors;
         }
 
         /// <summary>Starts the app on a device folder (a fresh one unless given) and reads its first screen.</summary>
@@ -87,7 +112,8 @@ namespace TelleRo.Tests
             folder ??= Path.Combine(Path.GetTempPath(), "tellero-device-" + Guid.NewGuid().ToString("N"));
             var env = new Dictionary<string, string>(settings ?? new Dictionary<string, string>()) { ["TELLERO_SITE"] = site.Url };
             var args = $"--device \"{folder}\"" + string.Concat(extras.Select(x => $" --extra {x}"));
-            var device = new Device(Repo.Start("stubs/AndroidHost", "AndroidHost", args, env), folder);
+            var errors = new StringBuilder();
+            var device = new Device(Repo.Start("stubs/AndroidHost", "AndroidHost", args, env, errors), folder, errors);
             device.Screen = device.ReadScreen();
             return device;
         }
@@ -190,7 +216,8 @@ namespace TelleRo.Tests
             return dir.FullName;
         }
 
-        public static Process Start(string project, string assembly, string args, IDictionary<string, string> env)
+        /// <summary>Starts the project's program; the log gets its error output, and its output too when readOutput.</summary>
+        public static Process Start(string project, string assembly, string args, IDictionary<string, string> env, StringBuilder log, bool readOutput = false)
         {
             var dll = Path.Combine(Root, project, "bin", Configuration, "net10.0", assembly + ".dll");
             var info = new ProcessStartInfo("dotnet", $"\"{dll}\" {args}")
@@ -206,8 +233,18 @@ namespace TelleRo.Tests
                 info.Environment[pair.Key] = pair.Value;
             }
             var process = Process.Start(info);
-            process.ErrorDataReceived += (s, e) => { };
+            DataReceivedEventHandler append = (s, e) =>
+            {
+                lock (log)
+                    log.AppendLine(e.Data);
+            };
+            process.ErrorDataReceived += append;
             process.BeginErrorReadLine();
+            if (readOutput)
+            {
+                process.OutputDataReceived += append;
+                process.BeginOutputReadLine();
+            }
             return process;
         }
 

@@ -27,7 +27,7 @@ namespace TelleRo.Tests
             device.Do("tap Psalms in Ink");
             Assert.Contains("web: The Lord is my shepherd", device.Do("tap VIEW"));
             Assert.Contains("web: Green pastures", device.Do("swipe left"));
-            Assert.Contains("web: Still waters", device.Do("tap arrow_right_orange.png"));
+            Assert.Contains("web: Still waters <Psalm 23:2>", device.Do("tap arrow_right_orange.png"));
             device.Do("swipe left");
 
             var artist = device.WaitFor("OTHER WORKS BY");
@@ -94,7 +94,7 @@ namespace TelleRo.Tests
             var screen = device.Do("tap SHARE");
 
             var file = Path.Combine(device.Folder, "sdcard", "Download", "You Are Not Alone.jpg");
-            Assert.Contains($"opened: chooser Share Image: share image/jpg: file://{file}", screen);
+            Assert.Contains("opened: chooser Share Image: share image/jpg: content://com.tellero.droid.fileprovider/external/Download/You%20Are%20Not%20Alone.jpg", screen);
             Assert.DoesNotContain("loading:", screen);
             Assert.True(new FileInfo(file).Length > 0);
         }

@@ -87,6 +87,29 @@ namespace TelleRo.Tests
         }
 
         [Fact]
+        public void CommentsLoadTheirNextPageOnceAndAPostedCommentShowsWithTheNewestPage()
+        {
+            using var site = Site.Start();
+            using var device = Device.StartSignedIn(site);
+            device.Do("notify post_id=112 category_ids=2333");
+            device.WaitFor("label: Hope After the Flood");
+            device.Do("tap comment_icon");
+            device.WaitFor("Flood note 12");
+
+            device.Do("scroll");
+            var all = device.Do("scroll");
+            Assert.Contains("Flood note 01", all);
+            Assert.Single(all.Split("Flood note 12").Skip(1));
+
+            device.Do("type Add a comment... Flood note 13");
+            device.Do("enter Add a comment");
+            device.WaitFor("Comment is successfully submitted and waiting for moderation");
+            var newest = device.Do("tap OK");
+            Assert.Contains("Flood note 13", newest);
+            Assert.Contains("Flood note 12", newest);
+        }
+
+        [Fact]
         public void SharingAnArticleHandsItsTitleAndLinkToTheShareSheet()
         {
             using var site = Site.Start();

@@ -146,7 +146,10 @@ namespace TelleRo.Tests
             foreach (var title in Titles(all))
                 Assert.Contains(title, screen);
 
+            // A sub-topic with no posts (PRAYER) leaves the next one chosen to list its own.
             Assert.Contains("row: BIBLE READING", device.Do("tap ALL"));
+            device.Do("tap PRAYER");
+            device.Do("tap PRAYER");
             device.Do("tap BATTLING SIN");
             var own = await Posts(site, "categories=2303");
             screen = device.WaitFor(Title(own.Last()));

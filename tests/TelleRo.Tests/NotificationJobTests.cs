@@ -36,6 +36,10 @@ namespace TelleRo.Tests
             device.Do("back");
 
             Assert.Contains("page: MainPage", device.Do("notify post_id=abc category_ids=1171"));
+
+            // A trailing comma in the ids opens nothing, and the app does not crash.
+            Assert.Contains("page: MainPage", device.Do("notify post_id=173 category_ids=1171,"));
+            Assert.DoesNotContain("FATAL EXCEPTION", device.Log);
         }
 
         [Fact]

@@ -19,6 +19,9 @@ namespace TelleRo.Tests
             SignIn(device, "grace@example.com", "grace123");
 
             Assert.Contains("label: Hello, Grace Tan", device.Do("tap hamburger.png"));
+            // The password travels in the signed header, never in a request's address.
+            Assert.Contains("/braralor/authorize?username=grace%40example.com", site.Log);
+            Assert.DoesNotContain("grace123", site.Log);
         }
 
         [Fact]
@@ -107,6 +110,7 @@ namespace TelleRo.Tests
             Assert.Equal(("Amy Tan", "SG", "female"), ((string)user["name"], (string)user["country"], (string)user["user_gender"]));
             Assert.Equal(("17", "05", "1990"), ((string)user["birth_day"], (string)user["birth_month"], (string)user["birth_year"]));
             Assert.Equal("76,2333,2332", (string)user["follow_category"]);
+            Assert.DoesNotContain("amy123", site.Log);
         }
 
         [Fact]

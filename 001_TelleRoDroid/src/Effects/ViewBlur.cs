@@ -29,12 +29,14 @@ namespace TelleRo.Droid.Effects
         void BlurView()
         {
             ADWidget.ImageView view = Control as ADWidget.ImageView;
-            // Only ImageView controls are blurred; other controls are left untouched.
-            if (view is null)
+            // Only ImageView controls with a picture loaded are blurred; other controls are left
+            // untouched.
+            if (view is null || view.Drawable is null)
                 return;
             var blurAmount = Element.GetValue(GARBEVELEffects.ViewBlur.BlurAmountProperty);
             // BlurAmount is read as a double and truncated, e.g. 12.7 becomes radius 12.
             ADGraphics.Bitmap b = this.CreateBlurredImage((int)((double)blurAmount), view);
+            view.SetImageBitmap(b);
         }
 
 
@@ -68,6 +70,12 @@ namespace TelleRo.Droid.Effects
 
             //Copy script result into bitmap  
             blurredAllocation.CopyTo(bluredBitmap);
+
+            // The script and its allocations are released once the result is copied out.
+            script.Destroy();
+            blurredAllocation.Destroy();
+            allocation.Destroy();
+            rs.Destroy();
 
             return bluredBitmap;
         }

@@ -37,9 +37,10 @@ namespace TelleRo.Droid.Renderers
                     // Done replaces the newline key, so a Done action finishes editing instead of
                     // inserting a line break.
                     Control.ImeOptions = ImeAction.Done;
-                    // The multi-line IME flag keeps wrapping text across lines while the Done
-                    // action is still shown.
+                    // The multi-line IME flag and no horizontal scrolling keep text wrapping across
+                    // lines while the Done action is still shown.
                     Control.InputType = InputTypes.ClassText | InputTypes.TextFlagImeMultiLine;
+                    Control.SetHorizontallyScrolling(false);
                     // Subscribed on every element change with no matching unsubscribe, so repeated
                     // attaches add duplicate handlers.
                     Control.EditorAction += OnEditorAction;

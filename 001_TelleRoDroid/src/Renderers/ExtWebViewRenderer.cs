@@ -16,10 +16,9 @@ namespace TelleRo.Droid.Renderers
     {
         private readonly Context _Context;
         /// <summary>
-        /// Static, so it holds the most recently attached web view across all renderer instances;
-        /// the client resizes that one, not necessarily its own.
+        /// This renderer's element, which its client resizes.
         /// </summary>
-        private static ExtWebView _XwebView;
+        private ExtWebView _XwebView;
         private WebView _WebView;
 
         public ExtWebViewRenderer(Context context) : base(context)
@@ -41,22 +40,24 @@ namespace TelleRo.Droid.Renderers
             {
                 // The client is installed once, on first attach, so that tapped links are routed
                 // to the external browser.
-                _WebView.SetWebViewClient(new ExtendedWebViewClient(_Context));
+                _WebView.SetWebViewClient(new ExtendedWebViewClient(_Context, this));
             }
         }
 
         private class ExtendedWebViewClient : WebViewClient
         {
             private readonly Context _Context;
+            private readonly ExtWebViewRenderer _Renderer;
 
-            public ExtendedWebViewClient(Context context)
+            public ExtendedWebViewClient(Context context, ExtWebViewRenderer renderer)
             {
                 _Context = context;
+                _Renderer = renderer;
             }
 
             public override async void OnPageFinished(WebView view, string url)
             {
-                if (ExtWebViewRenderer._XwebView != null)
+                if (_Renderer._XwebView != null)
                 {
                     // ContentHeight can still be 0 right after the page finishes; this polls for
                     // up to 10 × 100 ms, about one second, before using whatever height is
@@ -67,7 +68,7 @@ namespace TelleRo.Droid.Renderers
                         await System.Threading.Tasks.Task.Delay(100);
                     };
 
-                    ExtWebViewRenderer._XwebView.HeightRequest = view.ContentHeight;
+                    _Renderer._XwebView.HeightRequest = view.ContentHeight;
                     // Flags the detail article as loaded only after its height has been set.
                     if (App.IsDetailArticleWebviewLoaded == true)
                     {

@@ -41,8 +41,14 @@ namespace TelleRo.Controls
             }
         }
 
+        private NotifyCollectionChangedEventHandler _CollectionChanged;
+
         private static void ItemsChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
+            // The old source no longer changes the children.
+            if (oldvalue is INotifyCollectionChanged oldCollection)
+                oldCollection.CollectionChanged -= ((RepeaterView)bindable)._CollectionChanged;
+
             // A null source returns early and leaves the current children in place.
             if (newvalue == null)
             {
@@ -56,9 +62,18 @@ namespace TelleRo.Controls
             if (newvalue is INotifyCollectionChanged notifyCollection)
             {
                 // New items are appended at the end, not at their collection index; old items
-                // remove the child bound to that instance.
-                notifyCollection.CollectionChanged += (sender, args) =>
+                // remove the child bound to that instance; a reset rebuilds the children.
+                notifyCollection.CollectionChanged += repeater._CollectionChanged = (sender, args) =>
                 {
+                    if (args.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        repeater.Children.Clear();
+                        foreach (var item in (IEnumerable)sender)
+                        {
+                            AddChildView(item, repeater);
+                        }
+                    }
+
                     if (args.NewItems != null)
                     {
                         foreach (var newItem in args.NewItems)

@@ -525,9 +525,9 @@ namespace TelleRo.Helpers
 
         /// <summary>
         /// Builds "k=v&amp;k2=v2". A null key writes the value alone, with no '='. An empty value
-        /// leaves "k=". excludeKeys is checked against the stored key, before any decoding. When
-        /// urlencoded, values pass through Uri.EscapeDataString, so ("q","a b") and (null,"x") give
-        /// "q=a%20b&amp;x".
+        /// leaves "k=". excludeKeys is checked against the stored key, before any encoding. When
+        /// urlencoded, keys and values pass through Uri.EscapeDataString, so ("q","a b") and
+        /// (null,"x") give "q=a%20b&amp;x".
         /// </summary>
         public virtual string ToString(bool urlencoded, System.Collections.IDictionary excludeKeys)
         {
@@ -541,8 +541,8 @@ namespace TelleRo.Helpers
                 if (excludeKeys == null || !excludeKeys.Contains(key))
                 {
                     string val = item.Value;
-                    if (urlencoded)
-                        key = System.Net.WebUtility.UrlDecode(key);
+                    if (urlencoded && key != null)
+                        key = Uri.EscapeDataString(key);
                     if (sb.Length > 0)
                         sb.Append('&');
                     sb.Append(key == null ? string.Empty : (key + "="));

@@ -70,7 +70,7 @@ namespace TelleRo.Helpers
 
 		public static bool IsValidEmail(this string email)
 		{
-			return Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$").Success;
+			return Regex.Match(email, @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$").Success;
 		}
 
 		/// <summary>
@@ -261,7 +261,7 @@ namespace TelleRo.Helpers
 				return string.Empty;
 			}
 
-			return countries.FirstOrDefault(x => x.CountryCode.Equals(countryCode, System.StringComparison.OrdinalIgnoreCase)).CountryName;
+			return countries.FirstOrDefault(x => x.CountryCode.Equals(countryCode, System.StringComparison.OrdinalIgnoreCase))?.CountryName ?? string.Empty;
 		}
 
 		public static string ToAnalyticLink(this string link)

@@ -84,9 +84,9 @@ namespace TelleRo.Services
                     var jsonResult = (await response.Content
                                         .ReadAsStringAsync());
 
-                    var totalCountString = response.Headers
-                        .GetValues("X-WP-Total")
-                        .FirstOrDefault();
+                    var totalCountString = response.Headers.TryGetValues("X-WP-Total", out var totalCountValues)
+                        ? totalCountValues.FirstOrDefault()
+                        : null;
 
                     var result = JsonConvert.DeserializeObject<List<Comment>>(jsonResult);
 

@@ -34,7 +34,7 @@ namespace TelleRo.Services
                             SignatureMethod = OAuthSignatureMethod.HmacSha1,
                             ConsumerKey = Constants.CONSUMER_KEY,
                             ConsumerSecret = Constants.CONSUMER_SECRET,
-                            RequestUrl = "https://portal.example/braralor/authorize?username=" + Uri.EscapeDataString(username ?? string.Empty) + "&password=" + Uri.EscapeDataString(password ?? string.Empty),
+                            RequestUrl = "https://portal.example/braralor/authorize?username=" + Uri.EscapeDataString(username ?? string.Empty),
                             Version = "1.0a",
                             Realm = "portal.example",
                             Token = requestToken["oauth_token"],
@@ -129,7 +129,7 @@ namespace TelleRo.Services
                             SignatureMethod = OAuthSignatureMethod.HmacSha1,
                             ConsumerKey = Constants.CONSUMER_KEY,
                             ConsumerSecret = Constants.CONSUMER_SECRET,
-                            RequestUrl = "https://portal.example/braralor/register?username=" + Uri.EscapeDataString(registration.Email ?? string.Empty) + "&password=" + Uri.EscapeDataString(registration.Password ?? string.Empty) + "&email=" + Uri.EscapeDataString(registration.Email ?? string.Empty),
+                            RequestUrl = "https://portal.example/braralor/register?username=" + Uri.EscapeDataString(registration.Email ?? string.Empty) + "&email=" + Uri.EscapeDataString(registration.Email ?? string.Empty),
                             Version = "1.0a",
                             Realm = "portal.example",
                             Token = oauthToken,
@@ -384,6 +384,8 @@ namespace TelleRo.Services
 
                     return (true, appleLoginStatusCode == System.Net.HttpStatusCode.Created, false);
                 }
+
+                return (false, false, false);
             }
 
             throw new Exception("No internet access");

@@ -572,8 +572,8 @@ namespace TelleRo.Services
                 {
                     string followCategory = string.Empty;
 
-                    // New ids are appended to the cached follow list without checking for
-                    // duplicates. Following 5 when the list is "3,5" sends "3,5,5".
+                    // New ids are appended to the cached follow list once: following 5 when the
+                    // list is "3,5" sends "3,5".
                     if (string.IsNullOrWhiteSpace(currentUser.FollowCategory))
                     {
                         followCategory = categoryId.ToString();
@@ -583,7 +583,7 @@ namespace TelleRo.Services
                         // Example: a cached list "3,7" followed by 12 becomes "3,7,12". The cached
                         // list comes from a fresh remote read done just above, not from an older
                         // local copy.
-                        followCategory = currentUser.FollowCategory + "," + categoryId.ToString();
+                        followCategory = ParseHelper.ParseFollowCategory(ParseHelper.ParseFollowCategory(currentUser.FollowCategory + "," + categoryId.ToString()));
                     }
 
                     var author = new Author

@@ -70,8 +70,9 @@ namespace TelleRo.ViewModels
                 var commentResponse = _CommentResponse;
                 if (commentResponse.Item1 == null)
                 {
-                    // Uses _CurrentPage, not page 1. After load-more has raised the page, a reload
-                    // after a submit fetches that later page.
+                    // Paging starts again at page 1, so a reload after a submit shows the newest
+                    // comments even when load-more had raised the page.
+                    _CurrentPage = 1;
                     commentResponse = await _CommentService.ListComments(_PostId, _CurrentPage);
                 }
                 IsBusy = false;
@@ -172,12 +173,11 @@ namespace TelleRo.ViewModels
                     }
 
                     UserDialogs.Instance.HideLoading();
-                    // AddRange adds the whole _ParentComments list again, not just the new
-                    // parents, so earlier parents appear once more in Items.
-                    Items.AddRange(_ParentComments);
-                    // This compares against Items.Count, which counts parents only, while
-                    // LoadComments compares against the total number of rows read.
-                    _CanLoadMore = count > _Items.Count;
+                    // Only the parents of this page are added; earlier ones are already in Items.
+                    Items.AddRange(_ParentComments.Except(Items).ToList());
+                    // As in LoadComments, more pages exist while the server total exceeds the rows
+                    // read so far.
+                    _CanLoadMore = count > _TotalItemsCount;
                 }
                 UserDialogs.Instance.HideLoading();
 
@@ -241,6 +241,7 @@ namespace TelleRo.ViewModels
             {
                 _ = ex;
                 UserDialogs.Instance.HideLoading();
+                _IsLoadingRemote = false;
                 await UserDialogs.Instance.AlertAsync("Comment failed to submit", "Error", "OK");
             }
             isSendingComment = false;
@@ -290,6 +291,7 @@ namespace TelleRo.ViewModels
             {
                 _ = ex;
                 UserDialogs.Instance.HideLoading();
+                _IsLoadingRemote = false;
                 await UserDialogs.Instance.AlertAsync("Comment failed to submit", "Error", "OK");
             }
             isSendingComment = false;

@@ -212,9 +212,9 @@ namespace TelleRo.ViewModels
             emailBody.AppendLine("Name: " + name);
             emailBody.AppendLine("Country: " + country);
             emailBody.AppendLine("Message:");
+            emailBody.AppendLine(_Message);
 
-            // The subject and body are inserted without URI escaping. The Message property is
-            // never added to the body, so the body ends at the "Message:" label.
+            // The subject and body are inserted without URI escaping.
             Launcher.OpenAsync(new System.Uri($"mailto:{emailAddress}?subject={emailSubject}&body={emailBody}"));
 
         }));

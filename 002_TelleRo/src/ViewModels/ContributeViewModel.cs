@@ -197,6 +197,8 @@ namespace TelleRo.ViewModels
             sb.AppendLine("Name: " + name);
             sb.AppendLine("Age: " + age);
             sb.AppendLine("Country: " + country);
+            sb.AppendLine("Message:");
+            sb.AppendLine(_Message);
             // Subject and body are placed into the URI without escaping, and each AppendLine adds
             // a line break to the body.
             var mailTo = $"mailto:{to}?subject={subject}&body={sb}";

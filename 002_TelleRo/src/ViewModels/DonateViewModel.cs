@@ -61,7 +61,9 @@ namespace TelleRo.ViewModels
         public ICommand DonateCommand => _DonateCommand ?? (_DonateCommand = new Command((obj) =>
         {
             App.FirebaseAnalytic.TrackEvent(EventName.DONATE, EventKey.USER_ACTION, "GIVE_BUTTON_CLICK");
-            // new Uri throws if DonateUrl is still null because the content did not load.
+            // Nothing opens while DonateUrl is unset because the content did not load.
+            if (string.IsNullOrWhiteSpace(DonateUrl))
+                return;
             Browser.OpenAsync(new Uri(DonateUrl));
         }));
         #endregion

@@ -476,10 +476,12 @@ namespace TelleRo.ViewModels
                 // A new source is created so that later loads are not cancelled at once by the old
                 // request.
                 CancellationToken = new CancellationTokenSource();
+                _IsLoadingRemoteFollowing = false;
                 return;
             }
             catch (Exception)
             {
+                _IsLoadingRemoteFollowing = false;
                 return;
             }
         }
@@ -730,6 +732,9 @@ namespace TelleRo.ViewModels
         public ICommand FirstPostTappedCommand => _FirstPostTappedCommand ??
                 (_FirstPostTappedCommand = new Command<object>((obj) =>
                 {
+                    // Nothing opens before a non-empty load has set FirstPost.
+                    if (FirstPost == null)
+                        return;
                     App.HomePage.HideMenu();
                     int categoryId = -1;
                     categoryId = ParseHelper.CategoryToCategoryId(FirstPost.News.RawCategories);
@@ -779,8 +784,8 @@ namespace TelleRo.ViewModels
 
                 App.FirebaseAnalytic.TrackEvent(EventName.ARCHIVE, EventKey.LOAD_MORE_POSTS, "HOMEPAGE");
                 IsLatestLoading = true;
-                // Advanced before the request and kept if the request fails, so that page is
-                // skipped next time.
+                // Advanced before the request and rolled back if the request fails, so that page
+                // is asked for again next time.
                 _CurrentPageLatest += 1;
                 try
                 {
@@ -790,6 +795,8 @@ namespace TelleRo.ViewModels
                 }
                 catch (Exception)
                 {
+                    _CurrentPageLatest -= 1;
+                    _IsLoadingRemoteLatest = false;
                 }
                 IsLatestLoading = false;
             }));

@@ -98,9 +98,10 @@ namespace TelleRo.ViewModels
 					}
 
 					Items.AddRange(tempItems, NotifyCollectionChangedAction.Add);
-					// This steps onto the next item only when the page returned posts; an empty
-					// page leaves the position unchanged.
-					CurrentPosition++;
+					// This steps onto the next item only when the page added posts; an empty page,
+					// or one of posts already listed, leaves the position unchanged.
+					if (tempItems.Any())
+						CurrentPosition++;
 				}
 			}
 			catch (Exception ex)
@@ -312,7 +313,7 @@ namespace TelleRo.ViewModels
 		public ICommand DownloadCommand => _DownloadCommand ??
 			(_DownloadCommand = new Command(async obj =>
 			{
-				App.FirebaseAnalytic.TrackEvent(EventName.LOCKSCREEN, EventKey.DOWNLOAD_BUTTON_CLICK, _Items[_CurrentPosition].Link.ToAnalyticLink());
+				App.FirebaseAnalytic.TrackEvent(EventName.LOCKSCREEN, EventKey.DOWNLOAD_BUTTON_CLICK, _Items.ElementAtOrDefault(_CurrentPosition)?.Link.ToAnalyticLink());
 				IsBusy = true;
 				IsEnabled = false;
 				await SaveImage();

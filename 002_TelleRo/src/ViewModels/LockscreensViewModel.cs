@@ -110,6 +110,9 @@ namespace TelleRo.ViewModels
 			catch
 			{
 				_IsLoadingRemote = false;
+				// A failed later page is asked for again on the next LoadMore.
+				if (!isFirstLoad)
+					_CurrentPage--;
 				await App.HomePage.DisplayAlert("Error", "Load failed", "OK");
 			}
 #pragma warning restore RCS1075 // Avoid empty catch clause that catches System.Exception.

@@ -197,6 +197,9 @@ namespace TelleRo.ViewModels
             catch (Exception ex)
             {
                 _IsLoadingRemote = false;
+                // A failed later page is asked for again on the next LoadMore.
+                if (!isFirstLoad)
+                    _CurrentPage--;
             }
         }
 
@@ -234,8 +237,7 @@ namespace TelleRo.ViewModels
 
                 // load more records
                 IsLoading = true;
-                // The page number advances even if the fetch fails, so a failed page is skipped on
-                // the next request.
+                // The page number advances before the fetch; a failed fetch rolls it back.
                 _CurrentPage++;
                 await GetRemotePosts(10);
                 IsLoading = false;

@@ -112,9 +112,9 @@ namespace TelleRo.ViewModels
                 {
                     currentAvatar = pictureUri.Uri.AbsoluteUri;
                 }
-                // The current picture being the email's gravatar means no custom photo is set, so
+                // No current picture, or the email's gravatar, means no custom photo is set, so
                 // only the two capture options are listed.
-                if (currentAvatar.Equals(ParseHelper.ToGravatar(CrossSecureStorage.Current.GetValue("user_email")), StringComparison.OrdinalIgnoreCase)){
+                if (currentAvatar == null || currentAvatar.Equals(ParseHelper.ToGravatar(CrossSecureStorage.Current.GetValue("user_email")), StringComparison.OrdinalIgnoreCase)){
                     actions = new string[] { "Take Photo", "Choose from Library" };
                 } else {
                     actions = new string[] { "Remove Profile Picture", "Take Photo", "Choose from Library" };

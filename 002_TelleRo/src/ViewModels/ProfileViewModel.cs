@@ -239,6 +239,8 @@ namespace TelleRo.ViewModels
                     UserDialogs.Instance.ShowLoading("Please Wait...");
                     var updateCategory = await _UserService.FollowCategory(_FollowedCategory.ToString());
                     App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(updateCategory.FollowCategory);                
+                    // The saved list is the baseline for the next change made on this screen.
+                    _PrevFollowedCategory = App.Current.CategoryIdFollowed;
                     UserDialogs.Instance.HideLoading();
                     // Flags the change so that other screens can refresh their content.
                     App.Current.IsFollowingChanged = true;

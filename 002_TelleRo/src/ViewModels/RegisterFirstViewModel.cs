@@ -59,15 +59,16 @@ namespace TelleRo.ViewModels
                 }
 
                 return JsonConvert.DeserializeObject<List<Country>>(fileContent);
-            }).ContinueWith(countries =>
+            }).ContinueWith(countries => Device.BeginInvokeOnMainThread(() =>
             {
                 // Checked again because a second call can start before the first one finishes
-                // adding, which would otherwise add the list twice.
+                // adding, which would otherwise add the list twice; on the main thread the two
+                // calls add one after the other.
                 if (!Countries.ToList().Any())
                 {
                     Countries.AddRange(countries.Result);
                 }
-            });
+            }));
         }
 
         public string SelectedCountryCode { get; set; }

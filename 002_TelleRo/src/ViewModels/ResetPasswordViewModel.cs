@@ -11,7 +11,7 @@ namespace TelleRo.ViewModels
 {
     /// <summary>
     /// Changes the signed-in user's password after checking old, new and confirmation entries
-    /// locally.
+    /// locally and the old password against the account.
     /// </summary>
     public class ResetPasswordViewModel : BaseViewModel
     {
@@ -50,8 +50,8 @@ namespace TelleRo.ViewModels
             }
             else
             {
-                // Only the new password is sent to the service, so the old one is checked here
-                // just for being non-blank and different.
+                // Only the new password is sent to the service; the old one is checked here for
+                // being non-blank and different, and against the account before the change.
                 if (_NewPassword.Equals(_OldPassword, StringComparison.Ordinal))
                 {
                     sb.AppendLine("- Old Password must not match with New Password");
@@ -111,6 +111,22 @@ namespace TelleRo.ViewModels
             if (isInputValid)
             {
                 UserDialogs.Instance.ShowLoading("Please Wait...");
+                // The old password must sign the account in before the new one is sent.
+                bool isOldPasswordValid;
+                try
+                {
+                    isOldPasswordValid = await new LoginService().Login(_Email, _OldPassword);
+                }
+                catch (Exception)
+                {
+                    isOldPasswordValid = false;
+                }
+                if (!isOldPasswordValid)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    await UserDialogs.Instance.AlertAsync("- Old Password is incorrect", "Error", "OK");
+                    return;
+                }
                 string passwordReset = await _UserService.ChangePassword(_NewPassword);
                 UserDialogs.Instance.HideLoading();
 

@@ -50,7 +50,13 @@ namespace TelleRo.ViewModels
                 // Only turns IsBusy on; a load-more call leaves the full-page indicator off.
                 IsBusy |= withBusyIndicator;
                 _IsLoadingRemote = true;
-                var postsTuple = await _PostService.SearchPosts(_SearchWord, _CurrentPage);
+                var searchWord = _SearchWord;
+                var postsTuple = await _PostService.SearchPosts(searchWord, _CurrentPage);
+                // A new search started meanwhile: its own request fills the list.
+                if (searchWord != _SearchWord)
+                {
+                    return;
+                }
                 IsBusy = false;
                 if (postsTuple.Item1 != null && postsTuple.Item1.Any())
                 {

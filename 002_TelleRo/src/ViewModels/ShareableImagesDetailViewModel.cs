@@ -196,6 +196,9 @@ namespace TelleRo.ViewModels
                 }
                 catch (Exception)
                 {
+                    this._IsLoadingRemote = false;
+                    this.IsEnabled = true;
+                    this.IsBusy = false;
                 }
             }
         }));

@@ -119,8 +119,8 @@ namespace TelleRo.ViewModels
             }
             catch (Exception ex)
             {
-                // On failure _IsLoadingRemote stays true, and any later LoadMore keeps waiting in
-                // its delay loop.
+                // Cleared on failure too, so a later LoadMore does not wait in its delay loop.
+                this._IsLoadingRemote = false;
                 await App.HomePage.DisplayAlert("Error", "Load failed", "OK");
             }
         }

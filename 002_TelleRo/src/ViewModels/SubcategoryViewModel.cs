@@ -28,7 +28,8 @@ namespace TelleRo.ViewModels
         /// <summary>
         /// Paired with _CounterRemoteCallsFinished so only the latest topic's first remote load
         /// updates the list. With topics A then B chosen quickly, the counter is 2; A's remote call
-        /// finishing first makes the finished count 1, so its results are dropped.
+        /// records the topic it started for, 1, as finished, so its results are dropped whenever
+        /// it ends.
         /// </summary>
         private int _CounterTopicsChanged;
         private int _CounterRemoteCallsFinished;
@@ -174,6 +175,7 @@ namespace TelleRo.ViewModels
         /// </summary>
         public async Task GetRemotePosts(bool isFirstLoad)
         {
+            var topic = _CounterTopicsChanged;
             _IsLoadingRemote = true;
             try
             {
@@ -233,7 +235,7 @@ namespace TelleRo.ViewModels
                     {
                         // Only first loads are counted, so LoadMore calls never shift the match
                         // against _CounterTopicsChanged.
-                        _CounterRemoteCallsFinished++;
+                        _CounterRemoteCallsFinished = topic;
 
                         if (_CounterTopicsChanged == _CounterRemoteCallsFinished)
                         {
@@ -252,7 +254,9 @@ namespace TelleRo.ViewModels
             }
             catch (Exception e)
             {
-                // ignored
+                // A failed later page is asked for again on the next LoadMore.
+                if (!isFirstLoad)
+                    _CurrentPage--;
             }
             finally
             {

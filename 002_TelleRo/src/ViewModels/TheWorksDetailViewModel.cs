@@ -79,7 +79,7 @@ namespace TelleRo.ViewModels
                         strHeaders.Append($"            src=\"" + System.Net.WebUtility.HtmlEncode(item?.Image) + "\"");
                         strHeaders.Append($"            style=\"width: inherit;\"> </div>");
                         strHeaders.Append($"    <div style=\"margin: 15px;\">");
-                        strHeaders.Append($"{item?.Caption ?? ""}");
+                        strHeaders.Append(System.Net.WebUtility.HtmlEncode(item?.Caption ?? ""));
                         strHeaders.Append($"       </div>");
                         strHeaders.Append($"</body>");
                         strHeaders.Append($"</html>");
@@ -129,8 +129,8 @@ namespace TelleRo.ViewModels
                 List<NewsTable> displayItems = new List<NewsTable>();
                 results.Item1.ForEach(displayItems.Add);
                 NewsByAuthor.AddRange(displayItems, System.Collections.Specialized.NotifyCollectionChangedAction.Add);
-                IsBusy = false;
                 await GetRemoteWorksByAuthor(perPage, true);
+                IsBusy = false;
 
             }
             else
@@ -241,17 +241,21 @@ namespace TelleRo.ViewModels
                     }
                     else if (value > 0)
                     {
-                        // A load already in progress blocks a second load and a second navigation.
+                        // A load already in progress blocks a second load and a second navigation;
+                        // the position still moves back off the blank item.
                         if (IsBusy)
+                        {
+                            CurrentPosition--;
                             return;
+                        }
                         // Moves back off the blank item so the last real image stays shown behind
                         // the loading dialog.
                         CurrentPosition--;
                         UserDialogs.Instance.ShowLoading("Please Wait...");
                         IsBusy = true;
-                        // Loading runs off the UI thread; the dialog, analytics and navigation go
-                        // back to the main thread.
-                        Task.Run(async () =>
+                        // Loading runs on the main thread after this setter returns, as its error
+                        // alerts do; the dialog, analytics and navigation follow it there.
+                        Device.BeginInvokeOnMainThread(async () =>
                         {
                             await GetWorksByAuthor(2);
                             Device.BeginInvokeOnMainThread(async () =>
@@ -289,7 +293,9 @@ namespace TelleRo.ViewModels
                 {
                     try
                     {
-                        UserDialogs.Instance.HideLoading();
+                        // While the author's works load, their loading dialog stays.
+                        if (!IsBusy)
+                            UserDialogs.Instance.HideLoading();
                     }
                     catch (Exception)
                     {

@@ -112,8 +112,8 @@ namespace TelleRo.ViewModels
                     {
                         foreach (var item in selectedList)
                         {
-                            // Remove drops one occurrence per call, so an id that was added twice
-                            // is still listed once.
+                            // The parsed list holds each id once, so one Remove per id clears it
+                            // even when it was added twice.
                             currentFollowedList.Remove(item);
                         }
 

@@ -250,21 +250,22 @@ namespace TelleRo.Views
             // Leave Profile View - Save Profile
             var profileViewModelBack = (PrevView ?? MainPage.RootLayout.Children.First()).BindingContext as ProfileViewModel;
             // Profile settings are saved without awaiting when leaving the profile view, so
-            // navigation does not wait for the save.
+            // navigation does not wait for the save; it runs on the main thread, as it shows
+            // dialogs and changes bound values.
             if (profileViewModelBack != null)
-                Task.Run(async () => { await profileViewModelBack.Save(); });
+                Device.BeginInvokeOnMainThread(async () => { await profileViewModelBack.Save(); });
 
             // Enter Profile View - Reload Profile
             var profileView = view as ProfileView;
             // The profile data is only fetched while logged in. When logged out the view keeps
             // whatever BindingContext it already had.
             if (profileView is View && App.Current.IsLogin)
-                Task.Run(async () => { await profileView.ReloadUser(); });
+                Device.BeginInvokeOnMainThread(async () => { await profileView.ReloadUser(); });
             else
             {
                 var profileDetailView = view as ProfileDetailView;
                 if (profileDetailView is View && App.Current.IsLogin)
-                    Task.Run(async () => { await profileDetailView.ReloadUser(); });
+                    Device.BeginInvokeOnMainThread(async () => { await profileDetailView.ReloadUser(); });
                 else
                 {
                     // Enter Latest View - Rfresh latest view
@@ -280,7 +281,7 @@ namespace TelleRo.Views
                         // Enter Contribute View - Reload User
                         var contributeView = view as ContributeView;
                         if (contributeView is ContributeView)
-                            Task.Run(async () =>
+                            Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await contributeView.ReloadUser();
                             });
@@ -289,7 +290,7 @@ namespace TelleRo.Views
                             // Enter About View - Reload User
                             var aboutView = view as AboutView;
                             if (aboutView is AboutView)
-                                Task.Run(async () =>
+                                Device.BeginInvokeOnMainThread(async () =>
                                 {
                                     await aboutView.ReloadUser();
                                 });

@@ -212,11 +212,11 @@ namespace TelleRo.Views
 
         public void ChangeLayout(View view, string title, bool isBack = false)
         {
-            // When leaving a view bound to ProfileViewModel, its user is saved on a background
-            // task. The task is not awaited, so the new view appears before the save ends.
+            // When leaving a view bound to ProfileViewModel, its user is saved on the main thread.
+            // The save is not awaited, so the new view appears before the save ends.
             if (PrevView.BindingContext is ProfileViewModel profileViewModelBack)
             {
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await profileViewModelBack.Save();
                 });
@@ -225,7 +225,7 @@ namespace TelleRo.Views
             if (view is ProfileView profileView)
             {
                 if (App.Current.IsLogin)
-                    Task.Run(async () =>
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         await profileView.ReloadUser();
                     });
@@ -233,7 +233,7 @@ namespace TelleRo.Views
             else if (view is ProfileDetailView profileDetailView)
             {
                 if (App.Current.IsLogin)
-                    Task.Run(async () =>
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         await profileDetailView.ReloadUser();
                     });
@@ -247,14 +247,14 @@ namespace TelleRo.Views
             }
             else if (view is ContributeView contributeView)
             {
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await contributeView.ReloadUser();
                 });
             }
             else if (view is AboutView aboutView)
             {
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     await aboutView.ReloadUser();
                 });

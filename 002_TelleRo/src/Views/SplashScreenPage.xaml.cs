@@ -119,7 +119,7 @@ namespace TelleRo.Views
                 // A notification carrying categories is routed by category; one without categories
                 // but with an id opens a plain news detail. Id 0 means no notification, so nothing
                 // is pushed.
-                if (_IdFromNotification != 0 && categoryIdFormNotification != null)
+                if (_IdFromNotification != 0 && categoryIdFormNotification != null && categoryIdFormNotification.Any())
                 {
                     ParseCategoryPage();
                 }

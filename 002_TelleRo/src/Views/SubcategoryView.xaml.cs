@@ -45,7 +45,8 @@ namespace TelleRo.Views
             App.FirebaseAnalytic.TrackEvent(EventName.TOPICS_FILTER, EventKey.none, string.Empty);
 
             Navigation.PushModalAsync(_SelectSubcategoryView);
-            // Subscribes on every tap, relying on the detach above to avoid duplicate handlers.
+            // Detached first, so a picker closed without a choice does not leave a second handler.
+            _SelectSubcategoryView.SelectedSubcategory -= OnSubcategorySelected;
             _SelectSubcategoryView.SelectedSubcategory += OnSubcategorySelected;
         }
 

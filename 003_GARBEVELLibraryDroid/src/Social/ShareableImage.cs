@@ -33,8 +33,9 @@ namespace GARBEVEL.Library.Droid.Social
             // With no permission manager set, sharing an image does nothing.
             if (manager != null)
             {
-                // The handler is added on every share and never removed, so repeated shares add
-                // more handlers.
+                // The handler is added once per share and removed when the storage permission's
+                // answer arrives, so repeated shares do not add more handlers.
+                manager.PermissionGranted -= PermissionGranted;
                 manager.PermissionGranted += PermissionGranted;
                 manager.RequestPermission(StoragePermission);
             }
@@ -77,12 +78,16 @@ namespace GARBEVEL.Library.Droid.Social
         protected async void PermissionGranted(object sender, PermissionGrantedEventArgs e)
         {
             // Other permission results reaching this handler are ignored.
+            if (e.Permission.Equals(StoragePermission))
+                SharingCenter.PermissionManager.PermissionGranted -= PermissionGranted;
             if (e.Permission.Equals(StoragePermission) && e.IsGranted)
             {
                 try
                 {
                     var httpClient = new HttpClient(new NativeMessageHandler());
                     var response = await httpClient.GetAsync(ImageUri);
+                    // An error status is not written as the image.
+                    response.EnsureSuccessStatusCode();
                     // The download is written before the share starts, so the receiving app finds
                     // a complete file.
                     using (var stream = new FileStream(FilePath, FileMode.Create))

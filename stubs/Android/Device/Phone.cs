@@ -144,6 +144,10 @@ namespace AndroidDevice
                 Loop.Post(() => Open(intent));
                 return;
             }
+            // The app targets API 30: a file:// URI handed to another app is refused (StrictMode).
+            var target = intent.Action == Intent.ActionChooser ? intent.Extras?.Get(Intent.ExtraIntent) as Intent : intent;
+            if (target?.Extras?.Get(Intent.ExtraStream) is Android.Net.Uri stream && stream.ToString().StartsWith("file://", StringComparison.Ordinal))
+                throw new Android.OS.FileUriExposedException(stream + " exposed beyond app through ClipData.Item.getUri()");
             var shown = Describe(intent) ?? throw new InvalidOperationException($"No Activity found to handle Intent {{ act={intent.Action} }}");
             Loop.Post(() => Opened.Add(shown));
         }

@@ -25,7 +25,7 @@ namespace GARBEVEL.Library.Droid.Services.Firebase
 				// Requires FirebaseMessenger.Init to have set Keys; otherwise the catch below
 				// swallows the failure.
 				var oldToken = instanceId.GetToken(FirebaseMessenger.Keys.SenderID, "FCM");
-				instanceId.DeleteToken(oldToken, "FCM");
+				instanceId.DeleteToken(FirebaseMessenger.Keys.SenderID, "FCM");
 				// Deleting the instance ID makes the next token request return a new registration.
 				instanceId.DeleteInstanceId();
 
