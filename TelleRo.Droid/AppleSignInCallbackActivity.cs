@@ -16,9 +16,9 @@ namespace TelleRo.Droid
 
             // Intent.Data holds the redirect URI for the ymi-app scheme; the whole string, query
             // included, goes to the shared sign-in service.
-            var getAppleSignInDataUri = Intent.Data;
+            var appleSignInDataUri = Intent.Data;
 
-            var dataString = getAppleSignInDataUri.ToString();
+            var dataString = appleSignInDataUri.ToString();
             DependencyService.Get<IAppleSignInService>().Callback(dataString);
 
             // Closes at once; NoHistory and SingleTop keep this hop out of the back stack.

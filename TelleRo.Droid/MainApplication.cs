@@ -68,7 +68,7 @@ namespace TelleRo.Droid
         /// <summary>
         /// Used by the runtime when wrapping an existing Java instance; must stay for activation.
         /// </summary>
-        public MainApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer)
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
         }
 

@@ -2,7 +2,7 @@
 
 namespace TelleRo.Droid {
 	
-	// The declarations of the resources that Resource.designer.cs and Resource.2.designer.cs use
+	// The declarations of the resources that Resource.designer.cs and Resource.Styleable.designer.cs use
 	// and do not declare.
 	public partial class Resource {
 		public partial class Styleable {

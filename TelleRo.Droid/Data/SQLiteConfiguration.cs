@@ -14,9 +14,7 @@ namespace TelleRo.Droid.Data
                 // On Android, MyDocuments resolves to the app's private files folder, so the
                 // database is removed with the app.
                 var docFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-                var path = System.IO.Path.Combine(docFolder, "Garbevel2.db3");
-
-                return path;
+                return System.IO.Path.Combine(docFolder, "Garbevel2.db3");
             }
         }
     }

@@ -2,7 +2,7 @@ using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using GARBEVELEffects = TelleRo.Effects;
+using TelleRoEffects = TelleRo.Effects;
 
 using ADroid = Android;
 using ADGraphics = Android.Graphics;
@@ -18,8 +18,8 @@ namespace TelleRo.Droid.Effects
         protected override void OnElementPropertyChanged(System.ComponentModel.PropertyChangedEventArgs args)
         {
             base.OnElementPropertyChanged(args);
-            VisualElement scrollView = Element as VisualElement;
-            if (scrollView == null)
+            VisualElement visualElement = Element as VisualElement;
+            if (visualElement == null)
                 return;
             // Blur reruns only on size changes, once the control has a measured size.
             if (args.PropertyName == "Width" || args.PropertyName == "Height")
@@ -33,7 +33,7 @@ namespace TelleRo.Droid.Effects
             // untouched.
             if (view is null || view.Drawable is null)
                 return;
-            var blurAmount = Element.GetValue(GARBEVELEffects.ViewBlur.BlurAmountProperty);
+            var blurAmount = Element.GetValue(TelleRoEffects.ViewBlur.BlurAmountProperty);
             // BlurAmount is read as a double and truncated, e.g. 12.7 becomes radius 12.
             ADGraphics.Bitmap b = this.CreateBlurredImage((int)((double)blurAmount), view);
             view.SetImageBitmap(b);
@@ -46,7 +46,7 @@ namespace TelleRo.Droid.Effects
             // cast.
             ADGraphics.Bitmap originalBitmap = ((ADGraphics.Drawables.BitmapDrawable)imageView.Drawable).Bitmap;
             // Copies the source so the blur is written to a separate bitmap.
-            ADGraphics.Bitmap bluredBitmap = ADGraphics.Bitmap.CreateBitmap(originalBitmap);
+            ADGraphics.Bitmap blurredBitmap = ADGraphics.Bitmap.CreateBitmap(originalBitmap);
 
             //Create renderscript  
             ADRenderscripts.RenderScript rs = ADRenderscripts.RenderScript.Create(CrossCurrentActivity.Current.AppContext);
@@ -69,7 +69,7 @@ namespace TelleRo.Droid.Effects
             script.ForEach(blurredAllocation);
 
             //Copy script result into bitmap  
-            blurredAllocation.CopyTo(bluredBitmap);
+            blurredAllocation.CopyTo(blurredBitmap);
 
             // The script and its allocations are released once the result is copied out.
             script.Destroy();
@@ -77,7 +77,7 @@ namespace TelleRo.Droid.Effects
             allocation.Destroy();
             rs.Destroy();
 
-            return bluredBitmap;
+            return blurredBitmap;
         }
 
         protected override void OnAttached()

@@ -22,17 +22,17 @@ namespace TelleRo.Droid.NativeFeatures
             _FireBaseAnalytic = activity.FirebaseAnalytic;
         }
 
-        public void TrackPage(string eventValue1, string eventValue2 = null)
+        public void TrackPage(string pageName, string pageSource = null)
         {
             if (Enable)
             {
                 var firebaseValue = new Android.OS.Bundle();
-                firebaseValue.PutString("PAGE_NAME", eventValue1);
+                firebaseValue.PutString("PAGE_NAME", pageName);
 
                 // The source is optional and upper-cased, e.g. "home" is logged as "HOME".
-                if (!string.IsNullOrWhiteSpace(eventValue2))
+                if (!string.IsNullOrWhiteSpace(pageSource))
                 {
-                    firebaseValue.PutString("PAGE_SOURCE", eventValue2.ToUpper());
+                    firebaseValue.PutString("PAGE_SOURCE", pageSource.ToUpper());
                 }
 
                 _FireBaseAnalytic.LogEvent("PAGE_VIEW", firebaseValue);

@@ -58,9 +58,9 @@ namespace TelleRo.Droid.NativeFeatures
                     returnedBitmap.Dispose();
                     fs.Close();
 
-                    var _File = new Java.IO.File(filePath);
+                    var file = new Java.IO.File(filePath);
                     // Broadcasting the scan makes the new file appear in the gallery.
-                    ShareContext.ApplicationContext.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, Android.Net.Uri.FromFile(_File)));
+                    ShareContext.ApplicationContext.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, Android.Net.Uri.FromFile(file)));
 
                     GC.Collect();
 

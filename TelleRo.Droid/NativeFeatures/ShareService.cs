@@ -58,9 +58,9 @@ namespace TelleRo.Droid.NativeFeatures
                 }
 
                 // The name is appended to the Downloads folder, e.g. "verse" gives Download/verse.jpg.
-                var BaseDir = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads + Java.IO.File.Separator + imageName + ".jpg");
+                var imageFile = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads + Java.IO.File.Separator + imageName + ".jpg");
 
-                using (var fs = new FileStream(BaseDir.AbsolutePath, FileMode.Create))
+                using (var fs = new FileStream(imageFile.AbsolutePath, FileMode.Create))
                 {
                     // Encoded as PNG although the name and MIME type say jpg.
                     bitmap.Compress(Bitmap.CompressFormat.Png, 100, fs);
@@ -69,7 +69,7 @@ namespace TelleRo.Droid.NativeFeatures
                 }
 
 
-                _File = new Java.IO.File(BaseDir.AbsolutePath);
+                _File = new Java.IO.File(imageFile.AbsolutePath);
                 // Gallery scan so the saved image is visible to other apps.
                 ShareContext.ApplicationContext.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, Uri.FromFile(_File)));
 
@@ -77,7 +77,7 @@ namespace TelleRo.Droid.NativeFeatures
 
                 // The file goes to the chosen app as a content URI of the app's FileProvider
                 // (Android 7 and later refuse a file URI), which it is allowed to read.
-                intent.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(_Context, "com.tellero.droid.fileprovider", BaseDir));
+                intent.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(_Context, "com.tellero.droid.fileprovider", imageFile));
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);
                 // Started from the application context, so the chooser opens in a new task.
                 _Context.StartActivity(Intent.CreateChooser(intent, "Share Image").AddFlags(ActivityFlags.NewTask));
