@@ -39,7 +39,7 @@ namespace TelleRo.Droid.Renderers
                         {
                             var background = new GradientDrawable();
                             background.SetColor(formsButton.BackgroundColor.ToAndroid());
-                            background.SetCornerRadius((float)formsButton.CornerRadius);
+                            background.SetCornerRadius(formsButton.CornerRadius);
                             // Stroke width is truncated to whole pixels, so a border width of 1.7
                             // draws as 1.
                             background.SetStroke((int)formsButton.BorderWidth, formsButton.BorderColor.ToAndroid());
