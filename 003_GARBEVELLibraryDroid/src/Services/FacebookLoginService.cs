@@ -49,8 +49,8 @@ namespace GARBEVEL.Library.Droid.Services
             {
                 LoginResult loginResult = ev.Result;
 
-                GraphCallback gcb = new GraphCallback();
-                gcb.RequestCompleted += (senderGraph, e) =>
+                GraphCallback graphCallback = new GraphCallback();
+                graphCallback.RequestCompleted += (senderGraph, e) =>
                 {
                     // A Graph error faults the pending login rather than returning a partial
                     // profile.
@@ -102,7 +102,7 @@ namespace GARBEVEL.Library.Droid.Services
                 // These are the profile fields requested from the Graph "me" endpoint; only some
                 // are copied into the login model above.
                 parameters.PutString("fields", "gender,birthday,email,first_name,last_name,name,locale,location,picture");
-                var request = new GraphRequest(loginResult.AccessToken, "me", parameters, HttpMethod.Get, gcb);
+                var request = new GraphRequest(loginResult.AccessToken, "me", parameters, HttpMethod.Get, graphCallback);
                 request.ExecuteAsync();
             };
             // The SDK error and cancel both end the pending task, so LoginAsync never waits

@@ -14,10 +14,10 @@ namespace GARBEVEL.Library.Droid.Services
         /// </summary>
         public event EventHandler<GraphResponseEventArgs> RequestCompleted = delegate {};
 
-        public void OnCompleted(GraphResponse reponse)
+        public void OnCompleted(GraphResponse response)
         {
             // Raised on whichever thread the Graph request completes on.
-            RequestCompleted?.Invoke(this, new GraphResponseEventArgs(reponse));
+            RequestCompleted?.Invoke(this, new GraphResponseEventArgs(response));
         }
     }
 }

@@ -15,9 +15,7 @@ namespace GARBEVEL.Library.Droid.Services.Firebase
 		/// </summary>
 		public override void OnTokenRefresh()
 		{
-			// The message name must match FirebaseMessenger.RefreshedToken or the update is never
-			// received.
-			MessagingCenter.Send(this, "REFRESHED_TOKEN", FirebaseInstanceId.Instance.Token);
+			MessagingCenter.Send(this, FirebaseMessenger.RefreshedToken, FirebaseInstanceId.Instance.Token);
 		}
 	}
 }

@@ -107,14 +107,12 @@ namespace GARBEVEL.Library.Droid.Services.Firebase
 		{
 			// ClearTop brings an existing launch activity to the front instead of stacking a new
 			// one.
-			var intent = CreateLaunchIntent()
+			return CreateLaunchIntent()
 				.PutExtra(SenderIDKey, FirebaseMessenger.Keys.SenderID)
 				.PutExtra(MessageIDKey, message.MessageId)
 				.PutExtra(MessageTimeKey, message.SentTime)
 				.PutExtra(PackageIDKey, message.CollapseKey)
 				.AddFlags(ActivityFlags.ClearTop);
-
-			return intent;
 		}
 
 		/// <summary>

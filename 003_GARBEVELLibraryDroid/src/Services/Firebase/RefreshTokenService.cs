@@ -32,7 +32,7 @@ namespace GARBEVEL.Library.Droid.Services.Firebase
 				var newToken = instanceId.GetToken(FirebaseMessenger.Keys.SenderID, "FCM");
 				// Sent with the same message name as the instance ID service so FirebaseMessenger
 				// handles both.
-				MessagingCenter.Send(this, "REFRESHED_TOKEN", newToken);
+				MessagingCenter.Send(this, FirebaseMessenger.RefreshedToken, newToken);
 			}
 			catch (Exception)
 			{
