@@ -1,377 +1,597 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using Acr.UserDialogs;
-using Newtonsoft.Json.Linq;
-using TelleRo.Helpers;
-using TelleRo.Models;
-using TelleRo.Services;
-using TelleRo.Tables;
-using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Pages;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using Xamarin.Forms.Xaml;
+using Acr.UserDialogs;
+using SlideOverKit;
+using FFImageLoading.Forms;
+using FFImageLoading.Transformations;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+
+using TelleRo.Services;
+using TelleRo.NativeFeatures;
+using TelleRo.Controls;
+using TelleRo.ViewModels;
+using TelleRo.Models;
+using TelleRo.Helpers;
+using TelleRo.Tables;
 
 namespace TelleRo.Views
 {
-	/// <summary>
-	/// Modal popup that confirms following one or more categories for an article, saves the follow
-	/// through UserService and broadcasts the result over MessagingCenter.
-	/// </summary>
-	public class FollowPopup : PopupPage
+	public partial class NewsDetailPage : MenuContainerPage
 	{
-		private readonly UserService _UserService;
-		private readonly int _CategoryId;
-		private readonly List<int> _CategoryIds;
-		private bool _IsFollowed = false;
+		private NewsDetailViewModel _NewsDetailViewModel;
+		private FollowPopup _FollowPopup;
+		private UnfollowPopup _UnfollowPopup;
+		private NewsTable _News;
+		private ObservableRangeCollection<NewsTable> _NewsByAuthor;
 		private IProgressDialog _Loading;
 
-		private Button _CancelButton;
-		private Button _OkButton;
+		private readonly int _PostId;
+		private readonly int _CurrentPage;
+		private readonly DetailSideMenu _SlideMenu;
+		private readonly UserService _UserService;
+		private readonly PostService _PostService;
+		private readonly TapGestureRecognizer _LikeTap;
+		private readonly TapGestureRecognizer _CommentTap;
+		private readonly TapGestureRecognizer _FollowTap;
+		private readonly TapGestureRecognizer _AuthorNameTap;
 
-		private NewsTable _News;
+		private bool _IsFollowing;
+		private bool _IsLiked;
+		private bool _IsTheWorks;
 
-		public FollowPopup(int categoryId, NewsTable news)
+		private int _AuthorId;
+		private int _CategoryId;
+
+		public long VoteId;
+
+		public NewsDetailPage(NewsTable news, bool isTheWorks = false, int postId = 0, int categoryId = 0)
 		{
-			_UserService = new UserService();
-			// The loading dialog is created here but only shown on OK; Follow recreates it if a
-			// previous close disposed it.
 			_Loading = UserDialogs.Instance.Loading("Loading...", null, null, false);
-			_News = news;
+			_CurrentPage = 1;
+			_UserService = new UserService();
+			_PostService = new PostService();
+			_LikeTap = new TapGestureRecognizer();
+			_CommentTap = new TapGestureRecognizer();
+			_FollowTap = new TapGestureRecognizer();
+			_AuthorNameTap = new TapGestureRecognizer();
+			_PostId = postId;
+
+			App.ResetPushNotification();
+
+			_SlideMenu = new DetailSideMenu(this);
+			SlideMenu = _SlideMenu;
+
+			InitializeComponent();
+
+			NavigationPage.SetHasNavigationBar(this, false);
+			_News = news ?? new NewsTable();
 			_CategoryId = categoryId;
+			_IsTheWorks = isTheWorks;
+			BackgroundColor = Color.FromHex("#232323");
 
-			BackgroundColor = new Color(0, 0, 0, 0.5);
+			CheckLikedPost();
+			CheckStateFollow();
 
-			var preLabel = new Controls.SemiBoldLabel
+			NavBar.ShowMenu = ShowMenu;
+			NavBar.BackPressed = async () =>
 			{
-				Text = "YOU ARE NOW FOLLOWING",
-				TextColor = Color.White,
-				FontSize = 16,
-				HorizontalOptions = LayoutOptions.Center,
-				Margin = new Thickness(0, 25, 0, 15)
+				if (_PostId == 0)
+				{
+					await Navigation.PopToRootAsync();
+				}
+				else
+				{
+					App.Current.MainPage = new NavigationPage(App.HomePage)
+					{
+						BarTextColor = Color.White
+					};
+				}
 			};
 
-			var categoryLabel = new Controls.SemiBoldLabel
+			authorName.GestureRecognizers.Add(_AuthorNameTap);
+			commentIcon.GestureRecognizers.Add(_CommentTap);
+			commentBottom.GestureRecognizers.Add(_CommentTap);
+			likeIcon.GestureRecognizers.Add(_LikeTap);
+			followIcon.GestureRecognizers.Add(_FollowTap);
+
+			var headerImage = new CachedImage()
 			{
-				Text = ParseHelper.CategoryToCategoryName(categoryId),
+				Aspect = Aspect.Fill,
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				VerticalOptions = LayoutOptions.FillAndExpand,
+				DownsampleToViewSize = true
+			};
+
+			headerImage.SetBinding(CachedImage.SourceProperty, "ImageUrl");
+			headerImage.SetBinding(IsVisibleProperty, "IsHeaderVisible");
+			headerImage.Success += (sender, e) =>
+			{
+				var width = e.ImageInformation.OriginalWidth;
+				var height = e.ImageInformation.OriginalHeight;
+				var screenWidth = App.Current.MainPage.Width;
+
+				headerImage.WidthRequest = screenWidth;
+				// Scales the original image to the screen width while keeping its aspect ratio.
+				// For example, a 1200x800 image on a 400-wide screen gets a height of 400 / 1200 *
+				// 800 = 266.67. The division is done in floating point because the screen width is
+				// a double.
+				headerImage.HeightRequest = screenWidth / width * height;
+				// The header row's HeightRequest is bound to ImageHeight, so the height is pushed
+				// back to the view model to make the row grow with the loaded image.
+				_NewsDetailViewModel.ImageHeight = headerImage.HeightRequest;
+			};
+
+			var categoryNameLayout = new StackLayout
+			{
+				Padding = 5
+			};
+
+			categoryNameLayout.SetBinding(BackgroundColorProperty, "TextColor");
+
+			var categoryName = new ExtLabel
+			{
 				TextColor = Color.White,
-				VerticalTextAlignment = TextAlignment.Center,
-				HorizontalTextAlignment = TextAlignment.Center,
-				FontSize = 15,
-				HeightRequest = 25,
+				FontSize = 14,
 				HorizontalOptions = LayoutOptions.Center,
 				VerticalOptions = LayoutOptions.Center
 			};
 
-			var categoryStacklayout = new StackLayout
-			{
-				HorizontalOptions = LayoutOptions.Center,
-				VerticalOptions = LayoutOptions.Center,
-				BackgroundColor = Color.FromHex(ParseHelper.CategoryToBackground(categoryId)),
-				Padding = new Thickness(20, 10),
-				Margin = new Thickness(0, 0, 0, 10),
-				Spacing = 0,
-				Children = {
-					categoryLabel
-				}
-			};
+			categoryName.SetBinding(Label.TextProperty, "CategoryName");
+			categoryNameLayout.Children.Add(categoryName);
 
-			_CancelButton = new Controls.WhiteButton
-			{
-				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Text = "CANCEL",
-				FontSize = 14,
-				HeightRequest = 50
-			};
-
-			_OkButton = new Controls.OrangeButton
-			{
-				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Text = "OK",
-				HeightRequest = 50
-			};
-
-			var gridLayout = new Grid()
-			{
-				ColumnSpacing = 0,
-				RowDefinitions = {
-					new RowDefinition {Height = GridLength.Auto}
-				},
-				ColumnDefinitions = {
-					new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) },
-					new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) }
-				},
-				VerticalOptions = LayoutOptions.EndAndExpand
-			};
-
-			gridLayout.Children.Add(_CancelButton, 0, 0);
-			gridLayout.Children.Add(_OkButton, 1, 0);
-
-			var content = new StackLayout
-			{
-				BackgroundColor = Color.FromHex("232323"),
-				HorizontalOptions = LayoutOptions.Center,
-				VerticalOptions = LayoutOptions.Center,
-				WidthRequest = 300,
-				HeightRequest = 170,
-				Margin = 20,
-				Spacing = 0,
-				Children = {
-					preLabel,
-					categoryStacklayout,
-					gridLayout
-				}
-			};
-
-			Content = content;
+			headerLayout.Children.Add(headerImage,
+				Constraint.Constant(0),
+				Constraint.Constant(0),
+				Constraint.RelativeToParent(parent => parent.Width),
+				Constraint.RelativeToParent(parent => parent.Height));
+			headerLayout.Children.Add(categoryNameLayout,
+				Constraint.RelativeToParent(parent =>
+				{
+					// Centres the badge horizontally by measuring its requested width against the
+					// parent. Half the badge width is subtracted from the parent's midpoint.
+					return (parent.Width / 2) - (categoryNameLayout.Measure(parent.Width, parent.Height).Request.Width / 2);
+				}), Constraint.RelativeToView(headerImage, (parent, view) =>
+				{
+					// Places the category badge 15 units above the bottom edge of the header
+					// image, so it overlaps the image's lower border.
+					return (headerImage.Y + headerImage.Height) - 15;
+				}));
 		}
 
-		/// <summary>
-		/// Multi-category variant: the label and colour show only the first id, so an empty list
-		/// throws at First() during construction.
-		/// </summary>
-		public FollowPopup(List<int> categoryIds, NewsTable news)
+		private void OnWebViewNavigating(object sender, WebNavigatingEventArgs e)
 		{
-			_UserService = new UserService();
-			_Loading = UserDialogs.Instance.Loading("Loading...", null, null, false);
-			_News = news;
-			_CategoryIds = categoryIds;
-
-			BackgroundColor = new Color(0, 0, 0, 0.5);
-
-			var preLabel = new Controls.SemiBoldLabel
+			// Only https links are caught here. The navigation is cancelled in finally, so the web
+			// view stays on the article even if building the Uri or launching the browser throws.
+			// Links with other schemes keep loading inside the web view.
+			if (e.Url.StartsWith("https", StringComparison.Ordinal))
 			{
-				Text = "YOU ARE NOW FOLLOWING",
-				TextColor = Color.White,
-				FontSize = 16,
-				HorizontalOptions = LayoutOptions.Center,
-				Margin = new Thickness(0, 25, 0, 15)
-			};
-
-			var categoryLabel = new Controls.SemiBoldLabel
-			{
-				Text = ParseHelper.CategoryToCategoryName(categoryIds.First()),
-				TextColor = Color.White,
-				VerticalTextAlignment = TextAlignment.Center,
-				HorizontalTextAlignment = TextAlignment.Center,
-				FontSize = 15,
-				HeightRequest = 25,
-				HorizontalOptions = LayoutOptions.Center,
-				VerticalOptions = LayoutOptions.Center
-			};
-
-			var categoryStacklayout = new StackLayout
-			{
-				HorizontalOptions = LayoutOptions.Center,
-				VerticalOptions = LayoutOptions.Center,
-				BackgroundColor = Color.FromHex(ParseHelper.CategoryToBackground(categoryIds.First())),
-				Padding = new Thickness(20, 10),
-				Margin = new Thickness(0, 0, 0, 10),
-				Spacing = 0,
-				Children = {
-					categoryLabel
+				try
+				{
+					// This call is not awaited, so an error raised later by the launch is not seen
+					// here.
+					Launcher.OpenAsync(new Uri(e.Url));
 				}
-			};
-
-			_CancelButton = new Controls.WhiteButton
-			{
-				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Text = "CANCEL",
-				FontSize = 14,
-				HeightRequest = 50
-			};
-
-			_OkButton = new Controls.OrangeButton
-			{
-				HorizontalOptions = LayoutOptions.FillAndExpand,
-				Text = "OK",
-				HeightRequest = 50
-			};
-
-			var gridLayout = new Grid()
-			{
-				ColumnSpacing = 0,
-				RowDefinitions = {
-					new RowDefinition {Height = GridLength.Auto}
-				},
-				ColumnDefinitions = {
-					new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) },
-					new ColumnDefinition { Width = new GridLength(0.5, GridUnitType.Star) }
-				},
-				VerticalOptions = LayoutOptions.EndAndExpand
-			};
-
-			gridLayout.Children.Add(_CancelButton, 0, 0);
-			gridLayout.Children.Add(_OkButton, 1, 0);
-
-			var content = new StackLayout
-			{
-				BackgroundColor = Color.FromHex("232323"),
-				HorizontalOptions = LayoutOptions.Center,
-				VerticalOptions = LayoutOptions.Center,
-				WidthRequest = 300,
-				HeightRequest = 170,
-				Margin = 20,
-				Spacing = 0,
-				Children = {
-					preLabel,
-					categoryStacklayout,
-					gridLayout
+				finally
+				{
+					e.Cancel = true;
 				}
-			};
-
-			Content = content;
+			}
 		}
 
-		protected override void OnAppearing()
+		private async void OnFollowTapped(object sender, EventArgs e)
+		{	
+			if (App.Current.IsLogin)
+			{
+				// Hides the page content and shows the blurred screenshot behind the popup. The
+				// "ClosePopup" handler restores the content.
+				layoutRoot.IsVisible =  false;
+				NavBar.IsVisible = false;
+				blurScreenImage.IsVisible = true;
+
+				if (!_IsFollowing)
+				{
+					// The popup is created on first use and reused afterwards, so later taps keep
+					// the category and news passed at that time.
+					_FollowPopup = _FollowPopup ?? new FollowPopup(_CategoryId, _News);
+					await PopupNavigation.Instance.PushAsync(_FollowPopup);
+				}
+				else
+				{
+					_UnfollowPopup = _UnfollowPopup ?? new UnfollowPopup(_CategoryId, _News);
+					await PopupNavigation.Instance.PushAsync(_UnfollowPopup);
+				}
+			}
+			else
+			{
+				App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.GUEST_FOLLOW_CATEGORY_CLICK, ParseHelper.ToAnalyticLink(_News.Link));
+				await UserDialogs.Instance.AlertAsync("You need to login first to follow the category.");
+			}
+		}
+
+		private async void OnAuthorNameTapped(object sender, EventArgs e)
+		{
+			App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.AUTHOR_PROFILE_CLICK, ParseHelper.ToAnalyticLink(_News.Link));
+
+			// Navigation is gated on a global flag that is cleared here, so a second tap does
+			// nothing until the flag is set again elsewhere.
+			if (App.IsWebViewLoaded)
+			{
+				App.IsWebViewLoaded = false;
+
+				if (!_IsTheWorks)
+				{
+					await Navigation.PushAsync(new AuthorProfilePage(_NewsDetailViewModel.AuthorId, _News.NewsId, _NewsDetailViewModel.AuthorName));
+				}
+				else
+				{
+					UserDialogs.Instance.ShowLoading("Loading...");
+
+					// Works by the same author are fetched two per page before their page opens.
+					await GetWorksByAuthor(2);
+
+					UserDialogs.Instance.HideLoading();
+
+					await Navigation.PushAsync(new TheWorksAuthorPage(_NewsByAuthor, _News, _AuthorId));
+ 				}
+			}
+		}
+
+		private async void OnCommentTapped(object sender, EventArgs e)
+		{
+			App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.VIEW_COMMENTS, ParseHelper.ToAnalyticLink(_News.Link));
+			await Navigation.PushAsync(new CommentPage(_News.NewsId, _NewsDetailViewModel.CommentResponse, _News));
+		}
+
+		private async void OnLikeTapped(object sender, EventArgs e)
+		{
+			if (App.Current.IsLogin)
+			{
+				_Loading = _Loading ?? UserDialogs.Instance.Loading("Loading...");
+				_Loading.Show();
+
+				if (_IsLiked)
+				{
+					try
+					{
+						// The vote is removed by the VoteId stored when the like was made or
+						// found.
+						var result = await _UserService.DeleteLike(VoteId);
+
+						// The loading dialog is disposed and cleared after each request.
+						// OnLikeTapped then creates a new one on the next tap.
+						_Loading?.Hide();
+						_Loading?.Dispose();
+						_Loading = null;
+
+						if (result != null)
+						{
+							_IsLiked = false;
+
+							App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.UNLIKE_ARTICLE_SUCCESS, ParseHelper.ToAnalyticLink(_News.Link));
+
+							// Keeps the app-wide liked list in step with the server, so
+							// CheckLikedPost shows the right state when the page is reopened.
+							App.Current.LikedPostId.RemoveAll(x => x.VoteId == result.VoteId);
+							_NewsDetailViewModel.LikeNumber--;
+						}
+					}
+					catch (Exception)
+					{
+						_Loading?.Hide();
+						_Loading?.Dispose();
+						_Loading = null;
+
+						await DisplayAlert("Error", "Fail to dislike article.", "Ok");
+					}
+				}
+				else
+				{
+					try
+					{
+						var result = await _UserService.LikePost(_News.NewsId);
+
+						_Loading?.Hide();
+						_Loading?.Dispose();
+						_Loading = null;
+
+						if (result != null)
+						{
+							_IsLiked = true;
+							App.Current.LikedPostId.Add(result);
+							VoteId = result.VoteId;
+							_NewsDetailViewModel.LikeNumber++;
+
+							App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.LIKE_ARTICLE_SUCCESS, ParseHelper.ToAnalyticLink(_News.Link));
+						}
+					}
+					catch (Exception)
+					{
+						_Loading?.Hide();
+						_Loading?.Dispose();
+						_Loading = null;
+
+						await DisplayAlert("Error", "Fail to like article.", "Ok");
+					}
+				}
+
+				// Runs after both success and failure, so the icon always reflects _IsLiked. A
+				// failed request leaves it unchanged.
+				likeIcon.Source = _IsLiked ? "like_icon.png" : "dislike_icon.png";
+			}
+			else
+			{
+				App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.GUEST_LIKE_BUTTON_CLICK, ParseHelper.ToAnalyticLink(_News.Link));
+				await UserDialogs.Instance.AlertAsync("You need to login first to like the article.");
+			}
+		}
+
+		private void CheckStateFollow()
+		{
+			_IsFollowing = App.Current.CategoryIdFollowed.Contains(_CategoryId);
+
+			followIcon.Source = _IsFollowing ? "unfollow_icon.png" : "follow_icon.png";
+		}
+
+		private void CheckLikedPost()
+		{
+			if (App.Current.IsLogin)
+			{
+				// Matches the post against the app-wide liked list to restore the like state and
+				// the VoteId needed for unliking.
+				var result = App.Current.LikedPostId.FirstOrDefault(x => x.PostId == _News.NewsId);
+
+				if (result != null)
+				{
+					_IsLiked = true;
+					VoteId = result.VoteId;
+
+					likeIcon.Source = "like_icon.png";
+				}
+			}
+		}
+
+		public void ChangeStateLike(bool isLiked)
+		{
+			_IsLiked = isLiked;
+
+			likeIcon.Source = isLiked ? "like_icon.png" : "dislike_icon.png";
+		}
+
+		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
 
-			// Handlers attach on appearing and detach on disappearing, so a popup shown again
-			// never fires Follow twice per tap.
-			_CancelButton.Clicked += ClosePopup;
-			_OkButton.Clicked += Follow;
+			Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(this, true);
+			var padding = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(this.On<Xamarin.Forms.PlatformConfiguration.iOS>());
+			padding.Top = 0;
+			this.Padding = padding;
+
+			_NewsDetailViewModel = new NewsDetailViewModel(this);
+			_NewsDetailViewModel.IsBusy = true;
+			BindingContext = _NewsDetailViewModel;
+
+			// The locally stored post is used when present. Otherwise it is fetched by its id.
+			var result = NewsTable.Manager.Find(x => x.NewsId == _News.NewsId);
+
+			if (result == null)
+			{
+				result = await _NewsDetailViewModel.GetNewPost(_News.NewsId);
+			}
+
+			_News = result;
+
+			// An ID of -1 marks a failed load. The page stops here with the busy indicator cleared
+			// and no handlers attached.
+			if (_News.ID == -1)
+			{
+				await App.HomePage.DisplayAlert("Error", "Load failed", "OK");
+				_NewsDetailViewModel.IsBusy = false;
+
+				return;
+			}
+
+			_AuthorId = _News.AuthorId;
+			// Category "1171" marks a post as part of The Works. This overrides the constructor
+			// argument.
+			_IsTheWorks = _News.RawCategories.Contains("1171");
+
+			if (_CategoryId == 0)
+			{
+				_CategoryId = ParseHelper.CategoryToCategoryId(_News.RawCategories);
+				CheckStateFollow();
+			}
+
+			NavBar.ShowBackButton();
+			_NewsDetailViewModel.SetCommentView(_News, _IsTheWorks);
+			// Set after SetCommentView, which names the post's first category, so the badge shows the
+			// category the page was opened for. _CategoryId must be a key of CategoriesCanFollow. If
+			// it is not, this indexer throws.
+			_NewsDetailViewModel.CategoryName = Constants.CategoriesCanFollow[_CategoryId];
+
+			if (_IsTheWorks)
+			{
+				button.Text = "VIEW";
+				NavBar.SetTitle("The Works");
+			}
+			else
+			{
+				NavBar.SetTitle("Writings");
+			}
+
+			// Handlers are attached on each appearance and detached in OnDisappearing, so they
+			// never stack up across visits.
+			_LikeTap.Tapped += OnLikeTapped;
+			_CommentTap.Tapped += OnCommentTapped;
+			_AuthorNameTap.Tapped += OnAuthorNameTapped;
+			_FollowTap.Tapped += OnFollowTapped;
+
+			// Event for open linh
+			webview.Navigating += OnWebViewNavigating;
+
+			// MessageCenter event
+			MessagingCenter.Subscribe<FollowPopup, bool>(this, "ClosePopup", (obj, args) =>
+			{
+				blurScreenImage.IsVisible = false;
+				NavBar.IsVisible = true;
+				layoutRoot.IsVisible = true;
+
+				_IsFollowing = args;
+			}, _FollowPopup);
+
+			MessagingCenter.Subscribe<UnfollowPopup, bool>(this, "ClosePopup", (obj, args) =>
+			{
+				blurScreenImage.IsVisible = false;
+				NavBar.IsVisible = true;
+				layoutRoot.IsVisible = true;
+
+				_IsFollowing = args;
+			}, _UnfollowPopup);
+
+			MessagingCenter.Subscribe<FollowPopup, bool>(this, "ChangeIcon", (obj, args) =>
+			{
+				_IsFollowing = args;
+				followIcon.Source = _IsFollowing ? "unfollow_icon.png" : "follow_icon.png";
+			}, _FollowPopup);
+
+			MessagingCenter.Subscribe<UnfollowPopup, bool>(this, "ChangeIcon", (obj, args) =>
+			{
+				_IsFollowing = args;
+				followIcon.Source = _IsFollowing ? "unfollow_icon.png" : "follow_icon.png";
+			}, _UnfollowPopup);
+
+			await _NewsDetailViewModel.GetPost(_News);
+			_NewsDetailViewModel.IsBusy = false;
+
+			// The screenshot for the blur backdrop is taken only once, after the post has loaded,
+			// and the page view is tracked at that same point.
+			if (blurScreenImage.Source is null)
+			{
+				var screenshotView = await DependencyService.Get<IScreenshotManager>().CaptureAsync();
+
+				blurScreenImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(screenshotView));
+
+				var blur = 10d;
+
+				if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
+				{
+					// Android gets a much stronger blur radius than other platforms.
+					blur = 70d;
+				}
+
+				blurScreenImage.Transformations = new List<FFImageLoading.Work.ITransformation>
+				{
+					new BlurredTransformation(blur)
+				};
+
+				var analyticLink = ParseHelper.ToAnalyticLink(_News.Link);
+
+				// A non-zero post id means the page was opened from a push notification.
+				App.FirebaseAnalytic.TrackPage(analyticLink, _PostId == 0 ? "direct" : "push notifications");
+			}
 		}
 
 		protected override void OnDisappearing()
 		{
-			_CancelButton.Clicked -= ClosePopup;
-			_OkButton.Clicked -= Follow;
+			_LikeTap.Tapped -= OnLikeTapped;
+			_CommentTap.Tapped -= OnCommentTapped;
+			_AuthorNameTap.Tapped -= OnAuthorNameTapped;
+			_FollowTap.Tapped -= OnFollowTapped;
+
+			webview.Navigating -= OnWebViewNavigating;
+
+			MessagingCenter.Unsubscribe<FollowPopup, bool>(this, "ClosePopup");
+			MessagingCenter.Unsubscribe<UnfollowPopup, bool>(this, "ClosePopup");
+
+			MessagingCenter.Unsubscribe<FollowPopup, bool>(this, "ChangeIcon");
+			MessagingCenter.Unsubscribe<UnfollowPopup, bool>(this, "ChangeIcon");
 
 			base.OnDisappearing();
 		}
 
 		/// <summary>
-		/// Returning false keeps a tap on the dimmed background from closing the popup; only the
-		/// buttons dismiss it.
+		/// The works = 1171
 		/// </summary>
-		protected override bool OnBackgroundClicked()
-		{
-			return false;
-		}
-
-		protected override bool OnBackButtonPressed()
-		{
-			// Returning true swallows the hardware back button, so the popup cannot close without
-			// sending "ClosePopup".
-			return true;
-		}
-
-		private async void Follow(object sender, EventArgs e)
+		public async Task GetWorksByAuthor(int perPage)
 		{
 			try
 			{
-				App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.FOLLOW_CATEGORY_OK_CLICK, _News.Link.ToAnalyticLink());
+				var result = await _PostService.GetAllPostsByAuthor(_AuthorId, "1171", _News.NewsId, _CurrentPage, perPage);
 
-				if (_Loading == null)
+				var list = result.posts;
+
+				if (list != null && list.Any())
 				{
-					_Loading = UserDialogs.Instance.Loading("Loading...");
-				}
+					// The local results are kept in _NewsByAuthor. The remote call that follows
+					// replaces them on first load whenever it returns any posts.
+					_NewsByAuthor = _NewsByAuthor ?? new ObservableRangeCollection<NewsTable>();
+					var posts = new List<NewsTable>();
 
-				_Loading.Show();
-				UserTable user = null;
-
-				// With a non-empty list each id is followed in turn. One success is enough to
-				// continue, and user holds the result of the last success. For ids 3, 5, 7 where 5
-				// fails, the flow still succeeds and user comes from 7.
-				if (_CategoryIds != null && _CategoryIds.Any())
-				{
-					bool isSuccess = false;
-					string errorMessage = string.Empty;
-
-					foreach (int cid in _CategoryIds)
+					foreach (var item in list)
 					{
-						try
-						{
-							user = await _UserService.FollowCategory(cid);
-							isSuccess = true;
-						}
-						catch (Exception error)
-						{
-							errorMessage = error.Message;
-						}
+						posts.Add(item);
 					}
 
-					// Only when every id failed is the last error message shown, and the popup
-					// stays open.
-					if (!isSuccess)
-					{
-						if (_Loading != null)
-						{
-							_Loading.Hide();
-							_Loading.Dispose();
-							_Loading = null;
-						}
+					_NewsByAuthor.AddRange(posts, NotifyCollectionChangedAction.Add);
 
-						await UserDialogs.Instance.AlertAsync(errorMessage, "Error", "OK");
+					IsBusy = false;
 
-						return;
-					}
+					await GetRemoteWorksByAuthor(perPage, true);
 				}
 				else
 				{
-					// Single-id path: a failure here falls to the outer catch and shows the
-					// generic message instead.
-					user = await _UserService.FollowCategory(_CategoryId);
-				}
-
-				// Hide before navigating or alerting so the dialog never stays over the next
-				// screen. Nulling the field makes later hide blocks skip it.
-				if (_Loading != null)
-				{
-					_Loading.Hide();
-					_Loading.Dispose();
-					_Loading = null;
-				}
-
-				// A null user closes nothing and shows no error; the popup stays open.
-				if (user != null)
-				{
-					// The global followed-category list is rebuilt from the returned user before
-					// listeners are notified, so their handlers read the updated state.
-					App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(user.UserId);
-
-					_IsFollowed = true;
-
-					// Listeners receive true only from this path; cancel sends whatever
-					// _IsFollowed holds, which is false unless a follow already succeeded.
-					MessagingCenter.Send(this, "ClosePopup", _IsFollowed);
-					MessagingCenter.Send(this, "ChangeIcon", _IsFollowed);
-
-					await Navigation.PopPopupAsync(true);
+					await GetRemoteWorksByAuthor(perPage, true);
+					// Unlike the branch above, IsBusy is cleared here only after the remote fetch
+					// finishes.
+					IsBusy = false;
 				}
 			}
 			catch (Exception)
 			{
-				if (_Loading != null)
-				{
-					_Loading.Hide();
-					_Loading.Dispose();
-					_Loading = null;
-				}
-
-				await UserDialogs.Instance.AlertAsync("Failed to follow category", "Error", "OK");
+				IsBusy = false;
+				await App.HomePage.DisplayAlert("Error", "Load failed", "OK");
 			}
 		}
 
-		private void ClosePopup(object sender, EventArgs e)
+		private async Task GetRemoteWorksByAuthor(int perPage, bool isFirstLoad = false)
 		{
-			App.FirebaseAnalytic.TrackEvent(EventName.ARTICLE, EventKey.FOLLOW_CATEGORY_CANCEL_CLICK, _News.Link.ToAnalyticLink());
-
-			if (_Loading != null)
+			try
 			{
-				_Loading.Hide();
-				_Loading.Dispose();
-				_Loading = null;
+				var result = await _PostService.GetRemoteAllPostsByAuthor(_AuthorId, "1171", 
+																		  _News.NewsId, _CurrentPage, perPage);
+
+				var list = result.posts;
+
+				if (list != null && list.Any())
+				{
+					if (isFirstLoad)
+					{
+						// On first load, any non-empty remote result starts a fresh collection, so
+						// remote data takes precedence over the local results.
+						_NewsByAuthor = new ObservableRangeCollection<NewsTable>();
+					}
+
+					foreach (var post in list)
+					{
+						// Posts already in the list are skipped by NewsId, so no duplicates are
+						// added.
+						var item = _NewsByAuthor.FirstOrDefault(x => x.NewsId == post.NewsId);
+
+						if (item == null)
+						{
+							_NewsByAuthor.Add(post);
+						}
+					}
+				}
 			}
-
-			MessagingCenter.Send(this, "ClosePopup", _IsFollowed);
-
-			// The pop is not awaited; the handler returns before the close animation ends.
-			Navigation.PopPopupAsync(true);
+			catch
+			{
+				await App.HomePage.DisplayAlert("Error", "Load failed", "OK");
+			}
 		}
 	}
 }

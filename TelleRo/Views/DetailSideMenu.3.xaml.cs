@@ -1,8 +1,0 @@
-using SlideOverKit;
-
-namespace TelleRo.Views
-{
-    public partial class DetailSideMenu : SlideMenuView
-    {
-    }
-}
