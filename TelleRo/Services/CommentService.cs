@@ -48,11 +48,10 @@ namespace TelleRo.Services
 
                     if (response.IsSuccessStatusCode)
                     {
-                        var result = JsonConvert
+                        return JsonConvert
                                         .DeserializeObject<Comment>
                                         (await response.Content
                                                         .ReadAsStringAsync());
-                        return result;
                     }
 
                     return null;

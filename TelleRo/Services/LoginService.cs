@@ -27,7 +27,7 @@ namespace TelleRo.Services
                         var oauthToken = requestToken["oauth_token"]; //Note: request token is use as the token in subsequent flows
                         var oauthTokenSecret = requestToken["oauth_token_secret"];
 
-                        var request1 = new OAuthRequest
+                        var request = new OAuthRequest
                         {
                             Method = "GET",
                             Type = OAuthRequestType.ClientAuthentication,
@@ -42,7 +42,7 @@ namespace TelleRo.Services
                             ClientUsername = username,
                             ClientPassword = password
                         };
-                        var authHeader = request1.GetAuthorizationHeader();
+                        var authHeader = request.GetAuthorizationHeader();
 
                         HttpValueCollection login = null;
 
@@ -50,12 +50,12 @@ namespace TelleRo.Services
                         {
                             client.DefaultRequestHeaders.Add("Authorization", authHeader);
 
-                            var loginResponse = await client.GetAsync(request1.RequestUrl);
+                            var loginResponse = await client.GetAsync(request.RequestUrl);
 
                             if (loginResponse.IsSuccessStatusCode)
                             {
-                                var content1 = await loginResponse.Content.ReadAsStringAsync();
-                                login = HttpUtility.ParseQueryString(content1);
+                                var content = await loginResponse.Content.ReadAsStringAsync();
+                                login = HttpUtility.ParseQueryString(content);
                             }
                         }
 
@@ -122,7 +122,7 @@ namespace TelleRo.Services
                         var oauthToken = requestToken["oauth_token"];
                         var oauthTokenSecret = requestToken["oauth_token_secret"];
 
-                        var request1 = new OAuthRequest
+                        var request = new OAuthRequest
                         {
                             Method = "GET",
                             Type = OAuthRequestType.ClientRegister,
@@ -138,7 +138,7 @@ namespace TelleRo.Services
                             ClientPassword = registration.Password,
                             ClientEmail = registration.Email
                         };
-                        var authHeader = request1.GetAuthorizationHeader();
+                        var authHeader = request.GetAuthorizationHeader();
 
                         HttpValueCollection login = null;
 
@@ -146,12 +146,12 @@ namespace TelleRo.Services
                         {
                             client.DefaultRequestHeaders.Add("Authorization", authHeader);
 
-                            var loginResponse = await client.GetAsync(request1.RequestUrl);
+                            var loginResponse = await client.GetAsync(request.RequestUrl);
 
                             if (loginResponse.IsSuccessStatusCode)
                             {
-                                var content1 = await loginResponse.Content.ReadAsStringAsync();
-                                login = HttpUtility.ParseQueryString(content1);
+                                var content = await loginResponse.Content.ReadAsStringAsync();
+                                login = HttpUtility.ParseQueryString(content);
                             }
 
                             if (loginResponse.StatusCode == System.Net.HttpStatusCode.Conflict)
@@ -223,7 +223,7 @@ namespace TelleRo.Services
                 var oauthToken = requestToken["oauth_token"]; //Note: request token is use as the token in subsequent flows
                 var oauthTokenSecret = requestToken["oauth_token_secret"];
 
-                var request1 = new OAuthRequest
+                var request = new OAuthRequest
                 {
                     Method = "GET",
                     Type = OAuthRequestType.ClientFacebook,
@@ -238,7 +238,7 @@ namespace TelleRo.Services
                     FacebookToken = token
                 };
 
-                var authHeader = request1.GetAuthorizationHeader();
+                var authHeader = request.GetAuthorizationHeader();
 
                 HttpValueCollection login = null;
                 System.Net.HttpStatusCode facebookLoginStatusCode;
@@ -247,14 +247,14 @@ namespace TelleRo.Services
                 {
                     client.DefaultRequestHeaders.Add("Authorization", authHeader);
 
-                    var loginResponse = await client.GetAsync(request1.RequestUrl);
+                    var loginResponse = await client.GetAsync(request.RequestUrl);
 
                     facebookLoginStatusCode = loginResponse.StatusCode;
 
                     if (loginResponse.IsSuccessStatusCode)
                     {
-                        var content1 = await loginResponse.Content.ReadAsStringAsync();
-                        login = HttpUtility.ParseQueryString(content1);
+                        var content = await loginResponse.Content.ReadAsStringAsync();
+                        login = HttpUtility.ParseQueryString(content);
                     }
                 }
 
@@ -315,7 +315,7 @@ namespace TelleRo.Services
                 var oauthToken = requestToken["oauth_token"]; //Note: request token is use as the token in subsequent flows
                 var oauthTokenSecret = requestToken["oauth_token_secret"];
 
-                var request1 = new OAuthRequest
+                var request = new OAuthRequest
                 {
                     Method = "GET",
                     Type = OAuthRequestType.ClientApple,
@@ -330,7 +330,7 @@ namespace TelleRo.Services
                     AppleUserId = userId
                 };
 
-                var authHeader = request1.GetAuthorizationHeader();
+                var authHeader = request.GetAuthorizationHeader();
 
                 HttpValueCollection login = null;
                 System.Net.HttpStatusCode appleLoginStatusCode;
@@ -339,14 +339,14 @@ namespace TelleRo.Services
                 {
                     client.DefaultRequestHeaders.Add("Authorization", authHeader);
 
-                    var loginResponse = await client.GetAsync(request1.RequestUrl);
+                    var loginResponse = await client.GetAsync(request.RequestUrl);
 
                     appleLoginStatusCode = loginResponse.StatusCode;
 
                     if (loginResponse.IsSuccessStatusCode)
                     {
-                        var content1 = await loginResponse.Content.ReadAsStringAsync();
-                        login = HttpUtility.ParseQueryString(content1);
+                        var content = await loginResponse.Content.ReadAsStringAsync();
+                        login = HttpUtility.ParseQueryString(content);
                     }
                 }
 
@@ -395,17 +395,17 @@ namespace TelleRo.Services
         {
             if (!string.IsNullOrWhiteSpace(CrossSecureStorage.Current.GetValue("access_token", null)))
             {
-                var _userService = new UserService();
-                var userLiked = await _userService.GetUserLikedPost();
+                var userService = new UserService();
+                var userLiked = await userService.GetUserLikedPost();
 
                 if (userLiked == null)
                 {
                     userLiked = new System.Collections.Generic.List<VoteResponse>();
                 }
 
-                foreach (var postId in userLiked)
+                foreach (var vote in userLiked)
                 {
-                    App.Current.LikedPostId.Add(postId);
+                    App.Current.LikedPostId.Add(vote);
                 }
             }
         }

@@ -36,8 +36,8 @@ namespace TelleRo.Services
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var content1 = await response.Content.ReadAsStringAsync();
-                    return HttpUtility.ParseQueryString(content1);
+                    var content = await response.Content.ReadAsStringAsync();
+                    return HttpUtility.ParseQueryString(content);
                 }
                 return null;
             }
@@ -71,8 +71,8 @@ namespace TelleRo.Services
 
                 if (response.IsSuccessStatusCode) 
                 {
-                    var content1 = await response.Content.ReadAsStringAsync();
-                    return HttpUtility.ParseQueryString(content1);
+                    var content = await response.Content.ReadAsStringAsync();
+                    return HttpUtility.ParseQueryString(content);
                 }
 
                 return null; 

@@ -212,11 +212,11 @@ namespace TelleRo.Services
 
         public async Task<Post> GetPost(int id)
         {
-            var uriGetPostOperation = new Uri("https://blog.example/wp-json/wp/v2/posts/" + id.ToString());
+            var uri = new Uri("https://blog.example/wp-json/wp/v2/posts/" + id.ToString());
             var httpClient = new HttpClientWrapper();
             try
             {
-                var response = await httpClient.GetAsync(uriGetPostOperation).ConfigureAwait(false);
+                var response = await httpClient.GetAsync(uri).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -233,12 +233,12 @@ namespace TelleRo.Services
 
         public async Task<VoteResponse> GetVotePost(int id)
         {
-            var uriGetPostOperation = "https://blog.example/wp-json/wp/v2/votes";
+            var url = "https://blog.example/wp-json/wp/v2/votes";
             var query = new Dictionary<string, string> { { "post", id.ToString() } };
             // The OAuth header is built from the base URL and the query dictionary, so the query
             // appended to the request below must carry the same post parameter and value, or the
             // signature no longer matches.
-            var header = ServiceHelpers.GetOauthHeader(uriGetPostOperation, "GET", query);
+            var header = ServiceHelpers.GetOauthHeader(url, "GET", query);
 
             // This client uses the native message handler directly rather than the wrapper used
             // elsewhere, and is disposed after the call.
@@ -247,7 +247,7 @@ namespace TelleRo.Services
                 try
                 {
                     httpClient.DefaultRequestHeaders.Add("Authorization", header);
-                    var response = await httpClient.GetAsync($"{uriGetPostOperation}?post=" + id.ToString()).ConfigureAwait(false);
+                    var response = await httpClient.GetAsync($"{url}?post=" + id.ToString()).ConfigureAwait(false);
                     if (response.IsSuccessStatusCode)
                     {
                         var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -269,11 +269,11 @@ namespace TelleRo.Services
 
         public async Task<Media> GetMedia(int mediaId)
         {
-            var uriGetPostOperation = new Uri("https://blog.example/wp-json/wp/v2/media/" + mediaId.ToString());
+            var uri = new Uri("https://blog.example/wp-json/wp/v2/media/" + mediaId.ToString());
             var httpClient = new HttpClientWrapper();
             try
             {
-                var response = await httpClient.GetAsync(uriGetPostOperation).ConfigureAwait(false);
+                var response = await httpClient.GetAsync(uri).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -292,11 +292,11 @@ namespace TelleRo.Services
         {
             // The search word is concatenated into the path without encoding, so spaces or slashes
             // in it change the request path.
-            var uriGetPostOperation = "https://blog.example/wp-json/wp/v2/search/" + searchWord + "/" + page.ToString();
+            var url = "https://blog.example/wp-json/wp/v2/search/" + searchWord + "/" + page.ToString();
             var httpClient = new HttpClientWrapper();
             try
             {
-                var response = await httpClient.GetAsync(uriGetPostOperation).ConfigureAwait(false);
+                var response = await httpClient.GetAsync(url).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -316,11 +316,11 @@ namespace TelleRo.Services
 
         public async Task<(List<Post>, int)> GetRemotePosts(Dictionary<string, string> query)
         {
-            var uriGetPostOperation = "https://blog.example/wp-json/wp/v2/posts";
+            var url = "https://blog.example/wp-json/wp/v2/posts";
             var httpClient = new HttpClientWrapper();
             try
             {
-                var response = await httpClient.GetAsync(uriGetPostOperation, query).ConfigureAwait(false);
+                var response = await httpClient.GetAsync(url, query).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -351,11 +351,11 @@ namespace TelleRo.Services
 
         public async Task<Author> GetAuthor(string id)
         {
-            var uriGetPostOperation = "https://blog.example/wp-json/wp/v2/users/" + id;
+            var url = "https://blog.example/wp-json/wp/v2/users/" + id;
             var httpClient = new HttpClientWrapper();
             try
             {
-                var response = await httpClient.GetAsync(uriGetPostOperation).ConfigureAwait(false);
+                var response = await httpClient.GetAsync(url).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);

@@ -32,9 +32,7 @@ namespace TelleRo.Services
             await Task.Delay(1);
             try
             {
-                var res = UserTable.Manager.Find(x => x.UserId == id);
-
-                return res;
+                return UserTable.Manager.Find(x => x.UserId == id);
             }
             catch (Exception e)
             {
@@ -240,7 +238,7 @@ namespace TelleRo.Services
                                 userTable.BirthDate = birthDate;
                             }
 
-                            (App.Current as App).CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
+                            App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
                             Com.OneSignal.OneSignal.Current.SendTags(ParseHelper.ParseTags(parsedResponse.FollowCategory));
 
                             // Save to DB
@@ -267,7 +265,7 @@ namespace TelleRo.Services
                             // Save to DB
                             UserTable.Manager.Save(localResult);
 
-                            (App.Current as App).CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
+                            App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
                             Com.OneSignal.OneSignal.Current.SendTags(ParseHelper.ParseTags(parsedResponse.FollowCategory));
 
                             return localResult;
@@ -364,7 +362,7 @@ namespace TelleRo.Services
                         CrossSecureStorage.Current.SetValue("user_id", localResult.UserId.ToString());
                         CrossSecureStorage.Current.SetValue("user_avatar", localResult.Avatar);
                         CrossSecureStorage.Current.SetValue("user_name", localResult.Name);
-                        (App.Current as App).CategoryIdFollowed = ParseHelper.ParseFollowCategory(localResult.FollowCategory);
+                        App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(localResult.FollowCategory);
                         return localResult;
                     }
                 }
@@ -507,7 +505,7 @@ namespace TelleRo.Services
                                 userTable.BirthDate = birthDate;
                             }
 
-                            (App.Current as App).CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
+                            App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
 
                             // Save to DB
                             UserTable.Manager.Save(userTable);
@@ -533,7 +531,7 @@ namespace TelleRo.Services
                             // Save to DB
                             UserTable.Manager.Save(localResult);
 
-                            (App.Current as App).CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
+                            App.Current.CategoryIdFollowed = ParseHelper.ParseFollowCategory(parsedResponse.FollowCategory);
 
                             return localResult;
                         }
@@ -1001,16 +999,16 @@ namespace TelleRo.Services
                     var multiPartContent = new MultipartFormDataContent();
                     // The stream is read while the request is sent. It must be positioned at the
                     // start, and the caller still owns it after the call.
-                    StreamContent byteArrayContent = new StreamContent(imageSource);
+                    StreamContent streamContent = new StreamContent(imageSource);
 
-                    byteArrayContent.Headers.ContentType = MediaTypeHeaderValue.Parse("image/jpeg");
-                    byteArrayContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
+                    streamContent.Headers.ContentType = MediaTypeHeaderValue.Parse("image/jpeg");
+                    streamContent.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
                     {
                         Name = "file",
                         FileName = filename + ".jpg"
                     };
 
-                    multiPartContent.Add(byteArrayContent);
+                    multiPartContent.Add(streamContent);
 
 
                     var response = await client.PostAsync(url, multiPartContent);
@@ -1058,9 +1056,7 @@ namespace TelleRo.Services
 
                         // Null means failure, whether from a non-success status or an exception,
                         // so callers cannot tell an error from a network problem.
-                        var parsedResponse = JsonConvert.DeserializeObject<List<VoteResponse>>(content);
-
-                        return parsedResponse;
+                        return JsonConvert.DeserializeObject<List<VoteResponse>>(content);
                     }
 
                     return null;
