@@ -142,10 +142,7 @@ namespace TelleRo
             DLToolkit.Forms.Controls.FlowListView.Init();
 
             // Init database.
-            var dbConnection =
-                DependencyService.Get<SQLiteConfiguration>();
-
-            Repository = new Repository(new SQLiteDatabase(dbConnection));
+            Repository = new Repository(new SQLiteDatabase(DependencyService.Get<SQLiteConfiguration>()));
 
             CategoryIdFollowed = new List<int>();
 
@@ -281,13 +278,13 @@ namespace TelleRo
         /// Applied to avoid the Navigation Bar appears on the top of modal page
         /// This method is triggered each time a page is resumed
         /// </summary>
-        public static void SetSafeArea(Xamarin.Forms.Page page, Thickness useDefaultPadding = default)
+        public static void SetSafeArea(Xamarin.Forms.Page page, Thickness padding = default)
         {
             var safeArea = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(page.On<Xamarin.Forms.PlatformConfiguration.iOS>());
 
             // A default Thickness means no special treatment was requested: the iOS insets are
             // kept but the top is forced to 0. Any other value replaces the insets entirely.
-            if (useDefaultPadding == default)
+            if (padding == default)
             {
                 // If no real safe area then set Top to 0
                 safeArea.Top = 0;
@@ -295,7 +292,7 @@ namespace TelleRo
             else
             {
                 // use the given special treatment
-                safeArea = useDefaultPadding;
+                safeArea = padding;
             }
 
             page.Padding = safeArea;
@@ -409,8 +406,7 @@ namespace TelleRo
                         }
                         // PostId is written straight through the out argument. A non-numeric
                         // post_id leaves it 0 and nothing is opened.
-                        var result1 = int.TryParse(payload.additionalData["post_id"].ToString(), out PostId);
-                        if (result1)
+                        if (int.TryParse(payload.additionalData["post_id"].ToString(), out PostId))
                         {
                             //navigate to article detail page
                             ParseCategoryPage();
@@ -418,8 +414,7 @@ namespace TelleRo
                     }
                     else if (payload.additionalData.ContainsKey("post_id"))
                     {
-                        var result1 = int.TryParse(payload.additionalData["post_id"].ToString(), out PostId);
-                        if (result1)
+                        if (int.TryParse(payload.additionalData["post_id"].ToString(), out PostId))
                         {
                             //navigate to article detail page
                             await HomePage.Navigation.PushAsync(new NewsDetailPage(new NewsTable

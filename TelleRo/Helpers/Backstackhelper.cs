@@ -27,8 +27,7 @@ namespace TelleRo.Helpers
                 Backstack = new List<CustomView>();
             }
 
-            var customView = new CustomView(title, view);
-            Backstack.Add(customView);
+            Backstack.Add(new CustomView(title, view));
         }
 
         /// <summary>

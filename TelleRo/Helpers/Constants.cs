@@ -521,7 +521,7 @@ namespace TelleRo.Helpers
 
         public override string ToString() => this.ToString(true);
 
-        public virtual string ToString(bool urlencoded) => this.ToString(urlencoded, (System.Collections.IDictionary)null);
+        public virtual string ToString(bool urlencoded) => this.ToString(urlencoded, null);
 
         /// <summary>
         /// Builds "k=v&amp;k2=v2". A null key writes the value alone, with no '='. An empty value
@@ -581,7 +581,7 @@ namespace TelleRo.Helpers
                         break;
                     ++index;
                 }
-                string key = (string)null;
+                string key = null;
                 string value;
                 if (equalsIndex >= 0)
                 {
@@ -599,7 +599,7 @@ namespace TelleRo.Helpers
                 // After a trailing '&' the loop ends without another pass, so the empty final
                 // segment is added here. "a=1&" gives ("a","1") and (null,"").
                 if (index == length - 1 && query[index] == '&')
-                    this.Add((string)null, string.Empty);
+                    this.Add(null, string.Empty);
             }
         }
     }

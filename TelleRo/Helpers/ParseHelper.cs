@@ -162,7 +162,7 @@ namespace TelleRo.Helpers
 		/// </summary>
 		public static List<int> ParseFollowCategory(int userId)
 		{
-			var rawLikes = new List<int>();
+			var categoryIds = new List<int>();
 
 			var item = UserTable.Manager.Find(x => x.UserId == userId);
 			if (item != null)
@@ -170,36 +170,36 @@ namespace TelleRo.Helpers
 				var rawCategories = item.FollowCategory;
 				if (!string.IsNullOrWhiteSpace(rawCategories))
 				{
-					foreach (var rawLike in rawCategories.Split(','))
+					foreach (var rawId in rawCategories.Split(','))
 					{
-						int like;
-						if (int.TryParse(rawLike, out like))
+						int categoryId;
+						if (int.TryParse(rawId, out categoryId))
 						{
-							rawLikes.Add(like);
+							categoryIds.Add(categoryId);
 						}
 					}
 				}
 			}
 
-			return rawLikes.Distinct().ToList();
+			return categoryIds.Distinct().ToList();
 		}
 
 		public static List<int> ParseFollowCategory(string rawFollowCategory)
 		{
-			var rawLikes = new List<int>();
+			var categoryIds = new List<int>();
 			if (!string.IsNullOrWhiteSpace(rawFollowCategory))
 			{
-				foreach (var rawLike in rawFollowCategory.Split(','))
+				foreach (var rawId in rawFollowCategory.Split(','))
 				{
-					int like;
-					if (int.TryParse(rawLike, out like))
+					int categoryId;
+					if (int.TryParse(rawId, out categoryId))
 					{
-						rawLikes.Add(like);
+						categoryIds.Add(categoryId);
 					}
 				}
 			}
 
-			return rawLikes.Distinct().ToList();
+			return categoryIds.Distinct().ToList();
 		}
 
 		/// <summary>
@@ -210,15 +210,15 @@ namespace TelleRo.Helpers
 			var returnValue = string.Empty;
 			if (followCategory.Any())
 			{
-				foreach (var like in followCategory.Distinct())
+				foreach (var categoryId in followCategory.Distinct())
 				{
 					if (string.IsNullOrWhiteSpace(returnValue))
 					{
-						returnValue = like.ToString();
+						returnValue = categoryId.ToString();
 					}
 					else
 					{
-						returnValue += "," + like;
+						returnValue += "," + categoryId;
 					}
 				}
 			}

@@ -26,15 +26,12 @@ namespace TelleRo.Models
                     return Rendered;
                 }
 
-                var original = Rendered;
                 // Lazy match removes each tag on its own, so "<b>hi</b>" becomes "hi".
-                var cleaned = Regex.Replace(original, "<.*?>", string.Empty);
+                var cleaned = Regex.Replace(Rendered, "<.*?>", string.Empty);
                 var replacedFixed = ParseHelper.FixEntities(ParseHelper.CleanWordHtml(cleaned, false, false, false));
                 // Decoding comes last, so encoded text like "&lt;b&gt;" becomes "<b>" and is not
                 // stripped as a tag.
-                var decoded = WebUtility.HtmlDecode(replacedFixed);
-
-                return decoded;
+                return WebUtility.HtmlDecode(replacedFixed);
             }
         }
     }
