@@ -74,7 +74,7 @@ namespace TelleRo
         public static new App Current => Application.Current as App;
         public List<int> CategoryIdFollowed { get; set; }
 
-        public List<VoteResponse> LikedPostId { get; set; }
+        public List<VoteResponse> LikedPostVotes { get; set; }
         public bool IsLogin = false;
 
         #region Registration Cache Management
@@ -146,7 +146,7 @@ namespace TelleRo
 
             CategoryIdFollowed = new List<int>();
 
-            LikedPostId = new List<VoteResponse>();
+            LikedPostVotes = new List<VoteResponse>();
 
             var config = new Configuration
             {
@@ -341,14 +341,14 @@ namespace TelleRo
         /// </summary>
         private static async Task<bool> IsCategoryPageFound(int category) 
         {
-            if (category == int.Parse("1171"))
+            if (category == int.Parse(Constants.TheWorksCategories))
             {
                 await HomePage.Navigation.PushAsync(
                     new NewsDetailPage(new NewsTable { NewsId = PostId }, true, postId: PostId));
                 ResetPushNotification();
                 return true;
             }
-            if (category == int.Parse("1085"))
+            if (category == int.Parse(Constants.ShareableImagesCategories))
             {
                 var newsTable = new NewsTable { NewsId = PostId };
                 var newsTables = new ObservableRangeCollection<NewsTable> { newsTable };
@@ -357,7 +357,7 @@ namespace TelleRo
                 ResetPushNotification();
                 return true;
             }
-            if (category == int.Parse("1638"))
+            if (category == int.Parse(Constants.LockScreensCategories))
             {
                 var newsTable = new NewsTable { NewsId = PostId };
                 var newsTables = new ObservableRangeCollection<NewsTable> { newsTable };

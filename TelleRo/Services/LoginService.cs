@@ -405,7 +405,7 @@ namespace TelleRo.Services
 
                 foreach (var vote in userLiked)
                 {
-                    App.Current.LikedPostId.Add(vote);
+                    App.Current.LikedPostVotes.Add(vote);
                 }
             }
         }

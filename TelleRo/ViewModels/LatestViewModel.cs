@@ -169,7 +169,7 @@ namespace TelleRo.ViewModels
             {
                 _IsLoadingRemoteLatest = true;
                 IsLatestIndicatorShow = true;
-                (List<NewsTable> tables, int totalRecords) = await _PostService.GetAllPosts("2332,2333,2343,2300,2301,2344,2339,1301,18,2123,1171,1638,1085", _CurrentPageLatest, perPage);
+                (List<NewsTable> tables, int totalRecords) = await _PostService.GetAllPosts(Constants.LatestCategories, _CurrentPageLatest, perPage);
                 if (tables != null && tables.Any())
                 {
                     if (Items == null)
@@ -262,7 +262,7 @@ namespace TelleRo.ViewModels
             {
                 _CurrentPageLatest = 1;
             }
-            (List<NewsTable> tables, int totalRecords) = await _PostService.GetRemoteAllPosts("2332,2333,2343,2300,2301,2344,2339,1301,18,2123,1171,1638,1085", _CurrentPageLatest, perPage);
+            (List<NewsTable> tables, int totalRecords) = await _PostService.GetRemoteAllPosts(Constants.LatestCategories, _CurrentPageLatest, perPage);
             // An empty or null page leaves the list and total unchanged.
             if (tables != null && tables.Any())
             {
@@ -670,11 +670,11 @@ namespace TelleRo.ViewModels
                         // next line.
                         int categoryId = -1;
                         categoryId = ParseHelper.CategoryToCategoryId(post.News.RawCategories);
-                        if (categoryId == int.Parse("1171"))
+                        if (categoryId == int.Parse(Constants.TheWorksCategories))
                         {
                             _ = App.HomePage.Navigation.PushAsync(new NewsDetailPage(post.News, true));
                         }
-                        else if (categoryId == int.Parse("1085"))
+                        else if (categoryId == int.Parse(Constants.ShareableImagesCategories))
                         {
                             NewsTable newsTable = post.News;
                             ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
@@ -682,7 +682,7 @@ namespace TelleRo.ViewModels
                             ObservableRangeCollection<NewsTable> data = tempCollection;
                             _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data, 0, 1));
                         }
-                        else if (categoryId == int.Parse("1638"))
+                        else if (categoryId == int.Parse(Constants.LockScreensCategories))
                         {
                             NewsTable newsTable = post.News;
                             ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
@@ -738,11 +738,11 @@ namespace TelleRo.ViewModels
                     App.HomePage.HideMenu();
                     int categoryId = -1;
                     categoryId = ParseHelper.CategoryToCategoryId(FirstPost.News.RawCategories);
-                    if (categoryId == int.Parse("1171"))
+                    if (categoryId == int.Parse(Constants.TheWorksCategories))
                     {
                         _ = App.HomePage.Navigation.PushAsync(new NewsDetailPage(FirstPost.News, true));
                     }
-                    else if (categoryId == int.Parse("1085"))
+                    else if (categoryId == int.Parse(Constants.ShareableImagesCategories))
                     {
                         NewsTable newsTable = FirstPost.News;
                         ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
@@ -750,7 +750,7 @@ namespace TelleRo.ViewModels
                         ObservableRangeCollection<NewsTable> data = tempCollection;
                         _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data, 0, 1));
                     }
-                    else if (categoryId == int.Parse("1638"))
+                    else if (categoryId == int.Parse(Constants.LockScreensCategories))
                     {
                         NewsTable newsTable = FirstPost.News;
                         ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();

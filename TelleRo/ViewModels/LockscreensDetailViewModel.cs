@@ -75,7 +75,7 @@ namespace TelleRo.ViewModels
 
 				// Pages are numbered from 1 (_CurrentPage starts there) and requested perPage at a
 				// time. LoadMore asks for 10 per page.
-				var (posts, totalRecords) = await _PostService.GetRemoteAllPosts("1638", _CurrentPage, perPage);
+				var (posts, totalRecords) = await _PostService.GetRemoteAllPosts(Constants.LockScreensCategories, _CurrentPage, perPage);
 				if (posts != null && posts.Any())
 				{
 					TotalRecords = totalRecords;

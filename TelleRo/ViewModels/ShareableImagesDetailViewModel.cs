@@ -277,7 +277,7 @@ namespace TelleRo.ViewModels
             this._IsLoadingRemote = true;
             _addedItems = new List<NewsTable>();
             // The category here is always "1085", whatever category the gallery was opened with.
-            var posts = await _PostService.GetRemoteAllPosts("1085", _CurrentPage, perPage);
+            var posts = await _PostService.GetRemoteAllPosts(Constants.ShareableImagesCategories, _CurrentPage, perPage);
             if (posts.posts != null && posts.posts.Any())
             {
                 this.TotalRecords = posts.count;

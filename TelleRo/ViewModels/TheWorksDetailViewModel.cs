@@ -115,7 +115,7 @@ namespace TelleRo.ViewModels
     {
         try
         {
-            var results = await _PostService.GetAllPostsByAuthor(_AuthorId, "1171", _News.NewsId, _CurrentPage, perPage);
+            var results = await _PostService.GetAllPostsByAuthor(_AuthorId, Constants.TheWorksCategories, _News.NewsId, _CurrentPage, perPage);
             if (results.Item1 != null && results.Item1.Any())
             {
                 // TotalRecords is taken from the local result only when the collection is first
@@ -154,7 +154,7 @@ namespace TelleRo.ViewModels
         {
             try
             {
-                var results = await _PostService.GetRemoteAllPostsByAuthor(_AuthorId, "1171", _News.NewsId, _CurrentPage, perPage);
+                var results = await _PostService.GetRemoteAllPostsByAuthor(_AuthorId, Constants.TheWorksCategories, _News.NewsId, _CurrentPage, perPage);
                 if (results.Item1 != null && results.Item1.Any())
                 {
                     TotalRecords = results.Item2;

@@ -140,7 +140,7 @@ namespace TelleRo.ViewModels
                 try
                 {
                     App.HomePage.Navigation.PushAsync(new NewsDetailPage(ReadArticle, true, 0,
-                        int.Parse("1171")));
+                        int.Parse(Constants.TheWorksCategories)));
                 }
                 catch (Exception)
                 {

@@ -125,24 +125,24 @@ namespace TelleRo.Views
                 // match by reference.
                 var (nextView, nextViewTitle) = menu switch
                 {
-                    var o when o == devotionals => ((View)(_DevotionalView ??= new NewsView("76")), "Devotionals"),
+                    var o when o == devotionals => ((View)(_DevotionalView ??= new NewsView(Constants.DevotionalsCategories)), "Devotionals"),
 
-                    var o when o == openInTheNews => (_InTheNews ??= new NewsView("2333"), "In The News"),
-                    var o when o == openEntertainment => (_Entertainment ??= new NewsView("2332"), "Entertainment"),
+                    var o when o == openInTheNews => (_InTheNews ??= new NewsView(Constants.InTheNewsCategories), "In The News"),
+                    var o when o == openEntertainment => (_Entertainment ??= new NewsView(Constants.EntertainmentCategories), "Entertainment"),
 
                     var o when o == openFaith => (_Faith ??= new SubcategoryView("FAITH", Constants.FaithSubcategories), "Faith"),
                     var o when o == openRelationships => (_Relationships ??= new SubcategoryView("RELATIONSHIPS", Constants.RelationshipsSubcategories), "Relationships"),
                     var o when o == openEverydayLiving => (_EverydayLiving ??= new SubcategoryView("EVERYDAY\tLIVING", Constants.EveerydayLivingSubcategories), "Everyday Living"),
                     var o when o == openWorld => (_World ??= new SubcategoryView("WORLD", Constants.WorldSubcategories), "World"),
 
-                    var o when o == openFaithdrivenStory => (_FaithdrivenStories ??= new NewsView("2339"), "Faith-driven Stories"),
-                    var o when o == openEditorsPick => (_EditorsPick ??= new NewsView("1294"), "Editor's Picks"),
-                    var o when o == openOpinios => (_Opinions ??= new NewsView("18"), "Opinions"),
-                    var o when o == openAskDortanex => (_AskDortanex ??= new NewsView("2116"), "Ask DORTANEX"),
+                    var o when o == openFaithdrivenStory => (_FaithdrivenStories ??= new NewsView(Constants.FaithdrivenStoriesCategories), "Faith-driven Stories"),
+                    var o when o == openEditorsPick => (_EditorsPick ??= new NewsView(Constants.EditorsPickCategories), "Editor's Picks"),
+                    var o when o == openOpinios => (_Opinions ??= new NewsView(Constants.OpinionsCategories), "Opinions"),
+                    var o when o == openAskDortanex => (_AskDortanex ??= new NewsView(Constants.AskDortanexCategories), "Ask DORTANEX"),
 
                     var o when o == openProjects => (_TheWorksView ??= new TheWorksView(), "Art Projects"),
-                    var o when o == openLockscreens => (_LockscreenView ??= new LockscreensView("1638"), "Lockscreens"),
-                    var o when o == openShareableImages => (_ShareableImageView ??= new ShareableImagesView("1085"), "Shareable Images"),
+                    var o when o == openLockscreens => (_LockscreenView ??= new LockscreensView(Constants.LockScreensCategories), "Lockscreens"),
+                    var o when o == openShareableImages => (_ShareableImageView ??= new ShareableImagesView(Constants.ShareableImagesCategories), "Shareable Images"),
 
                     var o when o == openAbout => (_AboutView ??= new AboutView(), "About"),
                     _ => (_LatestView ??= new LatestView(), string.Empty)

@@ -114,23 +114,23 @@ namespace TelleRo.Views
             // LatestView with an empty title.
             if (sender is ExtLabel menu)
             {
-                (View view, string title) = (menu == devotionals) ? (((View)(_DevotionalView ?? (_DevotionalView = new NewsView("76"))), "Devotionals")) :
-                                            (menu == openInTheNews) ? ((_InTheNews ?? (_InTheNews = new NewsView("2333")), "In The News")) :
-                                            (menu == openEntertainment) ? ((_Entertainment ?? (_Entertainment = new NewsView("2332")), "Entertainment")) :
+                (View view, string title) = (menu == devotionals) ? (((View)(_DevotionalView ?? (_DevotionalView = new NewsView(Constants.DevotionalsCategories))), "Devotionals")) :
+                                            (menu == openInTheNews) ? ((_InTheNews ?? (_InTheNews = new NewsView(Constants.InTheNewsCategories)), "In The News")) :
+                                            (menu == openEntertainment) ? ((_Entertainment ?? (_Entertainment = new NewsView(Constants.EntertainmentCategories)), "Entertainment")) :
 
                                             (menu == openFaith) ? ((_Faith ?? (_Faith = new SubcategoryView("FAITH", Constants.FaithSubcategories)), "Faith")) :
                                             (menu == openRelationships) ? ((_Relationships ?? (_Relationships = new SubcategoryView("RELATIONSHIPS", Constants.RelationshipsSubcategories)), "Relationships")) :
                                             (menu == openEverydayLiving) ? ((_EverydayLiving ?? (_EverydayLiving = new SubcategoryView($"EVERYDAY\tLIVING", Constants.EveerydayLivingSubcategories)), "Everyday Living")) :
                                             (menu == openWorld) ? ((_World ?? (_World = new SubcategoryView("WORLD", Constants.WorldSubcategories)), "World")) :
 
-                                            (menu == openFaithdrivenStory) ? ((_FaithdrivenStories ?? (_FaithdrivenStories = new NewsView("2339")), "Faith-driven Stories")) :
-                                            (menu == openEditorsPick) ? ((_EditorsPick ?? (_EditorsPick = new NewsView("1294")), "Editor's Picks")) :
-                                            (menu == openOpinios) ? ((_Opinions ?? (_Opinions = new NewsView("18")), "Opinions")) :
-                                            (menu == openAskYmi) ? ((_AskYmi ?? (_AskYmi = new NewsView("2116")), "Ask YMI")) :
+                                            (menu == openFaithdrivenStory) ? ((_FaithdrivenStories ?? (_FaithdrivenStories = new NewsView(Constants.FaithdrivenStoriesCategories)), "Faith-driven Stories")) :
+                                            (menu == openEditorsPick) ? ((_EditorsPick ?? (_EditorsPick = new NewsView(Constants.EditorsPickCategories)), "Editor's Picks")) :
+                                            (menu == openOpinios) ? ((_Opinions ?? (_Opinions = new NewsView(Constants.OpinionsCategories)), "Opinions")) :
+                                            (menu == openAskYmi) ? ((_AskYmi ?? (_AskYmi = new NewsView(Constants.AskDortanexCategories)), "Ask YMI")) :
 
                                             (menu == openProjects) ? ((_TheWorksView ?? (_TheWorksView = new TheWorksView()), "Art Projects")) :
-                                            (menu == openLockscreens) ? ((_LockscreenView ?? (_LockscreenView = new LockscreensView("1638")), "Lockscreens")) :
-                                            (menu == openShareableImages) ? ((_ShareableImageView ?? (_ShareableImageView = new ShareableImagesView("1085")), "Shareable Images")) :
+                                            (menu == openLockscreens) ? ((_LockscreenView ?? (_LockscreenView = new LockscreensView(Constants.LockScreensCategories)), "Lockscreens")) :
+                                            (menu == openShareableImages) ? ((_ShareableImageView ?? (_ShareableImageView = new ShareableImagesView(Constants.ShareableImagesCategories)), "Shareable Images")) :
 
                                             (menu == openAbout) ? ((_AboutView ?? (_AboutView = new AboutView()), "About")) :
 

@@ -276,7 +276,7 @@ namespace TelleRo.Views
 
 							// Keeps the app-wide liked list in step with the server, so
 							// CheckLikedPost shows the right state when the page is reopened.
-							App.Current.LikedPostId.RemoveAll(x => x.VoteId == result.VoteId);
+							App.Current.LikedPostVotes.RemoveAll(x => x.VoteId == result.VoteId);
 							_NewsDetailViewModel.LikeNumber--;
 						}
 					}
@@ -302,7 +302,7 @@ namespace TelleRo.Views
 						if (result != null)
 						{
 							_IsLiked = true;
-							App.Current.LikedPostId.Add(result);
+							App.Current.LikedPostVotes.Add(result);
 							VoteId = result.VoteId;
 							_NewsDetailViewModel.LikeNumber++;
 
@@ -343,7 +343,7 @@ namespace TelleRo.Views
 			{
 				// Matches the post against the app-wide liked list to restore the like state and
 				// the VoteId needed for unliking.
-				var result = App.Current.LikedPostId.FirstOrDefault(x => x.PostId == _News.NewsId);
+				var result = App.Current.LikedPostVotes.FirstOrDefault(x => x.PostId == _News.NewsId);
 
 				if (result != null)
 				{
@@ -398,7 +398,7 @@ namespace TelleRo.Views
 			_AuthorId = _News.AuthorId;
 			// Category "1171" marks a post as part of The Works. This overrides the constructor
 			// argument.
-			_IsTheWorks = _News.RawCategories.Contains("1171");
+			_IsTheWorks = _News.RawCategories.Contains(Constants.TheWorksCategories);
 
 			if (_CategoryId == 0)
 			{
@@ -520,7 +520,7 @@ namespace TelleRo.Views
 		{
 			try
 			{
-				var result = await _PostService.GetAllPostsByAuthor(_AuthorId, "1171", _News.NewsId, _CurrentPage, perPage);
+				var result = await _PostService.GetAllPostsByAuthor(_AuthorId, Constants.TheWorksCategories, _News.NewsId, _CurrentPage, perPage);
 
 				var list = result.posts;
 
@@ -561,7 +561,7 @@ namespace TelleRo.Views
 		{
 			try
 			{
-				var result = await _PostService.GetRemoteAllPostsByAuthor(_AuthorId, "1171", 
+				var result = await _PostService.GetRemoteAllPostsByAuthor(_AuthorId, Constants.TheWorksCategories, 
 																		  _News.NewsId, _CurrentPage, perPage);
 
 				var list = result.posts;

@@ -76,7 +76,7 @@ namespace TelleRo.Views
                 {
                     // Any one category with this term id is enough to open the detail page with an
                     // overlay; the loop does not stop at the first match.
-                    if (category.TermId.ToString() == "1171")
+                    if (category.TermId.ToString() == Constants.TheWorksCategories)
                     {
                         withOverlay = true;
                     }

@@ -174,7 +174,7 @@ namespace TelleRo.Views
         async Task<bool> IsCategoryPageFound(int category)
         {
             // New Devotions
-            if (category == int.Parse("1171"))
+            if (category == int.Parse(Constants.TheWorksCategories))
             {
                 await App.HomePage.Navigation.PushAsync(new NewsDetailPage(new NewsTable { NewsId = _IdFromNotification }, true, _IdFromNotification));
 
@@ -184,7 +184,7 @@ namespace TelleRo.Views
             }
 
             // New Shareable Images
-            if (category == int.Parse("1085"))
+            if (category == int.Parse(Constants.ShareableImagesCategories))
             {
                 var news = new NewsTable { NewsId = _IdFromNotification };
                 var newsDatas = new ObservableRangeCollection<NewsTable>() { news };
@@ -197,7 +197,7 @@ namespace TelleRo.Views
             }
 
             // New Lockscreens
-            if (category == int.Parse("1638"))
+            if (category == int.Parse(Constants.LockScreensCategories))
             {
                 var news = new NewsTable { NewsId = _IdFromNotification };
                 var newsDatas = new ObservableRangeCollection<NewsTable>() { news };

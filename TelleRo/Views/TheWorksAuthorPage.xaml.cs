@@ -117,7 +117,7 @@ namespace TelleRo.Views {
                         // unchanged.
                         if (response != null) {
                             _IsLiked = false;
-                            global::TelleRo.App.Current.LikedPostId.RemoveAll(x => x.VoteId == response.VoteId);
+                            global::TelleRo.App.Current.LikedPostVotes.RemoveAll(x => x.VoteId == response.VoteId);
                             _TheWorksAuthorViewModel.LikeNumber--;
                         }
                     } catch (Exception) {
@@ -138,7 +138,7 @@ namespace TelleRo.Views {
                         }
                         if (response != null) {
                             _IsLiked = true;
-                            global::TelleRo.App.Current.LikedPostId.Add(response);
+                            global::TelleRo.App.Current.LikedPostVotes.Add(response);
                             // The vote id is kept so that a later tap can delete this like.
                             VoteId = response.VoteId;
                             _TheWorksAuthorViewModel.LikeNumber++;
@@ -183,7 +183,7 @@ namespace TelleRo.Views {
         /// </summary>
         private void CheckLikedPost() {
             if (App.Current.IsLogin) {
-                var likedPost = App.Current.LikedPostId.FirstOrDefault(x => x.PostId == _News.NewsId);
+                var likedPost = App.Current.LikedPostVotes.FirstOrDefault(x => x.PostId == _News.NewsId);
                 if (likedPost != null) {
                     _IsLiked = true;
                     VoteId = likedPost.VoteId;

@@ -1,3 +1,4 @@
+using TelleRo.Helpers;
 using TelleRo.ViewModels;
 using Xamarin.Forms;
 namespace TelleRo.Views
@@ -9,7 +10,7 @@ namespace TelleRo.Views
         {
             InitializeComponent();
             // The category id is fixed here, so this view always lists the same category's posts.
-            _TheWorksViewModel = new TheWorksViewModel("1171");
+            _TheWorksViewModel = new TheWorksViewModel(Constants.TheWorksCategories);
             BindingContext = _TheWorksViewModel;
             // Runs after BindingContext is set, so the bindings already observe the loading state
             // and items.
