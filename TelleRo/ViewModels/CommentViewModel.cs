@@ -268,8 +268,8 @@ namespace TelleRo.ViewModels
                     isSendingComment = true;
                     UserDialogs.Instance.ShowLoading("Please Wait...");
                     _IsLoadingRemote = true;
-                    var commentRequest = await _CommentService.InsertComment(comment, _PostId, parentId);
-                    if (commentRequest != null)
+                    var insertedComment = await _CommentService.InsertComment(comment, _PostId, parentId);
+                    if (insertedComment != null)
                     {
                         _CommentResponse.Item1 = null;
                         // Unlike the top-level path, this path calls no HideLoading after the

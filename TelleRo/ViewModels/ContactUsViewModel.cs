@@ -69,8 +69,7 @@ namespace TelleRo.ViewModels
                     {
                         text = reader.ReadToEnd();
                     }
-                    var res = JsonConvert.DeserializeObject<List<Country>>(text);
-                    return res;
+                    return JsonConvert.DeserializeObject<List<Country>>(text);
                 }).ContinueWith(async (countries) =>
                 {
                     // Checks again after the background read, so a second concurrent call cannot
@@ -234,12 +233,11 @@ namespace TelleRo.ViewModels
                     // The relative hrefs resolve against the platform BaseUrl.
                     content = content.Insert(0, "<head> <link rel=\"stylesheet\" href=\"default.css\">\n" +
                                                             "                                                            <link rel=\"stylesheet\" href=\"static.css\"></head>");
-                    var webViewSource = new HtmlWebViewSource()
+                    this.WebViewSource = new HtmlWebViewSource()
                     {
                         Html = content,
                         BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                     };
-                    this.WebViewSource = webViewSource;
                 }
                 IsBusy = false;
                 IsVisible = true;

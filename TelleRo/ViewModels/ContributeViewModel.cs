@@ -170,14 +170,12 @@ namespace TelleRo.ViewModels
         {
             App.FirebaseAnalytic.TrackEvent(EventName.CONTRIBUTE, EventKey.USER_ACTION, "SUBMIT_CONTRIBUTION");
             
-            string to = string.Empty;
-            to = "contribute@contributions.example";
+            string to = "contribute@contributions.example";
             string subject = "[Contribute]";
             
-            string name = string.Empty;
             // A signed-in user's name comes from the stored profile, a guest's from the form
             // field.
-            name = App.Current.IsLogin ? _LoginNameRaw : this.Name;
+            string name = App.Current.IsLogin ? _LoginNameRaw : this.Name;
             string age = string.Empty;
             // Age is left empty when no birth date is known, so the line reads "Age: " with
             // nothing after it.
@@ -191,8 +189,7 @@ namespace TelleRo.ViewModels
                 if (_birthDate > today.AddYears(-age_temp)) age_temp--;
                 age = age_temp.ToString();
             }
-            string country = string.Empty;
-            country = App.Current.IsLogin ? _CountryLogin : this.Country;
+            string country = App.Current.IsLogin ? _CountryLogin : this.Country;
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("Name: " + name);
             sb.AppendLine("Age: " + age);
@@ -230,8 +227,7 @@ namespace TelleRo.ViewModels
                 {
                     text = reader.ReadToEnd();
                 }
-                var results = JsonConvert.DeserializeObject<List<Country>>(text);
-                return results;
+                return JsonConvert.DeserializeObject<List<Country>>(text);
             }).ContinueWith(async (countries) =>
             {
                 if (!Countries.ToList().Any())
@@ -259,12 +255,11 @@ namespace TelleRo.ViewModels
                     // against BaseUrl, the platform's local asset folder.
                     htmlContent = htmlContent.Insert(0, @"<head> <link rel=""stylesheet"" href=""default.css"">
                                                             <link rel=""stylesheet"" href=""static.css""></head>");
-                    var webViewSource = new HtmlWebViewSource
+                    WebViewSource = new HtmlWebViewSource
                     {
                         Html = htmlContent,
                         BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                     };
-                    WebViewSource = webViewSource;
                 }
                 // Reached also when the result is null, so the page becomes visible with no
                 // content.

@@ -93,12 +93,11 @@ namespace TelleRo.ViewModels
                     var htmlContent = result.Page.CustomFields.AppContent.FirstOrDefault();
                     htmlContent = htmlContent.Insert(0, @"<head> <link rel=""stylesheet"" href=""default.css"">
                                                             <link rel=""stylesheet"" href=""static.css""></head>");
-                    var webViewSource = new HtmlWebViewSource
+                    WebViewSource = new HtmlWebViewSource
                     {
                         Html = htmlContent,
                         BaseUrl = DependencyService.Get<NativeFeatures.IBaseUrl>().Get()
                     };
-                    WebViewSource = webViewSource;
                 }
                 // Also reached when the result is null, showing the page with no content.
                 IsBusy = false;

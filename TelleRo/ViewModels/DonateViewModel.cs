@@ -83,12 +83,11 @@ namespace TelleRo.ViewModels
                     var htmlContent = result.Page.CustomFields.AppContent.FirstOrDefault();
                     htmlContent = htmlContent.Insert(0, @"<head> <link rel=""stylesheet"" href=""default.css"">
                                                             <link rel=""stylesheet"" href=""static.css""></head>");
-                    var webViewSource = new HtmlWebViewSource
+                    WebViewSource = new HtmlWebViewSource
                     {
                         Html = htmlContent,
                         BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                     };
-                    WebViewSource = webViewSource;
                     // Only the first link is used; an empty list throws into the catch, after the
                     // web content has already been set.
                     DonateUrl = result.Page.CustomFields.DonatePageLink[0];

@@ -666,29 +666,22 @@ namespace TelleRo.ViewModels
                     {
                         var postId = post.News.NewsId;
                         App.HomePage.HideMenu();
-                        // Stays at the -1 default only until the parse result overwrites it on the
-                        // next line.
-                        int categoryId = -1;
-                        categoryId = ParseHelper.CategoryToCategoryId(post.News.RawCategories);
+                        int categoryId = ParseHelper.CategoryToCategoryId(post.News.RawCategories);
                         if (categoryId == int.Parse(Constants.TheWorksCategories))
                         {
                             _ = App.HomePage.Navigation.PushAsync(new NewsDetailPage(post.News, true));
                         }
                         else if (categoryId == int.Parse(Constants.ShareableImagesCategories))
                         {
-                            NewsTable newsTable = post.News;
                             ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
-                            tempCollection.Add(newsTable);
-                            ObservableRangeCollection<NewsTable> data = tempCollection;
-                            _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data, 0, 1));
+                            tempCollection.Add(post.News);
+                            _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(tempCollection, 0, 1));
                         }
                         else if (categoryId == int.Parse(Constants.LockScreensCategories))
                         {
-                            NewsTable newsTable = post.News;
                             ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
-                            tempCollection.Add(newsTable);
-                            ObservableRangeCollection<NewsTable> data = tempCollection;
-                            _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(data, 0, 1));
+                            tempCollection.Add(post.News);
+                            _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(tempCollection, 0, 1));
                         }
                         else
                         {
@@ -714,8 +707,8 @@ namespace TelleRo.ViewModels
                     {
                         // The existing profile view is reused when there is one, so its state is
                         // kept between openings.
-                        var user = App.HomePage.SideMenu.ProfileView ?? new ProfileView();
-                        App.HomePage.SideMenu.ChangeLayout(user, "");
+                        var profileView = App.HomePage.SideMenu.ProfileView ?? new ProfileView();
+                        App.HomePage.SideMenu.ChangeLayout(profileView, "");
                     }
                     else
                     {
@@ -736,27 +729,22 @@ namespace TelleRo.ViewModels
                     if (FirstPost == null)
                         return;
                     App.HomePage.HideMenu();
-                    int categoryId = -1;
-                    categoryId = ParseHelper.CategoryToCategoryId(FirstPost.News.RawCategories);
+                    int categoryId = ParseHelper.CategoryToCategoryId(FirstPost.News.RawCategories);
                     if (categoryId == int.Parse(Constants.TheWorksCategories))
                     {
                         _ = App.HomePage.Navigation.PushAsync(new NewsDetailPage(FirstPost.News, true));
                     }
                     else if (categoryId == int.Parse(Constants.ShareableImagesCategories))
                     {
-                        NewsTable newsTable = FirstPost.News;
                         ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
-                        tempCollection.Add(newsTable);
-                        ObservableRangeCollection<NewsTable> data = tempCollection;
-                        _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(data, 0, 1));
+                        tempCollection.Add(FirstPost.News);
+                        _ = App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(tempCollection, 0, 1));
                     }
                     else if (categoryId == int.Parse(Constants.LockScreensCategories))
                     {
-                        NewsTable newsTable = FirstPost.News;
                         ObservableRangeCollection<NewsTable> tempCollection = new ObservableRangeCollection<NewsTable>();
-                        tempCollection.Add(newsTable);
-                        ObservableRangeCollection<NewsTable> data = tempCollection;
-                        _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(data, 0, 1));
+                        tempCollection.Add(FirstPost.News);
+                        _ = App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(tempCollection, 0, 1));
                     }
                     else
                     {

@@ -163,10 +163,8 @@ namespace TelleRo.ViewModels
 			var newsTable = obj as NewsTable;
 			if (newsTable != null)
 			{
-				int postId = 0;
-				// The value passed on is the tapped item's index in Items, not its NewsId.
-				postId = _Items.IndexOf(newsTable);
-				App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(Items, postId, _TotalRecords));
+				int index = _Items.IndexOf(newsTable);
+				App.HomePage.Navigation.PushAsync(new LockscreensDetailPage(Items, index, _TotalRecords));
 			}
 		}));
 

@@ -30,7 +30,7 @@ namespace TelleRo.ViewModels
 			Task.Run(async () => await GetUser());
 			// An "UpdateProfile" message sent from App overwrites the name and avatar, including
 			// with empty values.
-			MessagingCenter.Subscribe<App, UserTable>(App.Current, "UpdateProfile", (arg1, user) =>
+			MessagingCenter.Subscribe<App, UserTable>(App.Current, "UpdateProfile", (sender, user) =>
 			{
 				Username = user.Name;
 				Avatar = user.Avatar;

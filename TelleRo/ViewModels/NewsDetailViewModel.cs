@@ -215,12 +215,11 @@ namespace TelleRo.ViewModels
                                                 </style>
                                             </head>");
 
-                HtmlWebViewSource source = new HtmlWebViewSource
+                WebViewSource = new HtmlWebViewSource
                 {
                     Html = html,
                     BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                 };
-                WebViewSource = source;
             }
             else
             {
@@ -253,12 +252,11 @@ namespace TelleRo.ViewModels
                                                 </style>
                                             </head>");
 
-                        HtmlWebViewSource source = new HtmlWebViewSource
+                        WebViewSource = new HtmlWebViewSource
                         {
                             Html = html,
                             BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                         };
-                        WebViewSource = source;
                     }
                 }
                 catch (Exception ex)
@@ -312,12 +310,11 @@ namespace TelleRo.ViewModels
                                                 </style>
                                             </head>");
 
-                        HtmlWebViewSource source = new HtmlWebViewSource
+                        WebViewSource = new HtmlWebViewSource
                         {
                             Html = html,
                             BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                         };
-                        WebViewSource = source;
                     }
 
                     else
@@ -341,12 +338,11 @@ namespace TelleRo.ViewModels
                                                 </style>
                                             </head>");
 
-                                HtmlWebViewSource source = new HtmlWebViewSource
+                                WebViewSource = new HtmlWebViewSource
                                 {
                                     Html = html,
                                     BaseUrl = DependencyService.Get<IBaseUrl>().Get()
                                 };
-                                WebViewSource = source;
                             }
                             catch (Exception ex)
                             {

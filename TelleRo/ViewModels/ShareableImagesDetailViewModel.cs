@@ -46,7 +46,6 @@ namespace TelleRo.ViewModels
             // the post is fetched again instead of using the given item.
             if (postId != 0 && items.Count == 1)
             {
-                items.First();
                 // Not awaited: the constructor returns before the post arrives, and LoadPost
                 // clears Items and then sets CurrentPosition once the post is added.
                 LoadPost(postId);

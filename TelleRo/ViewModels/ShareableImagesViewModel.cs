@@ -161,10 +161,9 @@ namespace TelleRo.ViewModels
             NewsTable item = obj as NewsTable;
             if (item != null)
             {
-                var index = 0;
                 // The index is in the full current list, which is handed to the detail page
                 // together with the total count from the server.
-                index = this.Items.IndexOf(item);
+                var index = this.Items.IndexOf(item);
                 App.HomePage.Navigation.PushAsync(new ShareableImagesDetailPage(this.Items, index, this.TotalRecords));
             }
         }));

@@ -42,8 +42,7 @@ namespace TelleRo.ViewModels
         {
             try
             {
-                var content = await _LoginService.Login(_Email, _Password);
-                return content;
+                return await _LoginService.Login(_Email, _Password);
             }
             catch (Exception ex)
             {

@@ -74,7 +74,7 @@ namespace TelleRo.ViewModels
                 // Loading starts only after the Facebook dialog returns, so it does not cover the
                 // provider's own UI.
                 ShowLoading();
-                var (isSuccess, isCoupleAccount, hasConflicted) = await _LoginService.FacebookLogin(facebookProfile.Token);
+                var (isSuccess, isNewAccount, hasConflicted) = await _LoginService.FacebookLogin(facebookProfile.Token);
                 if (isSuccess)
                 {
                     App.FirebaseAnalytic.TrackEvent(EventName.LOGIN,
@@ -145,7 +145,7 @@ namespace TelleRo.ViewModels
                 LoggingService.Instance.LogWithCurrentMethodName(null, "Clicked login button");
                 var account = await _AppleSignInService.SignInAsync();
                 IsFetchingUser = true;
-                var (isSuccess, isCoupleAccount, hasConflicted) = await _LoginService.AppleLogin(account.UserId);
+                var (isSuccess, isNewAccount, hasConflicted) = await _LoginService.AppleLogin(account.UserId);
                 if (isSuccess)
                 {
                     App.FirebaseAnalytic.TrackEvent(EventName.LOGIN,

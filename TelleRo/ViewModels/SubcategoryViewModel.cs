@@ -63,8 +63,7 @@ namespace TelleRo.ViewModels
                 // following line, so the source is replaced in the catch block instead.
                 if (_CancellationTokenVisible.IsCancellationRequested)
                 {
-                    var token = _CancellationTokenVisible.Token;
-                    token.ThrowIfCancellationRequested();
+                    _CancellationTokenVisible.Token.ThrowIfCancellationRequested();
                     _CancellationTokenVisible = new CancellationTokenSource();
                 }
 
@@ -84,8 +83,7 @@ namespace TelleRo.ViewModels
                     {
                         if (_CancellationTokenVisible.IsCancellationRequested)
                         {
-                            var token = _CancellationTokenVisible.Token;
-                            token.ThrowIfCancellationRequested();
+                            _CancellationTokenVisible.Token.ThrowIfCancellationRequested();
                             _CancellationTokenVisible = new CancellationTokenSource();
                         }
 
@@ -108,8 +106,7 @@ namespace TelleRo.ViewModels
 
                     if (_CancellationTokenVisible.IsCancellationRequested)
                     {
-                        var token = _CancellationTokenVisible.Token;
-                        token.ThrowIfCancellationRequested();
+                        _CancellationTokenVisible.Token.ThrowIfCancellationRequested();
                         _CancellationTokenVisible = new CancellationTokenSource();
                     }
 
@@ -181,8 +178,7 @@ namespace TelleRo.ViewModels
             {
                 if (_CancellationToken.IsCancellationRequested)
                 {
-                    var token = _CancellationToken.Token;
-                    token.ThrowIfCancellationRequested();
+                    _CancellationToken.Token.ThrowIfCancellationRequested();
                     _CancellationToken = new CancellationTokenSource();
                 }
 
@@ -197,8 +193,7 @@ namespace TelleRo.ViewModels
                     {
                         if (_CancellationToken.IsCancellationRequested)
                         {
-                            var token = _CancellationToken.Token;
-                            token.ThrowIfCancellationRequested();
+                            _CancellationToken.Token.ThrowIfCancellationRequested();
                             _CancellationToken = new CancellationTokenSource();
                         }
 
@@ -219,8 +214,7 @@ namespace TelleRo.ViewModels
 
                     if (_CancellationToken.IsCancellationRequested)
                     {
-                        var token = _CancellationToken.Token;
-                        token.ThrowIfCancellationRequested();
+                        _CancellationToken.Token.ThrowIfCancellationRequested();
                         _CancellationToken = new CancellationTokenSource();
                     }
 

@@ -86,11 +86,10 @@ namespace TelleRo.ViewModels
                                                 <script src=""jquery.min.js""></script>
                                                 <script src=""script.js""></script>
                                             </head>");
-                    HtmlWebViewSource source = new HtmlWebViewSource
+                    WebViewSource = new HtmlWebViewSource
                     {
                         Html = html
                     };
-                    WebViewSource = source;
                 }
             }
             catch (Exception)
@@ -175,7 +174,7 @@ namespace TelleRo.ViewModels
         public ICommand SharePost => _SharePost ?? (_SharePost =
                                          new Command((obj) =>
                                          {
-                                             IShareableLink shareableLink = (IShareableLink)DependencyService.Get<IShareableLink>();
+                                             IShareableLink shareableLink = DependencyService.Get<IShareableLink>();
                                              // _Uri comes from the article's Link; an empty or
                                              // relative link makes the Uri constructor throw.
                                              shareableLink.Link = new Uri(_Uri);

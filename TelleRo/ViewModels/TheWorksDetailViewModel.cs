@@ -61,40 +61,39 @@ namespace TelleRo.ViewModels
                     {
                         // Each image gets its own HTML page with the image at full width and the
                         // caption below it.
-                        StringBuilder strHeaders = new StringBuilder();
-                        strHeaders.Append($"<!DOCTYPE html>");
-                        strHeaders.Append($"<html lang=\"en\">");
-                        strHeaders.Append($"<head>");
-                        strHeaders.Append($"    <meta charset=\"UTF-8\">");
-                        strHeaders.Append($"    <meta name=\"viewport\"");
-                        strHeaders.Append($"        content=\"width=device-width, initial-scale=1.0\">");
-                        strHeaders.Append($"    <meta http-equiv=\"X-UA-Compatible\"");
-                        strHeaders.Append($"        content=\"ie=edge\">");
-                        strHeaders.Append($"    <title>Document</title>");
-                        strHeaders.Append($"</head>");
-                        strHeaders.Append($"<body style=\"margin: 0px;\">");
-                        strHeaders.Append($"    <div style=\"width: 100%;margin: 0px;\"> <img");
+                        StringBuilder html = new StringBuilder();
+                        html.Append($"<!DOCTYPE html>");
+                        html.Append($"<html lang=\"en\">");
+                        html.Append($"<head>");
+                        html.Append($"    <meta charset=\"UTF-8\">");
+                        html.Append($"    <meta name=\"viewport\"");
+                        html.Append($"        content=\"width=device-width, initial-scale=1.0\">");
+                        html.Append($"    <meta http-equiv=\"X-UA-Compatible\"");
+                        html.Append($"        content=\"ie=edge\">");
+                        html.Append($"    <title>Document</title>");
+                        html.Append($"</head>");
+                        html.Append($"<body style=\"margin: 0px;\">");
+                        html.Append($"    <div style=\"width: 100%;margin: 0px;\"> <img");
                         // The image URL is HTML-encoded so quotes in it cannot end the src
                         // attribute.
-                        strHeaders.Append($"            src=\"" + System.Net.WebUtility.HtmlEncode(item?.Image) + "\"");
-                        strHeaders.Append($"            style=\"width: inherit;\"> </div>");
-                        strHeaders.Append($"    <div style=\"margin: 15px;\">");
-                        strHeaders.Append(System.Net.WebUtility.HtmlEncode(item?.Caption ?? ""));
-                        strHeaders.Append($"       </div>");
-                        strHeaders.Append($"</body>");
-                        strHeaders.Append($"</html>");
+                        html.Append($"            src=\"" + System.Net.WebUtility.HtmlEncode(item?.Image) + "\"");
+                        html.Append($"            style=\"width: inherit;\"> </div>");
+                        html.Append($"    <div style=\"margin: 15px;\">");
+                        html.Append(System.Net.WebUtility.HtmlEncode(item?.Caption ?? ""));
+                        html.Append($"       </div>");
+                        html.Append($"</body>");
+                        html.Append($"</html>");
                         // BaseUrl lets relative paths in the page resolve against the platform's
                         // local content.
-                        item.WebViewSource = new HtmlWebViewSource() {Html = strHeaders.ToString(), BaseUrl = DependencyService.Get<IBaseUrl>().Get()};
+                        item.WebViewSource = new HtmlWebViewSource() {Html = html.ToString(), BaseUrl = DependencyService.Get<IBaseUrl>().Get()};
                     }
                     // A blank item is added after the real images. Reaching its index is the cue
                     // to load the author's other works, so the real images end at Items.Count - 2.
-                    TheWorksImages theWorksImages = new TheWorksImages()
+                    Items.Add(new TheWorksImages()
                     {
                         Caption = "",
                         Image = "",
-                    };
-                    Items.Add(theWorksImages);
+                    });
                 }
                 catch (Exception)
                 {

@@ -134,12 +134,12 @@ namespace TelleRo.ViewModels
         public ICommand LastTappedItemCommand =>
         _LastTappedItemCommand ??= new Command((obj) =>
         {
-            NewsTable ReadArticle = obj as NewsTable;
-            if (ReadArticle != null)
+            NewsTable article = obj as NewsTable;
+            if (article != null)
             {
                 try
                 {
-                    App.HomePage.Navigation.PushAsync(new NewsDetailPage(ReadArticle, true, 0,
+                    App.HomePage.Navigation.PushAsync(new NewsDetailPage(article, true, 0,
                         int.Parse(Constants.TheWorksCategories)));
                 }
                 catch (Exception)

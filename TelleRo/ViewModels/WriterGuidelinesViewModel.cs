@@ -81,13 +81,12 @@ namespace TelleRo.ViewModels
                 {
                     ImageUrl = pageApp.Page.ThumbnailImages.Full.Url;
                     // Only the first AppContent entry is shown.
-                    var temp = pageApp.Page.CustomFields.AppContent[0];
+                    var htmlContent = pageApp.Page.CustomFields.AppContent[0];
                     // A head with the app's stylesheets is put in front of the content; BaseUrl
                     // lets the relative CSS paths resolve.
-                    temp = temp.Insert(0, "<head> <link rel=\"stylesheet\" href=\"default.css\">\n" +
+                    htmlContent = htmlContent.Insert(0, "<head> <link rel=\"stylesheet\" href=\"default.css\">\n" +
                                           "                                                            <link rel=\"stylesheet\" href=\"static.css\"></head>");
-                    HtmlWebViewSource source = new HtmlWebViewSource(){Html = temp, BaseUrl = DependencyService.Get<IBaseUrl>().Get()};
-                    WebViewSource = source;
+                    WebViewSource = new HtmlWebViewSource(){Html = htmlContent, BaseUrl = DependencyService.Get<IBaseUrl>().Get()};
                 }
                 IsBusy = false;
                 IsVisible = true;
