@@ -48,15 +48,15 @@ namespace TelleRo.Views
 
         private void OnImageSuccess(object sender, CachedImageEvents.SuccessEventArgs e)
         {
-            int originalX = e.ImageInformation.OriginalWidth;
-            int originalY = e.ImageInformation.OriginalHeight;
+            int originalWidth = e.ImageInformation.OriginalWidth;
+            int originalHeight = e.ImageInformation.OriginalHeight;
 
             double width = App.Current.MainPage.Width;
             TopImage.WidthRequest = width;
             // Keeps the image's aspect ratio at full page width: a 1200x600 image on a 400-wide
             // page gets height 400 / 1200 * 600 = 200. The width is a double, so the division is
             // not integer division.
-            TopImage.HeightRequest = width / originalX * originalY;
+            TopImage.HeightRequest = width / originalWidth * originalHeight;
         }
 
         public async Task ReloadUser()

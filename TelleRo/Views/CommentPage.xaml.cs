@@ -66,9 +66,9 @@ namespace TelleRo.Views
             // Replies arrive from the home page via MessagingCenter; subscribing here and
             // unsubscribing in OnDisappearing keeps only one live handler per appearance and stops
             // submissions after the page leaves.
-            MessagingCenter.Subscribe<MainPage, (string commentText, long postId)>(App.HomePage, "ReplySubmitted", async(arg1, arg2) =>
+            MessagingCenter.Subscribe<MainPage, (string commentText, long parentId)>(App.HomePage, "ReplySubmitted", async(sender, reply) =>
             {
-                await commentViewModel.SubmitComment(arg2.postId, arg2.commentText);
+                await commentViewModel.SubmitComment(reply.parentId, reply.commentText);
             });
 
             // The count only replaces the plain title when it is above zero, so no "(0)" is shown.
@@ -114,7 +114,7 @@ namespace TelleRo.Views
 
         protected override void OnDisappearing()
         {
-            MessagingCenter.Unsubscribe<MainPage, (string commentText, long postId)>(App.HomePage, "ReplySubmitted");
+            MessagingCenter.Unsubscribe<MainPage, (string commentText, long parentId)>(App.HomePage, "ReplySubmitted");
 
             // Handlers are removed here because OnAppearing adds them again on every appearance;
             // without this a submit would fire once per visit.

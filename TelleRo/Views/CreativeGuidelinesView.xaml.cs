@@ -42,7 +42,7 @@ namespace TelleRo.Views
             // Handlers are attached on appear and detached on disappear, so they stay single
             // across repeated appearances and don't keep the page alive once it is off screen.
             TopImage.Success += OnImageSuccess;
-            SubmissionFormButton.Clicked += GoBack;
+            BackButton.Clicked += GoBack;
 
             App.FirebaseAnalytic.TrackPage("LANDING_PAGE - REQUIREMENTS_FOR_ART");
         }
@@ -50,7 +50,7 @@ namespace TelleRo.Views
         protected override void OnDisappearing()
         {
             TopImage.Success -= OnImageSuccess;
-            SubmissionFormButton.Clicked -= GoBack;
+            BackButton.Clicked -= GoBack;
 
             base.OnDisappearing();
         }
@@ -60,12 +60,12 @@ namespace TelleRo.Views
             int w = e.ImageInformation.OriginalWidth;
             int h = e.ImageInformation.OriginalHeight;
 
-            double newHeight = App.Current.MainPage.Width;
+            double pageWidth = App.Current.MainPage.Width;
 
-            TopImage.WidthRequest = newHeight;
+            TopImage.WidthRequest = pageWidth;
             // Keeps the source aspect ratio at screen width, e.g. 800x400 on a 360-wide screen
             // gives 360x180. A zero OriginalWidth would divide by zero.
-            TopImage.HeightRequest = (newHeight / w) * h;
+            TopImage.HeightRequest = (pageWidth / w) * h;
         }
 
         private async void GoBack(object sender, EventArgs e)

@@ -42,7 +42,7 @@ namespace TelleRo.Views
         private StackLayout featuresMenu;
         private ExtLabel openFaithdrivenStory;
         private ExtLabel openEditorsPick;
-        private ExtLabel openOpinios;
+        private ExtLabel openOpinions;
         private ExtLabel openAskDortanex;
         private StackLayout expandArt;
         private ExtLabel artLabel;
@@ -163,9 +163,9 @@ namespace TelleRo.Views
             expandFeatures = CreateHeader(featuresLabel, featuresArrow);
             openFaithdrivenStory = CreateSubMenuLabel("Faith-driven Stories");
             openEditorsPick = CreateSubMenuLabel("Editor's Picks");
-            openOpinios = CreateSubMenuLabel("Opinions");
+            openOpinions = CreateSubMenuLabel("Opinions");
             openAskDortanex = CreateSubMenuLabel("Ask DORTANEX");
-            featuresMenu = CreateSubMenu(openFaithdrivenStory, openEditorsPick, openOpinios, openAskDortanex);
+            featuresMenu = CreateSubMenu(openFaithdrivenStory, openEditorsPick, openOpinions, openAskDortanex);
 
             artLabel = CreateHeaderLabel("ART");
             artArrow = CreateArrow();

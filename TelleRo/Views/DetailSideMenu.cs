@@ -73,7 +73,7 @@ namespace TelleRo.Views
             expandFeatures.GestureRecognizers.Add(_TapMenuRecognizer);
             openFaithdrivenStory.GestureRecognizers.Add(_TapMenuRecognizer);
             openEditorsPick.GestureRecognizers.Add(_TapMenuRecognizer);
-            openOpinios.GestureRecognizers.Add(_TapMenuRecognizer);
+            openOpinions.GestureRecognizers.Add(_TapMenuRecognizer);
             openAskDortanex.GestureRecognizers.Add(_TapMenuRecognizer);
             expandArt.GestureRecognizers.Add(_TapMenuRecognizer);
             openProjects.GestureRecognizers.Add(_TapMenuRecognizer);
@@ -137,7 +137,7 @@ namespace TelleRo.Views
 
                     var o when o == openFaithdrivenStory => (_FaithdrivenStories ??= new NewsView(Constants.FaithdrivenStoriesCategories), "Faith-driven Stories"),
                     var o when o == openEditorsPick => (_EditorsPick ??= new NewsView(Constants.EditorsPickCategories), "Editor's Picks"),
-                    var o when o == openOpinios => (_Opinions ??= new NewsView(Constants.OpinionsCategories), "Opinions"),
+                    var o when o == openOpinions => (_Opinions ??= new NewsView(Constants.OpinionsCategories), "Opinions"),
                     var o when o == openAskDortanex => (_AskDortanex ??= new NewsView(Constants.AskDortanexCategories), "Ask DORTANEX"),
 
                     var o when o == openProjects => (_TheWorksView ??= new TheWorksView(), "Art Projects"),

@@ -89,7 +89,7 @@ namespace TelleRo.Views
             expandFeatures.GestureRecognizers.Add(_TapMenuRecognizer);
             openFaithdrivenStory.GestureRecognizers.Add(_TapMenuRecognizer);
             openEditorsPick.GestureRecognizers.Add(_TapMenuRecognizer);
-            openOpinios.GestureRecognizers.Add(_TapMenuRecognizer);
+            openOpinions.GestureRecognizers.Add(_TapMenuRecognizer);
             openAskYmi.GestureRecognizers.Add(_TapMenuRecognizer);
 
             expandArt.GestureRecognizers.Add(_TapMenuRecognizer);
@@ -125,7 +125,7 @@ namespace TelleRo.Views
 
                                             (menu == openFaithdrivenStory) ? ((_FaithdrivenStories ?? (_FaithdrivenStories = new NewsView(Constants.FaithdrivenStoriesCategories)), "Faith-driven Stories")) :
                                             (menu == openEditorsPick) ? ((_EditorsPick ?? (_EditorsPick = new NewsView(Constants.EditorsPickCategories)), "Editor's Picks")) :
-                                            (menu == openOpinios) ? ((_Opinions ?? (_Opinions = new NewsView(Constants.OpinionsCategories)), "Opinions")) :
+                                            (menu == openOpinions) ? ((_Opinions ?? (_Opinions = new NewsView(Constants.OpinionsCategories)), "Opinions")) :
                                             (menu == openAskYmi) ? ((_AskYmi ?? (_AskYmi = new NewsView(Constants.AskDortanexCategories)), "Ask YMI")) :
 
                                             (menu == openProjects) ? ((_TheWorksView ?? (_TheWorksView = new TheWorksView()), "Art Projects")) :
@@ -153,9 +153,9 @@ namespace TelleRo.Views
                     App.FirebaseAnalytic.TrackPage("LANDING_PAGE - DONATE");
                 }
             }
-            else if (sender is StackLayout contentView)
+            else if (sender is StackLayout container)
             {
-                if (contentView.Equals(openProfile))
+                if (container.Equals(openProfile))
                 {
                     // When logged out, the profile view is not shown; an alert appears and nothing
                     // else changes.
@@ -166,13 +166,13 @@ namespace TelleRo.Views
                         UserDialogs.Instance.AlertAsync("You need to login first to see or edit profile.");
                     };
                 }
-                else if (contentView.Equals(expandTrending))
+                else if (container.Equals(expandTrending))
                     ExpandMenu(trendingLabel, trendingArrow, trendingMenu);
-                else if (contentView.Equals(expandTopics))
+                else if (container.Equals(expandTopics))
                     ExpandMenu(topicsLabel, topicsArrow, topicsMenu);
-                else if (contentView.Equals(expandFeatures))
+                else if (container.Equals(expandFeatures))
                     ExpandMenu(featuresLabel, featuresArrow, featuresMenu);
-                else if (contentView.Equals(expandArt))
+                else if (container.Equals(expandArt))
                     ExpandMenu(artLabel, artArrow, artMenu);
             }
             else if (sender is Image imgView && imgView.Equals(searchButton))

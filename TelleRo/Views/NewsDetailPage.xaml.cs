@@ -471,9 +471,9 @@ namespace TelleRo.Views
 			// and the page view is tracked at that same point.
 			if (blurScreenImage.Source is null)
 			{
-				var screenshotView = await DependencyService.Get<IScreenshotManager>().CaptureAsync();
+				var screenshotBytes = await DependencyService.Get<IScreenshotManager>().CaptureAsync();
 
-				blurScreenImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(screenshotView));
+				blurScreenImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(screenshotBytes));
 
 				var blur = 10d;
 

@@ -47,20 +47,20 @@ namespace TelleRo.Views
 
         public void OnImageSuccessLoaded(object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e)
         {
-            var s = sender as FFImageLoading.Forms.CachedImage;
+            var image = sender as FFImageLoading.Forms.CachedImage;
 
-            if (s != null)
+            if (image != null)
             {
                 var width = e.ImageInformation.OriginalWidth;
                 var height = e.ImageInformation.OriginalHeight;
 
 
                 var widthDeviceUnit = App.Current.MainPage.Width;
-                s.WidthRequest = widthDeviceUnit;
+                image.WidthRequest = widthDeviceUnit;
                 // Height keeps the source aspect ratio at full page width: a 1080x720 image on a
                 // 360-unit-wide page gets 360 / 1080 * 720 = 240. Width and height come in as
                 // ints, but the page width is a double, so the division is not truncated.
-                s.HeightRequest = widthDeviceUnit / width * height;
+                image.HeightRequest = widthDeviceUnit / width * height;
             }
         }
 

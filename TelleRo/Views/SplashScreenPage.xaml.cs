@@ -15,7 +15,7 @@ namespace TelleRo.Views
     {
         bool _IsWithSplashImage;
         int _IdFromNotification;
-        private IEnumerable<int> categoryIdFormNotification;
+        private IEnumerable<int> _CategoryIdsFromNotification;
 
         public SplashScreenPage(bool isWithSplashImage = true,
             int idFromNotification = 0,
@@ -25,7 +25,7 @@ namespace TelleRo.Views
 
             _IdFromNotification = idFromNotification;
 
-            categoryIdFormNotification = categoryIdFromNotification;
+            _CategoryIdsFromNotification = categoryIdFromNotification;
 
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
@@ -84,12 +84,10 @@ namespace TelleRo.Views
 
                 App.Current.IsLogin = false;
 
-                var nav1 = new NavigationPage(new SignInOptionPage())
+                Application.Current.MainPage = new NavigationPage(new SignInOptionPage())
                 {
                     BarTextColor = Color.White
                 };
-
-                Application.Current.MainPage = nav1;
 
                 //Remove Tags from OneSignal
                 var tags = ParseHelper.ParseTags();
@@ -119,7 +117,7 @@ namespace TelleRo.Views
                 // A notification carrying categories is routed by category; one without categories
                 // but with an id opens a plain news detail. Id 0 means no notification, so nothing
                 // is pushed.
-                if (_IdFromNotification != 0 && categoryIdFormNotification != null && categoryIdFormNotification.Any())
+                if (_IdFromNotification != 0 && _CategoryIdsFromNotification != null && _CategoryIdsFromNotification.Any())
                 {
                     ParseCategoryPage();
                 }
@@ -146,11 +144,11 @@ namespace TelleRo.Views
         /// </summary>
         async void ParseCategoryPage()
         {
-            if (categoryIdFormNotification != null && categoryIdFormNotification.Any())
+            if (_CategoryIdsFromNotification != null && _CategoryIdsFromNotification.Any())
             {
                 // Categories are tried in order and only the first recognised one opens a page;
                 // later ones are ignored.
-                foreach (var category in categoryIdFormNotification)
+                foreach (var category in _CategoryIdsFromNotification)
                 {
                     var isFound = await IsCategoryPageFound(category);
 
@@ -173,7 +171,7 @@ namespace TelleRo.Views
         /// </summary>
         async Task<bool> IsCategoryPageFound(int category)
         {
-            // New Devotions
+            // The Works
             if (category == int.Parse(Constants.TheWorksCategories))
             {
                 await App.HomePage.Navigation.PushAsync(new NewsDetailPage(new NewsTable { NewsId = _IdFromNotification }, true, _IdFromNotification));

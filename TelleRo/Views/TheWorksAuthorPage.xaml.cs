@@ -258,16 +258,15 @@ namespace TelleRo.Views {
             // The screenshot is taken only once, on the first appearance after the post has
             // loaded, so the blurred backdrop shows the rendered page; later appearances reuse it.
             if (blurScreenImage.Source == null) {
-                var bytes = await DependencyService.Get<global::TelleRo.NativeFeatures.IScreenshotManager>().CaptureAsync();
-                var screenshotView = bytes;
-                blurScreenImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(screenshotView));
+                var screenshotBytes = await DependencyService.Get<global::TelleRo.NativeFeatures.IScreenshotManager>().CaptureAsync();
+                blurScreenImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(screenshotBytes));
                 // Android gets a much stronger blur radius (70) than other platforms (10).
-                var blurry = 10d;
+                var blurRadius = 10d;
                 if (Xamarin.Forms.Device.RuntimePlatform == "Android") {
-                    blurry = 70d;
+                    blurRadius = 70d;
                 }
                 blurScreenImage.Transformations = new global::System.Collections.Generic.List<global::FFImageLoading.Work.ITransformation>() {
-                    new global::FFImageLoading.Transformations.BlurredTransformation(blurry)
+                    new global::FFImageLoading.Transformations.BlurredTransformation(blurRadius)
                 };
             }
         }

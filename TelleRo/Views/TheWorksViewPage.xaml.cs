@@ -52,9 +52,9 @@ namespace TelleRo.Views
         }
         public void OnImageSuccessLoaded(object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e)
         {
-            var image_size = sender as CachedImage;
+            var image = sender as CachedImage;
 
-            if (image_size != null)
+            if (image != null)
             {
                 var w = e.ImageInformation.OriginalWidth;
                 var h = e.ImageInformation.OriginalHeight;
@@ -62,15 +62,15 @@ namespace TelleRo.Views
                 // divides by zero.
                 if (w <= 0 || h <= 0) { w = h = 512; }
 
-                var main_w = App.Current.MainPage.Width;
+                var pageWidth = App.Current.MainPage.Width;
 
-                image_size.WidthRequest = main_w;
+                image.WidthRequest = pageWidth;
                 // Scales height by the width ratio to keep the aspect ratio: a 1000x500 image on a
                 // 400-wide screen gets a height of 200.
-                image_size.HeightRequest = ( (main_w) / w  ) * h;
-                // The grid named CarouselView, not the carousel control, takes the image height so
+                image.HeightRequest = ( (pageWidth) / w  ) * h;
+                // The grid named CarouselGrid, not the carousel control, takes the image height so
                 // the page follows the cover.
-                CarouselView.HeightRequest = image_size.HeightRequest;
+                CarouselGrid.HeightRequest = image.HeightRequest;
             }
         }
     }

@@ -45,7 +45,7 @@ namespace TelleRo.Views
                 Margin = new Xamarin.Forms.Thickness(0, 25, 0, 15)
             };
 
-            var category = new SemiBoldLabel
+            var categoryLabel = new SemiBoldLabel
             {
                 Text = ParseHelper.CategoryToCategoryName(categoryId),
                 TextColor = Xamarin.Forms.Color.White,
@@ -65,7 +65,7 @@ namespace TelleRo.Views
                 Padding = new Xamarin.Forms.Thickness(20, 10),
                 Margin = new Xamarin.Forms.Thickness(0, 0, 0, 15),
                 Spacing = 0,
-                Children = { category }
+                Children = { categoryLabel }
             };
 
             var labelBottom = new SemiBoldLabel
@@ -93,7 +93,7 @@ namespace TelleRo.Views
                 HeightRequest = 50
 			};
 
-            var buttomLayout
+            var buttonLayout
                 = new Grid
 {
     RowDefinitions =
@@ -108,8 +108,8 @@ namespace TelleRo.Views
     ColumnSpacing = 0,
     VerticalOptions = LayoutOptions.EndAndExpand
 };
-buttomLayout.Children.Add(_CancelButton, 0, 0);
-buttomLayout.Children.Add(_OkButton, 1, 0);
+buttonLayout.Children.Add(_CancelButton, 0, 0);
+buttonLayout.Children.Add(_OkButton, 1, 0);
 
             // The fixed 300 by 210 size has to fit both labels, the category chip and the 50-high
             // button row. Larger text or a long category name may be clipped.
@@ -122,7 +122,7 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
                 HeightRequest = 210,
                 Margin = 20,
                 Spacing = 0,
-                Children = { labelTop, layoutCategory, labelBottom, buttomLayout }
+                Children = { labelTop, layoutCategory, labelBottom, buttonLayout }
             };
 
             Content = content;
@@ -152,7 +152,7 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
             };
 
             // Only the first category is named even when several will be unfollowed.
-            var category = new SemiBoldLabel
+            var categoryLabel = new SemiBoldLabel
             {
                 Text = ParseHelper.CategoryToCategoryName(categoryIds.First()),
                 TextColor = Xamarin.Forms.Color.White,
@@ -172,7 +172,7 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
                 Padding = new Xamarin.Forms.Thickness(20, 10),
                 Margin = new Xamarin.Forms.Thickness(0, 0, 0, 15),
                 Spacing = 0,
-                Children = { category }
+                Children = { categoryLabel }
             };
 
             var labelBottom = new SemiBoldLabel
@@ -200,7 +200,7 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
                 HeightRequest = 50
             };
 
-            var buttomLayout
+            var buttonLayout
                 = new Grid
                 {
                     RowDefinitions =
@@ -215,8 +215,8 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
                     ColumnSpacing = 0,
                     VerticalOptions = LayoutOptions.EndAndExpand
                 };
-            buttomLayout.Children.Add(_CancelButton, 0, 0);
-            buttomLayout.Children.Add(_OkButton, 1, 0);
+            buttonLayout.Children.Add(_CancelButton, 0, 0);
+            buttonLayout.Children.Add(_OkButton, 1, 0);
 
             var content = new StackLayout
             {
@@ -227,7 +227,7 @@ buttomLayout.Children.Add(_OkButton, 1, 0);
                 HeightRequest = 210,
                 Margin = 20,
                 Spacing = 0,
-                Children = { labelTop, layoutCategory, labelBottom, buttomLayout }
+                Children = { labelTop, layoutCategory, labelBottom, buttonLayout }
             };
 
             Content = content;

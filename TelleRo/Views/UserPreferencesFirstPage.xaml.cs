@@ -24,11 +24,11 @@ namespace TelleRo.Views
         private void ChildrenItemTapped(object sender, ItemTappedEventArgs args)
         {
             // The cast can yield null when the sender is not an ExtListView, hence the check.
-            var _childListView = sender as ExtListView;
+            var childListView = sender as ExtListView;
 
-            if (_childListView != null)
+            if (childListView != null)
             {
-                _childListView.SelectedItem = null;
+                childListView.SelectedItem = null;
             }
         }
     }

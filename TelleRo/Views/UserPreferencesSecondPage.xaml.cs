@@ -14,10 +14,9 @@ namespace TelleRo.Views
 			continueButton.Clicked += (b, e) => {
 				// Set before switching pages, so the home screen sees the reader as signed in.
 				App.Current.IsLogin = true;
-				var n = new NavigationPage (App.HomePage){ BarTextColor = Color.White };
 				// Replacing MainPage discards this page's navigation stack, so the reader cannot
 				// go back to the preference setup screens.
-				Application.Current.MainPage = n;
+				Application.Current.MainPage = new NavigationPage (App.HomePage){ BarTextColor = Color.White };
 			};
 		}
 	}

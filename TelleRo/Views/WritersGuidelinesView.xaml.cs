@@ -47,13 +47,13 @@ namespace TelleRo.Views
             // Handlers are attached here and detached in OnDisappearing, so each appearance adds
             // exactly one subscription and a revisited page does not log or pop twice.
             this.TopImage.Success += OnImageSuccess;
-            this.SubmissionFormButton.Clicked += GoBack;
+            this.BackButton.Clicked += GoBack;
         }
 
         protected override void OnDisappearing()
         {
             this.TopImage.Success -= OnImageSuccess;
-            this.SubmissionFormButton.Clicked -= GoBack;
+            this.BackButton.Clicked -= GoBack;
 
             base.OnDisappearing();
         }
