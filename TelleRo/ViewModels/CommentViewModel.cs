@@ -122,9 +122,8 @@ namespace TelleRo.ViewModels
                 UserDialogs.Instance.HideLoading();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 _CanLoadMore = false;
                 UserDialogs.Instance.HideLoading();
                 IsBusy = false;
@@ -182,9 +181,8 @@ namespace TelleRo.ViewModels
                 UserDialogs.Instance.HideLoading();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 _CanLoadMore = false;
                 UserDialogs.Instance.HideLoading();
                 IsBusy = false;
@@ -237,9 +235,8 @@ namespace TelleRo.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 UserDialogs.Instance.HideLoading();
                 _IsLoadingRemote = false;
                 await UserDialogs.Instance.AlertAsync("Comment failed to submit", "Error", "OK");
@@ -287,9 +284,8 @@ namespace TelleRo.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 UserDialogs.Instance.HideLoading();
                 _IsLoadingRemote = false;
                 await UserDialogs.Instance.AlertAsync("Comment failed to submit", "Error", "OK");

@@ -242,9 +242,8 @@ namespace TelleRo.ViewModels
                 IsBusy = false;
                 IsVisible = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 IsBusy = false;
             }
         }

@@ -66,9 +66,8 @@ namespace TelleRo.ViewModels
                     IsBusy = false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-              _ = ex;
                 IsBusy = false;
                 await App.HomePage.DisplayAlert("Error", "Load failed", "OK");
             }

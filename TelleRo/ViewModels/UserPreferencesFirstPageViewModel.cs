@@ -161,9 +161,8 @@ namespace TelleRo.ViewModels
                             await UserDialogs.Instance.AlertAsync("Submit failed", "Error", "OK");
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        _ = ex;
                         UserDialogs.Instance.HideLoading();
                         await UserDialogs.Instance.AlertAsync("Submit failed", "Error", "OK");
                     }

@@ -4,6 +4,7 @@ using TelleRo.Tables;
 using TelleRo.ViewModels;
 using SlideOverKit;
 using System;
+using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -17,7 +18,7 @@ namespace TelleRo.Views
         DetailSideMenu _SlideMenu;
         NewsTable _News;
 
-        public CommentPage (long postId, ValueTuple<System.Collections.Generic.List<TelleRo.Models.Comment>, int> commentResponse, NewsTable news)
+        public CommentPage (long postId, (List<Comment>, int) commentResponse, NewsTable news)
 		{
             InitializeComponent ();
 
